@@ -1,0 +1,92 @@
+using HHTools.Editors;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace HHTools.Editors
+{
+    public class NodeEditor_Backdrop : ParticleNode
+    {
+        public dynamic m_RootEditor;
+        public dynamic m_NativeEditor;
+        public NodeEditor ParentEditorNode;
+public SceneLayers3DList Backdrops3DToSpawn;
+        public override string NodeType()
+        {
+            return "Editor_Backdrop";
+        }
+
+        public override string NodeName()
+        {
+            return "Backdrop Properties";
+        }
+
+        public NodeEditor_Backdrop(ParticleEditor ed, NodeEditor parent, HHBaseObject l) : base(ed, parent, l)
+        {
+            ParentEditorNode = parent;
+            m_RootEditor = parent.m_Editor;
+            m_NativeEditor = parent.m_Editor.NativeEditor;
+
+
+            HHBaseObjectLink BackdropsLink = m_NativeEditor["Backdrops"].Value as HHBaseObjectLink;
+            BaseObject = BackdropsLink.BaseObject;
+            if (BackdropsLink.BaseObject == null)
+            {
+                // No backdrop list yet, so build one whose SceneLayers3D array holds a single 3D
+                // model layer. Links are made from FullName, so both objects must exist first.
+                HHBaseObject def = AsyncBaseObjectResult.WaitingNewBaseObject(m_NativeEditor.File, "CNEdEditorBackdrop_List", null, new Point(0, 0));
+                HHBaseObject def2 = AsyncBaseObjectResult.WaitingNewBaseObject(m_NativeEditor.File, "CNEdEditorBackdrop_Model3D", null, new Point(0, 0));
+
+                HHBaseObjectArrayLink def3 = new HHBaseObjectArrayLink();
+                def3.Add(new HHBaseObjectLink(def2.FullName));
+                def["SceneLayers3D"].Value = def3;
+
+                m_NativeEditor["Backdrops"].Value = new HHBaseObjectLink(def.FullName);
+                // Flags the Backdrops property as changed so the new link is picked up.
+                m_NativeEditor["Backdrops"].NeedToUpdate = true;
+                // Re-read the link so the code below works on the newly created list, not the
+                // empty link read above.
+                BackdropsLink = m_NativeEditor["Backdrops"].Value as HHBaseObjectLink;
+
+            }
+            // If the link still resolves to no object, the node gets no child lists.
+            if (BackdropsLink.BaseObject != null)
+            {
+                // The bool picks the background (true) or foreground (false) layers. The string on
+                // the 3D lists names the field they edit.
+                BackdropLayers2DList BackdropBackgroundLayers2DList = new BackdropLayers2DList(BackdropsLink.BaseObject, parent.m_Editor.m_ComEditor, this, true);
+                BackdropLayers2DList BackdropForegroundLayers2DList = new BackdropLayers2DList(BackdropsLink.BaseObject, parent.m_Editor.m_ComEditor, this, false);
+                SceneLayers3DList BackdropSceneLayers3DList = new SceneLayers3DList(BackdropsLink.BaseObject, parent.m_Editor.m_ComEditor, this, "SceneLayers3D");
+                Backdrops3DToSpawn = new SceneLayers3DList(BackdropsLink.BaseObject, parent.m_Editor.m_ComEditor, this, "Backdrops3DToSpawn");
+                BackdropBackgroundLayers2DList.m_Editor = this;
+                // Each list stores its expanded state under its own field name.
+                BackdropBackgroundLayers2DList.IsExpandedFieldName = "IsBackgroundLayers2DExpanded";
+                BackdropForegroundLayers2DList.m_Editor = this;
+                BackdropForegroundLayers2DList.IsExpandedFieldName = "IsForegroundLayers2DExpanded";
+                BackdropSceneLayers3DList.m_Editor = this;
+                BackdropSceneLayers3DList.IsExpandedFieldName = "IsSceneLayers3DExpanded";
+                Backdrops3DToSpawn.m_Editor = this;
+                Backdrops3DToSpawn.IsExpandedFieldName = "IsBackdrops3DToSpawnExpanded";
+                // Children go in background first and foreground last, with the two 3D lists
+                // between them.
+                Childs.Add(BackdropBackgroundLayers2DList);
+                Childs.Add(BackdropSceneLayers3DList);
+                Childs.Add(Backdrops3DToSpawn);
+                Childs.Add(BackdropForegroundLayers2DList);
+
+                        BackdropBackgroundLayers2DList.FillProperties();
+                BackdropSceneLayers3DList.FillProperties();
+                BackdropForegroundLayers2DList.FillProperties();
+                Backdrops3DToSpawn.FillProperties();
+            }
+        }
+
+        /// <summary>
+        /// This node returns no panel of its own.
+        /// </summary>
+        public override Panel RefreshProperties()
+        {
+
+            return null;
+        }
+    }
+}

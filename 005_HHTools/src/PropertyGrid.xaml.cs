@@ -1,0 +1,9 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace HHTools
+{
+    public partial class PropertyGrid : DockPanel
+    {
+    }
+}
