@@ -1,6 +1,4 @@
-using HH_Tools.Threading;
 using Microsoft.Win32;
-using PF_Atlas;
 using System;
 using System.Windows;
 using System.Windows.Controls;

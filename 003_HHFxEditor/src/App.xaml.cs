@@ -1,5 +1,4 @@
 using System;
-using HHTools.Menus;
 using System.Linq;
 using System.Windows;
 using System.IO;
@@ -7,7 +6,6 @@ using System.Runtime.InteropServices;
 using HHTools;
 using HHTools.Utils;
 using HHBridge;
-using HHTools.BridgeHH;
 
 namespace HHFxEditor
 {

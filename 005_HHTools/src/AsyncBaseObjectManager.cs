@@ -1,5 +1,3 @@
-using HHUtils;
-using HHUtils.Logging;
 using System;
 using System.Dynamic;
 using System.Linq;

@@ -3,12 +3,8 @@ using System.Linq;
 using System;
 using System.Windows;
 using System.IO;
-using HighlightingLoader;
 using ICSharpCode.AvalonEdit.Rendering;
 using ICSharpCode.AvalonEdit.Document;
-using HHTools.Sorting;
-using HHTools.Undo;
-using HHTools.Parsing;
 using HHTools.Utils;
 
 namespace HHTools

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 
-using HHUtils;
-using HHUtils.Logging;
 
 using HHActions;
 using System.Dynamic;

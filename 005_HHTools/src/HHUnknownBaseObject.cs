@@ -1,4 +1,3 @@
-using HHTools.Panels;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 
 using System.Windows;
 using HHTools.Utils;
-using HHTools.DigitalRuby.MyXML;
 
 
 namespace HHTools

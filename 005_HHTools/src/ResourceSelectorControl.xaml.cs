@@ -13,8 +13,6 @@ using HHTools.File;
 using HHTools.Data;
 using HHTools.Resources;
 using HHTools.Editors;
-using HHToolsResources;
-using HHTools.Web;
 using HHTools.Utils;
 
 namespace HHTools

@@ -10,7 +10,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xml.Linq;
-using HHTools.Dialogs;
 using HHTools.Resources;
 using HHTools.Utils;
 

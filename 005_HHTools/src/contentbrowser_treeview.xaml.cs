@@ -1,7 +1,4 @@
-using HHTools.Helpers;
-using HHTools.Modals;
 using HHTools.Utils;
-using HHUnityEngine;
 using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
@@ -17,9 +14,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using System.Xml.Linq;
-using HHTools.Dock;
 using HHTools.Editors;
-using HHUnityEngine.ResourceTemplate;
 using Panel = HHUnityEngine.RendererPanel;
 using ProcessPriorityClass = System.Diagnostics.ProcessPriorityClass;
 namespace HHTools

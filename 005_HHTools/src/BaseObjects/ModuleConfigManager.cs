@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using HHUtils.Logging;
 
 namespace HHTools.BaseObjects
 {

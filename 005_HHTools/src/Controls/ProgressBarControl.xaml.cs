@@ -1,4 +1,3 @@
-using HHTools.Core;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using HHTools.Loadscreens;
 using HHTools.Resources;
-using HHTools.Resource;
 
 namespace HHTools.Editors
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using HHIA;
 using HHTools.Utils;
 
 namespace HHTools.Editors

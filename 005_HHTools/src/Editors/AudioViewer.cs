@@ -3,11 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using HHIA;
 using HHTools.Utils;
 using System.Windows.Media.Media3D;
 using System.Windows.Media.Effects;
-using HHUI;
 using System.Windows.Media.Animation;
 
 namespace HHTools.Editors

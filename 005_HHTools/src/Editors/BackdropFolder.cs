@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Controls;
 using HHTools.Data;
 
-using HHTools.Undo;
 
 
 namespace HHTools.Editors

@@ -5,11 +5,9 @@ using System.Xml.XPath;
 using System.Windows;
 using System.Windows.Controls;
 using HHTools.Utils;
-using HHTools.Misc;
 using Ookii.Dialogs.Wpf;
 
 
-using HHTools.Undo;
 using HHTools.Editors;
 
 namespace HHTools.Editors

@@ -1,4 +1,3 @@
-using HH_Tools_VS_Plugin.Editors.ComEditor;
 using HHTools.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using HHLib.UI;
-using HHLib.UI.Editors;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using HHTools.Native;
 using ICSharpCode.AvalonEdit.Document;
 using System;
 using System.ComponentModel;

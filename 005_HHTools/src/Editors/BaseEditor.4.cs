@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using HHTools.IO;
 using HHTools.Data;
 using HHTools.Helper;
 using HHTools.Utils;

@@ -4,12 +4,8 @@ using System.Xml.Serialization;
 using System.Windows;
 using System.Windows.Controls;
 
-using HHIA;
-using HHUI;
 using HHTools.Controls;
 using HHTools.Data;
-using HHTools.Modules;
-using HHTools.Layout;
 using HHTools.Utils;
 using ProjectManager = HHTools.Modules.EditorManager;
 

@@ -14,18 +14,9 @@ using ICSharpCode.AvalonEdit.Rendering;
 using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Search;
-using HHDoc;
-using HHDoc.LanguageParsers;
-using HHDoc.OutputFormatters;
-using HHCore;
-using HHMath;
 using HHTools.BaseObjects;
-using HHTools.ContentManagement;
-using HHTools.Dialogs;
-using HHTools.Jobs;
 using HHTools.Preferences;
 using HHTools.Properties;
-using HHTools.Scripting;
 using HHTools.Utils;
 
 namespace HHTools.Editors

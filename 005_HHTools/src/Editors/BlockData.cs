@@ -7,9 +7,7 @@ namespace HHTools.Editors
     using System.Windows.Media;
     using System.Windows.Controls;
     using HHTools;
-    using HHTools.Exceptions;
     using HHTools.Resources;
-    using HHTools.Core;
     using System.Windows.Markup;
     using HHTools.Utils;
 

@@ -3,16 +3,7 @@ using System.ComponentModel;
 
 namespace HHTools.Editors
 {
-	using Builder;
-	using Trails;
-	using Trajectories;
-	using Animators;
-	using Particles;
 	using Particles3D;
-	using Decals;
-	using Hud;
-	using Renderer;
-	using Atmosphere;
 
     /// <summary>
     /// Shared editor context; IsDirty and the expand, copy and delete callbacks are public fields

@@ -1,4 +1,3 @@
-using HHTools.Actions;
 using HHTools.Utils;
 using System.Windows;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using HHTools.Data;
-using HHTools.Global;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 using HHTools.Utils;
-using HHTools.Tools;
 
 namespace HHTools.Editors
 {

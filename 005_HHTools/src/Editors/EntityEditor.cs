@@ -1,7 +1,6 @@
 using System.Windows;
 using ICSharpCode.AvalonEdit.Highlighting;
 
-using HHTools.Editors.Dialogs;
 
 namespace HHTools.Editors
 {

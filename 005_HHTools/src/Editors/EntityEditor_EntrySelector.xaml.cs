@@ -6,9 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using HHTools.Resource;
 using HHTools.Resources;
-using HHTools.Editors.Windows;
 
 namespace HHTools.Editors
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using ICSharpCode.AvalonEdit;
 using HHTools.Data;
 using HHTools.Utils;
-using HHTools.Prefabs;
 
 namespace HHTools.Editors
 {

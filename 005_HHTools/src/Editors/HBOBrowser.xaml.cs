@@ -6,7 +6,6 @@
   using System.ComponentModel;
   using Microsoft.Win32;
   using HHTools;
-  using HHTools.Stingray;
   using HHTools.Data;
   using HHTools.Utils;
 

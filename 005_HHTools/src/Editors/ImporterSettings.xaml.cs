@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using HH_Dock;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Shell;

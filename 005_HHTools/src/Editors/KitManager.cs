@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using HH_Dock;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Documents;
@@ -19,8 +18,6 @@ using System.Xml.Serialization;
 using Ionic.Zip;
 using HHTools.File;
 using Ookii.Dialogs.Wpf;
-using HH_Dock.Themes;
-using HHTools.Core;
 using Forms = System.Windows.Forms;
 using System.Windows.Automation;
 

@@ -1,6 +1,4 @@
-using HHTools.Clipboard;
 using HHTools.Data;
-using HHTools.Editors.CommandEditor.TreeViewControl;
 using HHTools.Utils;
 using System;
 using System.Collections.Generic;

@@ -7,15 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using DispatcherHelper;
-using ZENDARIX.Hermes.Core;
 
 namespace HHTools.Editors
 {
     using HHTools.Resources;
     using HHDock;
-    using HHTools.AVE;
-    using HHTools.Commands;
     /// <summary>
     /// Level editor whose edited resource is the level descriptor. It owns the scene inspector, the
     /// bottom docker and any sub-editors registered with it.

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using ChunkyEditor;
 using HHTools;
 
 namespace HHTools.Editors

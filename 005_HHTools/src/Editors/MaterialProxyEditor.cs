@@ -8,8 +8,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 
 using HHDock;
-using HHDock.Controllers;
-using HHDock.WPFTheme;
 
 namespace HHTools.Editors
 {

@@ -1,4 +1,3 @@
-using HHTools.Viewers;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,8 +1,6 @@
 using HHDock;
 using HHTools.File;
 using HHTools.Resources;
-using HHTools.Resources.RPack;
-using HHTools.Services;
 using Ionic.Zip;
 using System;
 using System.Collections.Generic;

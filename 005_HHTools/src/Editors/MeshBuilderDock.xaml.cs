@@ -8,7 +8,6 @@ using HHTools.Data;
 using System.Windows.Forms;
 using HHDock;
 using System.Xml.Serialization;
-using WpfPropGrid;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 

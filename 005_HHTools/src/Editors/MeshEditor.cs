@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Xaml;
 
-using HHTools.Components;
 using HHTools.Utils;
 using HHTools.Resources;
 using Microsoft.Win32;

@@ -11,7 +11,6 @@ namespace HHTools.Editors
     using System.Windows.Markup;
     using System.Windows.Media.Animation;
     using HHTools;
-    using HHTools.Core;
 
     /// <summary>
     /// Panel that is its own DataContext. Its auto-properties do not notify, so every change the

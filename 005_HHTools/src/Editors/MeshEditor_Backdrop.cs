@@ -1,7 +1,5 @@
-using ChunkyEditor;
 
 using HHTools;
-using HHTools.Dialogs;
 using System.Windows;
 
 namespace HHTools.Editors

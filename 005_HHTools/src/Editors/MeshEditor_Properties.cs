@@ -1,8 +1,6 @@
-using ChunkyEditor;
 using HHDock;
 
 using HHTools;
-using HHTools.Dialogs;
 using System;
 using System.IO;
 

@@ -3,7 +3,6 @@ using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Search;
 
 using HHTools;
-using HHTools.Dialogs;
 
 using System;
 using System.Collections.Generic;

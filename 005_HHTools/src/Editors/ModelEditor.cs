@@ -1,4 +1,3 @@
-using HHTools.Viewers;
 using HHTools.Resources;
 using System;
 using HHDock;

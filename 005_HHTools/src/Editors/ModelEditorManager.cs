@@ -4,9 +4,7 @@ using HHTools.Resources;
 using System.Windows;
 using System.Xml.Serialization;
 using HHTools.Data;
-using HHTools.Conditioners;
 using HHTools.Editors;
-using HHTools.Viewers;
 using HHTools.Utils;
 
 namespace HHTools.Editors

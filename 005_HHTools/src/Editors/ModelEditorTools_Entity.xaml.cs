@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using HHTools.Data;
 using System.ComponentModel;
-using WpfPropGrid;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;

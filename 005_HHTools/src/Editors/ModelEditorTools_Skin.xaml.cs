@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using System.ComponentModel;
 using HHTools.File;
-using HHTools.Modules.ShaderCompiler;
 using ICSharpCode.AvalonEdit.Document;
 using HHDock;
 using System.Windows.Input;

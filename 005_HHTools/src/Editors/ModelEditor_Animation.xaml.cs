@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.ComponentModel;
 
-using HHTools.Window;
 
 namespace HHTools.Editors
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using HHTools.Data;
-using HHTools.Data.Special;
 using HHTools.Utils;
 
 namespace HHTools.Editors

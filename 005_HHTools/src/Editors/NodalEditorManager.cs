@@ -1,4 +1,3 @@
-using HHTools.Dock;
 using System.Collections.Generic;
 
 namespace HHTools.Editors

@@ -1,5 +1,4 @@
 using HHTools.BaseObjects;
-using HHTools.Resources.BaseObjects;
 
 namespace HHTools.Editors
 {

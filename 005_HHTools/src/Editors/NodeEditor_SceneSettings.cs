@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using HHTools.BaseObjects;
-using HHTools.Resources.BaseObjects;
 
 namespace HHTools.Editors
 {

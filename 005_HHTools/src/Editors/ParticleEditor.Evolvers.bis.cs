@@ -1,4 +1,3 @@
-using HHTools.Compilers;
 
 using System.Collections.Generic;
 

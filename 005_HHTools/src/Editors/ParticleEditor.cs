@@ -11,7 +11,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
 using HHTools.Utils;
-using HHTools.Dialogs;
 using HHTools.Resources;
 using HHTools.Editors;
 using System.Windows.Interop;

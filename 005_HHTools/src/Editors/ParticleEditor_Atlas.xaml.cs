@@ -13,7 +13,6 @@ using HHTools.Utils;
 
 namespace HHTools.Editors
 {
-    using HHEntity;
 
     /// <summary>
     /// Logique d'interaction pour ParticleEditor_Atlas.xaml

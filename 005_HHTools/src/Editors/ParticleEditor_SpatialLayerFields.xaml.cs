@@ -11,8 +11,6 @@ using System.CodeDom.Compiler;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 
-using MilaNorXml;
-using MilaNor;
 
 #endregion
 

@@ -11,8 +11,6 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 
 using HHDock;
-using MilaNorXml;
-using MilaNor;
 
 #endregion
 

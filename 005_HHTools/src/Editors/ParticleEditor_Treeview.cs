@@ -1,7 +1,6 @@
 using HHDock;
 using HHTools.Resources;
 using HHTools.Utils;
-using HHTools.Windows;
 using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;

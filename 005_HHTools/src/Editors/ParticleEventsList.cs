@@ -2,10 +2,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Media;
 using HHTools;
-using HHTools.BaseObjects.Libraries;
-using HHTools.Helpers;
 using HHTools.Resources;
-using HHTools.Resources.BaseObjectsTypes;
 using HHTools.Utils;
 using Process = System.Diagnostics.Process;
 

@@ -1,7 +1,6 @@
 namespace HHTools.Editors
 {
     using HHTools.Data;
-    using HHTools.Helpers;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -5,7 +5,6 @@ using System.Windows;
 using HHTools;
 using HHTools.Data;
 using HHTools.Editors;
-using HHTools.Helpers;
 using HHTools.Utils;
 using System.ComponentModel;
 

@@ -1,6 +1,4 @@
-using HHEditorCore;
 using HHTools.Utils;
-using HHTools.Native;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;

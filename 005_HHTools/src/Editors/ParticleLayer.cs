@@ -1,4 +1,3 @@
-using HHLib;
 using HHTools.Data;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,6 @@ using System.CodeDom;
 using System.Windows.Media.Media3D;
 using HHTools.Utils;
 using System.Windows.Input;
-using HHTools.OperationSystem;
 using System.IO;
 
 namespace HHTools.Editors

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using HHTools.Resources;
 using HHTools.Utils;
-using HHRClasses.HHTypes;
-using HHRClasses.HHTypes.Files;
-using HHRClasses.HHTypes.Classes;
 using System.Windows;
 
 namespace HHTools.Editors

@@ -1,4 +1,3 @@
-using HHDock.Views;
 using HHTools.Editors;
 using HHTools.Resources;
 using HHTools.Utils;

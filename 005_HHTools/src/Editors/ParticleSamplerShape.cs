@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using HHTools;
 using HHTools.Data;
 using HHTools.Editors;
-using HHTools.Commands;
 using HHTools.Utils;
 using System.ComponentModel;
 

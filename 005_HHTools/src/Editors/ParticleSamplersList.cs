@@ -2,7 +2,6 @@ using HHTools.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HHTools.Stylesheets;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -11,10 +10,7 @@ using System.ComponentModel;
 using System.IO;
 using HHTools.Resources;
 
-using AvalonDock;
-using HH_Tools;
 using System.Diagnostics;
-using HHTools.DockWindows;
 using Microsoft.Win32;
 
 namespace HHTools.Editors

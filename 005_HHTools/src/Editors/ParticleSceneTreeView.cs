@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Controls;
-using HHTools.Dock.WpfDock;
 using System.Windows;
 
 namespace HHTools.Editors

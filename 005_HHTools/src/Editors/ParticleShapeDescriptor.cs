@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using HHActions;
 using HHTools;
-using HHTools.IO.Serialization;
 using HHTools.Utils;
 
 

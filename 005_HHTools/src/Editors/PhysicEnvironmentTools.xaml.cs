@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using ICSharpCode.AvalonEdit.Document;
 using HHTools.File;
-using HHTools.Modules.ShaderCompiler;
 
 namespace HHTools.Editors
 {

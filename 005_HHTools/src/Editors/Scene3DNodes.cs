@@ -1,5 +1,4 @@
 using HHTools.Controls;
-using HHTools.Dialogs;
 using HHTools.Resources;
 using Microsoft.CSharp.RuntimeBinder;
 using System;

@@ -1,7 +1,3 @@
-using HHTools.Exporters;
-using HHTools.Helpers;
-using HHTools.Internals;
-using HHTools.Widgets;
 using HHDock;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Windows.Media;
 
 using HHActions;
 using HHTools;
-using HHTools.IO.Serialization;
 using HHTools.Utils;
 
 namespace HHTools.Editors

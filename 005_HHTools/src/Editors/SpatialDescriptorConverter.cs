@@ -1,4 +1,3 @@
-using HHBase;
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -1,4 +1,3 @@
-using HHEditorCore;
 using HHTools.Utils;
 using System;
 using System.ComponentModel;

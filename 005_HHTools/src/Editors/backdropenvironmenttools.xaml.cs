@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using HHTools.Factory;
 using HHTools.Utils;
 using System;
 using System.ComponentModel;

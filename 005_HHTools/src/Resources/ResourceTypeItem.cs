@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using Editor;
 
 namespace HHTools.Resources
 {

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Media;
-using WelveFen.Nodes;
-using WelveFen.Actions;
-using WelveFen.Resources;
-using WelveFen.Editors.ParticleEditors;
 using System.Windows.Controls;
 
 namespace WelveFen.Editors

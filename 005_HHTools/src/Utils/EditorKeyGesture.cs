@@ -9,7 +9,7 @@ namespace HHTools.Utils
     /// Keyboard gesture that can also require a mouse button state; WPF never fires it because
     /// Matches always returns false, so callers must test MatchesF directly.
     /// </summary>
-    public class HHKeyGesture : InputGesture
+    public class EditorKeyGesture : InputGesture
     {
         public string CommandName { get; set; }
         public Key Key { get; set; }
@@ -21,17 +21,17 @@ namespace HHTools.Utils
         /// <summary>
         /// Only this constructor sets Modifier explicitly; the rest leave it at its default.
         /// </summary>
-        public HHKeyGesture()
+        public EditorKeyGesture()
         {
             Modifier = ModifierKeys.None;
         }
 
-        public HHKeyGesture(Key key)
+        public EditorKeyGesture(Key key)
         {
             Key = key;
         }
 
-        public HHKeyGesture(string commandName, Key key, MouseButtonState mouseState, MouseButton mouseButton)
+        public EditorKeyGesture(string commandName, Key key, MouseButtonState mouseState, MouseButton mouseButton)
         {
             CommandName = commandName;
             Key = key;
@@ -40,18 +40,18 @@ namespace HHTools.Utils
             MouseButton = mouseButton;
         }
 
-        public HHKeyGesture(string commandName, Key key) {
+        public EditorKeyGesture(string commandName, Key key) {
             CommandName = commandName;
             Key = key;
         }
 
-        public HHKeyGesture(string commandName, Key key, ModifierKeys modifier) {
+        public EditorKeyGesture(string commandName, Key key, ModifierKeys modifier) {
             CommandName = commandName;
             Key = key;
             Modifier = modifier;
         }
 
-        public HHKeyGesture(Key key, MouseButtonState mouseState, MouseButton mouseButton)
+        public EditorKeyGesture(Key key, MouseButtonState mouseState, MouseButton mouseButton)
         {
             Key = key;
 
