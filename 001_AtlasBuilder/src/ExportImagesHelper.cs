@@ -164,7 +164,7 @@ namespace AtlasBuilder
 
             if (ProjectInfos.Instance.PremultiplyAlpha)
             {
-                PremultiplyAlpha(dataSize, rawDatas, realColor.R, realColor.G, realColor.B);
+                PremultiplyAlpha(dataSize, rawDatas, realColor.B, realColor.G, realColor.R);
             }
 
             if (ProjectInfos.Instance.AllowTransparency == false)
@@ -180,7 +180,7 @@ namespace AtlasBuilder
 
             Color realColor = ProjectInfos.Instance.RealBackgroundColor.Color;
             // The background alpha is 0 only when a transparent background is chosen.
-            FillImage(dataSize, rawDatas, realColor.R, realColor.G, realColor.B, ProjectInfos.Instance.TransparentBackground ? (byte)0 : (byte)255);
+            FillImage(dataSize, rawDatas, realColor.B, realColor.G, realColor.R, ProjectInfos.Instance.TransparentBackground ? (byte)0 : (byte)255);
 
             // Images are copied in list order, so a later image overwrites any overlap. Positions
             // are truncated to whole pixels.

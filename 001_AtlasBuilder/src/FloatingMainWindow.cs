@@ -31,7 +31,7 @@ namespace AtlasBuilder
         private RectanglesDock RectangleListDock;
         private SettingsDock SettingsDock;
         private VisualizerDock AtlasVisualizerDock;
-        private HHTools.ActionManager.ActionHistoryPanel ActionHistoryPanelDock;
+        private HHActions.ActionHistoryPanel ActionHistoryPanelDock;
 
         public FloatingMainWindow()
         {
@@ -50,7 +50,7 @@ namespace AtlasBuilder
             RectangleListDock = new RectanglesDock();
             SettingsDock = new SettingsDock();
             AtlasVisualizerDock = new VisualizerDock();
-            ActionHistoryPanelDock = new HHTools.ActionManager.ActionHistoryPanel(SoftwareSettings.Instance.ActionManager);
+            ActionHistoryPanelDock = new HHActions.ActionHistoryPanel(SoftwareSettings.Instance.ActionManager);
 
             
             // The layout loaded at the end of the constructor is applied only after all five docks

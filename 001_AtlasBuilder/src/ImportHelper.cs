@@ -40,8 +40,6 @@ namespace AtlasBuilder
                     return false;
                 Vector2f bottomRight = new Vector2f(x * father.Width, y * father.Height);
                 newRecs.Add(new EditableRect(father, topLeft, bottomRight));
-                // The line after each record is read and discarded.
-                streamReader.ReadLine();
             }
             // The whole replacement of the image's rectangles is one silent transaction, so one
             // undo restores the previous set.

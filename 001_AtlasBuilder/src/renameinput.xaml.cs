@@ -43,7 +43,8 @@ namespace AtlasBuilder
         /// </summary>
         private void ValidateInput()
         {
-            
+            CurrentSelectedRect.RectangleName = _RenameTextBox.Text;
+            Close();
         }     
 
 

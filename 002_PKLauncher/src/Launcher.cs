@@ -202,10 +202,9 @@ namespace PKLauncher
 				t.Priority = ThreadPriority.Normal;
 				t.IsBackground = true;
 				t.Start();
-				// LaunchEditor gets at most five seconds. After that it is aborted, so a hung pipe
-				// handshake cannot keep the launcher alive.
+				// LaunchEditor gets at most five seconds. The thread is a background one, so it ends
+				// with the launcher's shutdown below and a hung pipe handshake cannot keep it alive.
 				t.Join(new TimeSpan(0, 0, 5));
-				t.Abort();
 			}
 			else
 			{
@@ -227,24 +226,24 @@ namespace PKLauncher
 
 			if (args.Length > 0)
 			{
-				App.ArgType	argMode = App.ArgType.None;
+				App.ArgType	argMode = App.ArgType.ArgNone;
 
 				foreach (String arg in args)
 				{
 					switch (argMode)
 					{
-					case App.ArgType.None:
+					case App.ArgType.ArgNone:
 						if (arg == "-af")
 						{
-							argMode = App.ArgType.NextArg_Action_File;
+							argMode = App.ArgType.ArgAbsoluteFilePath;
 						}
 						else if (arg == "-pk")
 						{
-							argMode = App.ArgType.NextArg_Package_File;
+							argMode = App.ArgType.ArgPackage;
 						}
 						else if (arg == "-apf")
 						{
-							argMode = App.ArgType.NextArg_Action_Particle_File;
+							argMode = App.ArgType.ArgAbsolutePojectFile;
 						}
 						else if (!arg.StartsWith("-"))
 						{
@@ -256,7 +255,7 @@ namespace PKLauncher
 								ext == ".fbx")
 							{
 								resourcePath = arg;
-								argMode = App.ArgType.None;
+								argMode = App.ArgType.ArgNone;
 								// Only .pkfx files go through the release lookup below.
 								if (ext == ".pkfx") registerEditor = true;
 								// The last recognised file wins. Its flag form replaces all other
@@ -266,18 +265,18 @@ namespace PKLauncher
 							else if (ext == ".pkkg")
 							{
 								resourcePath = arg;
-								argMode = App.ArgType.None;
+								argMode = App.ArgType.ArgNone;
 								rawArgs = "-pk \"" + arg + "\"";
 							}
 						}
 						break;
-					case App.ArgType.NextArg_Action_File:
-					case App.ArgType.NextArg_Action_Particle_File:
-					case App.ArgType.NextArg_Package_File:
+					case App.ArgType.ArgAbsoluteFilePath:
+					case App.ArgType.ArgAbsolutePojectFile:
+					case App.ArgType.ArgPackage:
 						// The argument after a flag is taken as is, with no extension check, and
 						// rawArgs keeps the original joined arguments.
 						resourcePath = arg;
-						argMode = App.ArgType.None;
+						argMode = App.ArgType.ArgNone;
 						break;
 					default:
 						break;

@@ -92,6 +92,9 @@ namespace HHFxEditor
         protected override void OnStartup(StartupEventArgs e)
         {
             string[] arglist = e.Args;
+            // The dialogs shown before the content browser must not end the program when they
+            // close; Editor.Startup sets the mode back once the main window is up.
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
             Editor.m_StartMode = Editor.EStartMode.Default;
             FileLogger.Instance.AddMessageLog(ELogSeverity.Debug, "Startup", "LoadArgs");
 
@@ -111,7 +114,10 @@ namespace HHFxEditor
                 if (Editor.GlobalAppSettings == null)
                     FileLogger.Instance.AddMessageLog(ELogSeverity.Debug, "Startup", "GlobalAppSettings == null");
                 FileLogger.Instance.AddMessageLog(ELogSeverity.Debug, "Startup", "Editor.Shutdown");
-                EditorBackend.Shutdown();
+                // The bridge is not hooked yet at this point, so the hook may still be unset.
+                EditorBackend.Shutdown?.Invoke();
+                HHTools.Help.About.CloseInstanceIFP();
+                Shutdown();
                 return;
             }
 

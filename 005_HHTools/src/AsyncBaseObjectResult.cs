@@ -42,7 +42,7 @@ namespace HHTools
             return Object;
         }
 
-        public static HHBaseObject WaitingNewBaseObject(HHBaseObjectFile file, string handlerName, string objectName, Point position)
+        public static HHBaseObject WaitingNewBaseObject(HHBaseObjectFile file, string handlerName, string objectName = null, Point position = default(Point))
         {
             AsyncBaseObjectResult result = new AsyncBaseObjectResult();
             file.AsyncNewObject(file, handlerName, objectName, position, result);

@@ -54,6 +54,7 @@ namespace HHTools
             InitializeComponent();
             Content = new ColorEditorExtended(this, null);
             Content.Visibility = System.Windows.Visibility.Collapsed;
+            _Full.PanelContent = Content;
 
             DockPanel headerPanel = _Full.HeaderContent as DockPanel;
             headerPanel.Children.Insert(0, _CPicker);
@@ -107,6 +108,7 @@ namespace HHTools
             // Dimension to decide whether to show alpha.
             Content = new ColorEditorExtended(this, property);
             Content.Visibility = System.Windows.Visibility.Collapsed;
+            _Full.PanelContent = Content;
 
             _Full.ToggleChanged += OnToggleChanged;
             ColorPicker.ValueChangedHandler += OnPropertyChanged;

@@ -1366,9 +1366,9 @@ namespace HHTools
             bool hasToIncludeSubFolders = ContentBrowser.Instance.ViewModel.SelectedFolders.Count > 0;          
             var bitmapExtensions = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)EResourceType.Texture].SupportedExtensions;
             var meshExtensions = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)EResourceType.Mesh].SupportedExtensions;
-            var animExtensions = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)EResourceType.Anim].SupportedExtensions;
+            var animExtensions = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)EResourceType.Animation].SupportedExtensions;
             var fontExtensions = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)EResourceType.Font].SupportedExtensions;
-            var particlesExtensions = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)EResourceType.Particles].SupportedExtensions;
+            var particlesExtensions = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)EResourceType.ParticleEffect].SupportedExtensions;
 
             var bitmaps = _PopulateAllFilesFromSelectedItems(bitmapExtensions);
             var meshes = _PopulateAllFilesFromSelectedItems(meshExtensions);

@@ -240,11 +240,12 @@ namespace HHTools
 			ParticleEditorResetAttributesValues = OnParticleEditor_ResetAttributesValues;
 			// =========
 
-			AddMenu(AppSettings.ApplicationDirectory + "/Editor/WPF/ContentBrowser/Menu.xaml");
-
 			LoadLayout();
 
 			RegisterCommands(this);
+
+			// After RegisterCommands, so that the menu can bind the routed commands.
+			AddMenu(AppSettings.ApplicationDirectory + "/Editor/WPF/ContentBrowser/Menu.xaml");
 
 			SetDataContextViewModel();
 		}
@@ -310,7 +311,7 @@ namespace HHTools
 
 			foreach (ContentBrowserItem item in selectedItems)
 			{
-				AbstractEditor			editor = AbstractEditorManager.FindFromResourcePath(item.VirtualPath);
+				IResourceEditor			editor = AbstractEditorManager.FindFromResourcePath(item.VirtualPath);
 				if (editor != null)
 				{
 					MessageBox.Show("An editor is currently editing this resource.\nCannot delete: " + item.VirtualPath +
@@ -364,7 +365,7 @@ namespace HHTools
 				{
 					int				size = -1;
 					string			full = EditorBackend.VirtualToPhysical(path);
-					if (File.Exists(full))
+					if (System.IO.File.Exists(full))
 					{
 						FileInfo	info = new FileInfo(full);
 						size = (int)info.Length;
@@ -388,7 +389,7 @@ namespace HHTools
 						string	full = EditorBackend.VirtualToPhysical(path);
 						try
 						{
-							if (File.Exists(full))
+							if (System.IO.File.Exists(full))
 								FileOperations.DeleteFileOrFolder(full, true);
 						}
 						catch
@@ -409,7 +410,7 @@ namespace HHTools
 						{
 							if (!Directory.Exists(directory))
 								Directory.CreateDirectory(directory);
-							File.Copy(full, featureFile, true);
+							System.IO.File.Copy(full, featureFile, true);
 							FileOperations.DeleteFileOrFolder(full, true);
 						}
 						catch
@@ -480,32 +481,32 @@ namespace HHTools
 		/* Help */
         public static void OnShowAnswerHub()
         {
-            System.Diagnostics.Process.Start("http://answers.vendor.example");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://answers.vendor.example") { UseShellExecute = true });
         }
 
 		public static void OnShowDocEditor()
         {
-            System.Diagnostics.Process.Start("http://wiki.vendor.example/index.php/Editor");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.vendor.example/index.php/Editor") { UseShellExecute = true });
         }
 		
 		public static void OnShowDocScripts()
         {
-            System.Diagnostics.Process.Start("http://wiki.vendor.example/index.php/Scripting_reference");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.vendor.example/index.php/Scripting_reference") { UseShellExecute = true });
         }
 		
 		public static void OnShowDocNodes()
         {
-            System.Diagnostics.Process.Start("http://wiki.vendor.example/index.php/Particle_node_reference");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.vendor.example/index.php/Particle_node_reference") { UseShellExecute = true });
         }
 		
 		public static void OnShowTutorials()
         {
-            System.Diagnostics.Process.Start("http://wiki.vendor.example/index.php/Particle_tutorials");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.vendor.example/index.php/Particle_tutorials") { UseShellExecute = true });
         }
 
 		public static void OnShowRoadmap()
         {
-            System.Diagnostics.Process.Start("https://trello.com/b/00000000/roadmap");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://trello.com/b/00000000/roadmap") { UseShellExecute = true });
         }
 
 		private static void OnShowAboutUI()
@@ -881,8 +882,8 @@ namespace HHTools
 			string thumblnailFromProject = absString + ".png";
 			string thumblnailDest = EditorBackend.VirtualToPhysical(thumblnailRelativePath + "/" + fileName + ".png");
 
-			if (File.Exists(thumblnailFromProject))
-				File.Copy(thumblnailFromProject, thumblnailDest, true);
+			if (System.IO.File.Exists(thumblnailFromProject))
+				System.IO.File.Copy(thumblnailFromProject, thumblnailDest, true);
 		}
 
 		public	void OnImport(string[] droppedFilePaths)
@@ -966,19 +967,19 @@ namespace HHTools
 					if (item.Item2 != "/")
 						Directory.CreateDirectory(outFolder2);
 					bool found = true;
-					if (File.Exists(dest))
+					if (System.IO.File.Exists(dest))
 						found = false;
 
 					if (found)
 					{
-						File.Copy(absString, dest, true);
+						System.IO.File.Copy(absString, dest, true);
 						string destCompiledFolder = Editor.m_ProjectSettings.GlobalSettings.PrefferedResourceFolder_Effects;
-						if (File.Exists(absString2))
+						if (System.IO.File.Exists(absString2))
 						{
 							int idx2 = dest.LastIndexOf('.');
 							string		absStringCF2 = dest.Substring(0, idx2 + 1) + "pkcf";
 
-							File.Copy(absString2, absStringCF2, true);
+							System.IO.File.Copy(absString2, absStringCF2, true);
 						}
 
 						ImportThumbnail(absEffect, absString, outFolderR2);
@@ -1006,14 +1007,14 @@ namespace HHTools
 				{
 					if (item.Item2 != "/")
 						Directory.CreateDirectory(outFolder2);
-					if (!File.Exists(dest))
+					if (!System.IO.File.Exists(dest))
 					{
-						File.Copy(absString, dest, true);
-						if (File.Exists(absString2))
+						System.IO.File.Copy(absString, dest, true);
+						if (System.IO.File.Exists(absString2))
 						{
 							int idx2 = dest.LastIndexOf('.');
 							string		absStringCF2 = dest.Substring(0, idx2 + 1) + "pkcf";
-							File.Copy(absString2, absStringCF2, true);
+							System.IO.File.Copy(absString2, absStringCF2, true);
 						}
 
 						string destCompiledFolder = Editor.m_ProjectSettings.GlobalSettings.PrefferedResourceFolder_Meshes;

@@ -1,5 +1,6 @@
 using HHTools.Resources;
 using HHTools.Utils;
+using HHTools.Editors;
 using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
@@ -255,8 +256,8 @@ namespace HHTools
                 string dir = Path.GetDirectoryName(dst);
                 if (!Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
-                File.Copy(src, dst);
-                File.SetAttributes(dst, FileAttributes.Normal);
+                System.IO.File.Copy(src, dst);
+                System.IO.File.SetAttributes(dst, FileAttributes.Normal);
             }
             catch
             {
@@ -313,7 +314,7 @@ namespace HHTools
                 finalPath = initialPath + assetName + ext;
 
             }
-            while (File.Exists(finalPath) && MessageBox.Show("Are you sure you want to overwrite :\n" + finalPath, "Info", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.Yes);
+            while (System.IO.File.Exists(finalPath) && MessageBox.Show("Are you sure you want to overwrite :\n" + finalPath, "Info", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.Yes);
 
             try
             {

@@ -31,7 +31,6 @@ namespace HHTools
  
              ModelView = mv;
              _Filter.DataContext = mv;
-             _Filter.ModelView = mv;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace HHTools
                 {
                     RunCommandLineBeforeUpgrading(file);
 
-                    string txt = File.ReadAllText(file);
+                    string txt = System.IO.File.ReadAllText(file);
                     StringBuilder newTxt = new StringBuilder();
                     StringBuilder addTxt = new StringBuilder();
 
@@ -80,7 +80,7 @@ namespace HHTools
                                     addTxt.Append("	Mesh = \"" + m1.Groups["mesh"].Value + "\";\n");
                                     
                                     Regex rxFXMeshFile = new Regex(@".*\.hmm$", RegexOptions.Compiled);
-                                    MatchCollection mcFXMeshFile = rxMeshFile.Matches(m1.Groups["mesh"].Value);
+                                    MatchCollection mcFXMeshFile = rxFXMeshFile.Matches(m1.Groups["mesh"].Value);
                                     if (mcFXMeshFile.Count > 0)
                                     {
                                         // Swaps the last three characters of the mesh path for
@@ -88,9 +88,9 @@ namespace HHTools
                                         // example, "Meshes/rock.hmm" becomes
                                         // "<base>/Cache/Meshes/rock.hma".
                                         string mtlParFilename = cacheFolder + m1.Groups["mesh"].Value.Substring(0, m1.Groups["mesh"].Value.Length - 3) + "hma";
-                                        if (File.Exists(mtlParFilename))
+                                        if (System.IO.File.Exists(mtlParFilename))
                                         {
-                                            string mtlParTxt = File.ReadAllText(mtlParFilename);
+                                            string mtlParTxt = System.IO.File.ReadAllText(mtlParFilename);
                                             Regex rxFieldName = new Regex(@"(?m)FieldName\s*=\s*\x22(?<fieldName>.*?)\x22;$", RegexOptions.Multiline | RegexOptions.Compiled);
                                             MatchCollection fieldNames = rxFieldName.Matches(mtlParTxt);
 
@@ -238,7 +238,7 @@ namespace HHTools
                 string fn2 = basePath + "/Config/AssetBaker.hcf";
                 // A missing source file is not an error. MoveFile handles any existing
                 // AssetBaker.hcf in its own way.
-                if (File.Exists(fn1))
+                if (System.IO.File.Exists(fn1))
                     MoveFile(fn1, fn2, logger);
                 return true;
             }
@@ -482,7 +482,7 @@ namespace HHTools
         }
         private bool _ValidateFileAtlas(string path)
         {
-            string txt = File.ReadAllText(path);
+            string txt = System.IO.File.ReadAllText(path);
             return _RxValidateFileAtlas.IsMatch(txt);
         }
 
@@ -564,7 +564,7 @@ namespace HHTools
         {
             try
             {
-                string text = File.ReadAllText(file);
+                string text = System.IO.File.ReadAllText(file);
 
                 // Replacements run in array order, each working on the output of the one before.
                 foreach (var r in rxReplacers)
@@ -600,7 +600,7 @@ namespace HHTools
         public override bool OnProcess(string basePath, string projectUserPath, IOutputLogger logger)
         {
             string filename = basePath + "/ProjectSettings.xml";
-            if (!File.Exists(filename))
+            if (!System.IO.File.Exists(filename))
                 return true;
 
             // The existence check above already returns true when the file is missing.
@@ -622,7 +622,7 @@ namespace HHTools
                 var srcFilename = UTPath.NormalizePath(folder + "/" + oldFilename, false);
                 var trgFilename = UTPath.NormalizePath(folder + "/" + newFilename, false);
 
-                if (File.Exists(srcFilename))
+                if (System.IO.File.Exists(srcFilename))
                 {
                     try
                     {

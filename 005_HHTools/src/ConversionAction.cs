@@ -167,7 +167,7 @@ namespace HHTools
         {
             // A missing path is skipped silently, hooks included. The pre-remove hook runs before
             // the delete and the post-remove hook after it.
-            if (File.Exists(file))
+            if (System.IO.File.Exists(file))
             {
                 logger.AddMessageLog(ELogSeverity.Info, Revision.ToString(), "Deleting file : " + file);
                 RunCommandLineBeforeDeleting(file);
@@ -205,7 +205,7 @@ namespace HHTools
             // Overwrites an existing target. The add hooks run for outPath whether or not it
             // already existed.
             RunCommandLineBeforeCreating(outPath);
-            File.Copy(inPath, outPath, true);
+            System.IO.File.Copy(inPath, outPath, true);
             RunCommandLineAfterCreating(outPath);
         }
 
@@ -215,7 +215,7 @@ namespace HHTools
             RunCommandLineBeforeCreating(inPath);
             logger.AddMessageLog(ELogSeverity.Info, Revision.ToString(), "Moving file " + inPath + " to " + outPath);
             // File.Move throws if outPath already exists, and then the after hooks do not run.
-            File.Move(inPath, outPath);            
+            System.IO.File.Move(inPath, outPath);            
             RunCommandLineAfterDeleting(inPath);
             RunCommandLineAfterCreating(outPath);
         }
@@ -348,7 +348,7 @@ namespace HHTools
             {
                 RunCommandLineBeforeUpgrading(filePath);
 
-                string fileTxt = File.ReadAllText(filePath);
+                string fileTxt = System.IO.File.ReadAllText(filePath);
                 string original = fileTxt;
 
                 string versionkw = "Version";

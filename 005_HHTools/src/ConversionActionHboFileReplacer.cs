@@ -137,7 +137,7 @@ namespace HHTools
                             // present in the content being replaced.
                             RunCommandLineBeforeUpgrading(file);
 
-                            String content = File.ReadAllText(file);
+                            String content = System.IO.File.ReadAllText(file);
 
                             // Replacements apply in array order, and later tags see the output of
                             // earlier ones.

@@ -56,7 +56,7 @@ namespace HHTools
 
             // The old default packs are deleted only when the default project archive exists to
             // provide their replacements.
-            if (File.Exists(AppSettings.ApplicationDirectory + "/Editor/Default/DefaultProjects.zip"))
+            if (System.IO.File.Exists(AppSettings.ApplicationDirectory + "/Editor/Default/DefaultProjects.zip"))
             {
                 try
                 {
@@ -170,7 +170,7 @@ namespace HHTools
                         {
                             try
                             {
-                                String content = File.ReadAllText(file);
+                                String content = System.IO.File.ReadAllText(file);
 
                                 // "HBO/Entities/" comes after its more specific subpaths so that
                                 // the subpaths are rewritten first.

@@ -155,7 +155,7 @@ namespace HHTools
                         {
                             try
                             {
-                                String content = File.ReadAllText(file);
+                                String content = System.IO.File.ReadAllText(file);
 
                                 foreach (ReplacementTags tag in HBOReplacements)
                                 {

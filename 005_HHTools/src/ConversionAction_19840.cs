@@ -107,6 +107,7 @@ public class ConversionAction_19840 : ConversionAction
 	}
 
 	private delegate bool				_ValidateFileForReplacement(string path);
+	System.Text.RegularExpressions.Regex m_BackdropListRegex, m_SceneLayers3DRegex;
 }
 
 

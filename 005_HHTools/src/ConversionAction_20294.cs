@@ -131,6 +131,7 @@ public class ConversionAction_20294 : ConversionAction
 	}
 
 	private delegate bool _ValidateFileForReplacement(string path);
+	Regex m_Model3DBackdropRegex, m_BackdropOffsetRegex, m_PositionRegex;
 }
 
 

@@ -94,6 +94,7 @@ public class ConversionAction_20320 : ConversionAction
 	}
 
 	private delegate bool _ValidateFileForReplacement(string path);
+	Regex m_ResourceModelRegex;
 }
 
 

@@ -176,6 +176,7 @@ public class ConversionAction_20332 : ConversionAction
 	}
 
 	private delegate bool _ValidateFileForReplacement(string path);
+	Regex m_PkmaRefsRegex, m_NodeRegex, m_MaterialLinkRegex;
 }
 
 }

@@ -58,7 +58,7 @@ namespace HHTools
                 // Execute a command line, useful for exemple with p4 to check out the file if it is not writable
                 RunCommandLineBeforeUpgrading(filePath);
                 
-                string fileTxtOld = File.ReadAllText(filePath);
+                string fileTxtOld = System.IO.File.ReadAllText(filePath);
                 string fileTxt = fileTxtOld;
 
                 // Retrieve version number

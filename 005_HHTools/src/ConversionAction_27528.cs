@@ -48,7 +48,7 @@ namespace HHTools
                     return true;
                 }
 
-                string fileData = File.ReadAllText(resultProjectFile[0]);
+                string fileData = System.IO.File.ReadAllText(resultProjectFile[0]);
                 if (String.IsNullOrEmpty(fileData))
                 {
                     throw new Exception("Couldn't load project file. File=\"" + resultProjectFile[0] + "\"");
@@ -121,7 +121,7 @@ namespace HHTools
                 // Execute a command line, useful for exemple with p4 to check out the file if it is not writable
                 RunCommandLineBeforeUpgrading(filePath);
 
-                string fileTxtOld = File.ReadAllText(filePath);
+                string fileTxtOld = System.IO.File.ReadAllText(filePath);
                 string fileTxt = fileTxtOld;
 
                 // Retrieve version number

@@ -50,7 +50,7 @@ namespace HHTools
                         // Updated projectUserPath
                         if (projectUserPath != null)
                         {
-                            string sProjectUserFileData = File.ReadAllText(projectUserPath);
+                            string sProjectUserFileData = System.IO.File.ReadAllText(projectUserPath);
                             // Only paths ending exactly in ".xml</ProjectPath>" are rewritten.
                             sProjectUserFileData = sProjectUserFileData.Replace(".xml</ProjectPath>", ".pkproj</ProjectPath>");
                             WriteFile(projectUserPath, sProjectUserFileData, logger);

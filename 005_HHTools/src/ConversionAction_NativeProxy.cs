@@ -76,7 +76,7 @@ namespace HHTools {
         protected bool UpdateFile_HBORaw(string filePath, IOutputLogger logger, int versionInt) {
             try {
                 RunCommandLineBeforeUpgrading(filePath);
-                String fileTxt = File.ReadAllText(filePath);
+                String fileTxt = System.IO.File.ReadAllText(filePath);
                 String newFileTxt = fileTxt;
                 String fileVersion = "";
                 bool isV1 = true;

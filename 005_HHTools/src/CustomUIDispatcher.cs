@@ -13,6 +13,7 @@ using HHTools.File;
 using HHTools.Editors;
 using ICSharpCode.AvalonEdit;
 using HHTools;
+using HHTools.Utils;
 
 namespace HHTools
 {
@@ -21,7 +22,7 @@ namespace HHTools
     /// background timer. Producers add tasks to BTaskListW, Run moves them into BTaskList, and they
     /// execute on the next Run.
     /// </summary>
-    public class CustomUIDispatcher
+    public class CustomUIDispatcher : IHHDispatcher
     {
         public static Dispatcher _UIThread = null;
         public static int TaskCount = 0;
@@ -495,6 +496,16 @@ namespace HHTools
         }
     }
 
+    /// <summary>
+    /// What the engine worker and the UI queue have in common: calls run on their thread.
+    /// </summary>
+    public interface IHHDispatcher
+    {
+        object Invoke(Delegate methode, params object[] args);
+        object BeginInvoke(Delegate methode, params object[] args);
+        bool CheckAccess();
+    }
+
     public static class DispatcherHelper
     {
         public static ThreadDispatcher PKThread;
@@ -514,6 +525,22 @@ namespace HHTools
         public static void Start()
         {
             UIThread.Start();
+        }
+
+        /// <summary>
+        /// The thread that runs the engine: the worker in threaded mode, else the UI thread.
+        /// </summary>
+        public static IHHDispatcher HHDispatcher
+        {
+            get { return m_IsThreaded ? (IHHDispatcher)PKThread : UIThread; }
+        }
+
+        /// <summary>
+        /// The dispatcher of the calling thread (the engine worker or the UI thread).
+        /// </summary>
+        public static IHHDispatcher GetCurrentDispatcher()
+        {
+            return PKThread != null && PKThread.CheckAccess() ? (IHHDispatcher)PKThread : UIThread;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Windows.Media;
 
 using HHTools.Controls.Timeline;
 using HHTools.Utils;
+using ICSharpCode.AvalonEdit.Utils;
 
 namespace HHTools
 {

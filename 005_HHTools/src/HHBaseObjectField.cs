@@ -11,8 +11,6 @@ using System.Windows.Controls;
 
 namespace HHTools
 {
-    public enum EHHBaseObjectFieldCaracs { None = 0, Dynamic = 1, Static = 2 };
-    public enum EHHBaseObjectFieldVisibility { Visible, Collapsed, Hidden };
 
     public class HHBaseObjectField : DynamicObject, INotifyPropertyChanged
     {

@@ -122,6 +122,19 @@ namespace HHTools
         public Action<HHBaseObjectFile, string, string, Point, AsyncBaseObjectResult> AsyncNewObject { get; set; }
 
         /// <summary>
+        /// Creates an object of the handler in the file and waits for it.
+        /// </summary>
+        public HHBaseObject NewObject(HHBaseObjectFile file, string handlerName, string objectName = null, Point position = default(Point))
+        {
+            return AsyncBaseObjectResult.WaitingNewBaseObject(file, handlerName, objectName, position);
+        }
+
+        public HHBaseObject NewObject(HHBaseObjectFile file, string handlerName, Point position)
+        {
+            return NewObject(file, handlerName, null, position);
+        }
+
+        /// <summary>
         /// This method should be called in the main thread
         /// Synchronously
         /// </summary>
@@ -169,7 +182,7 @@ namespace HHTools
 
         }
 
-        public bool SaveFile(string alternatePath, bool removeOldPathIfDifferent, bool silent)
+        public bool SaveFile(string alternatePath = null, bool removeOldPathIfDifferent = false, bool silent = false)
         {
             AsyncBaseObjectFileSaveResult awaiter = new AsyncBaseObjectFileSaveResult(silent);
 
@@ -193,7 +206,7 @@ namespace HHTools
                 try
                 {
                     string physicalPath = EditorBackend.VirtualToPhysical(path);
-                    FileAttributes attr = File.GetAttributes(physicalPath);
+                    FileAttributes attr = System.IO.File.GetAttributes(physicalPath);
                     if ((attr & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         error = "File is readonly";
                     
@@ -528,7 +541,7 @@ namespace HHTools
         /// </summary>
         static HHBaseObjectManager _uniqueInstance = new HHBaseObjectManager();
         
-        public static object Interface { get { return Instance; } }
+        public static HHBaseObjectManager Interface { get { return Instance; } }
 
         public static HHBaseObjectManager Instance {
             get { return _uniqueInstance; }

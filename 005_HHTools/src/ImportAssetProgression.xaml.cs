@@ -21,7 +21,7 @@ namespace HHTools
             DragMove();
         }
 
-        public ImportAssetProgression(float total)
+        public ImportAssetProgression(float total = 0)
         {
             _ProgressTotal = total;
 
@@ -124,7 +124,7 @@ namespace HHTools
         {
         }
 
-        private void OnFinished()
+        public void OnFinished()
         {
             // Close before the window has loaded is not expected to take effect, so this blocks
             // until Loaded. It runs on the UI thread through BeginInvoke.

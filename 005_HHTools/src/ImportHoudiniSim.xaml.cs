@@ -31,7 +31,7 @@ namespace HHTools
 				DependencyProperty.Register(
 						"CurrentProjectSettings",
 						typeof(ProjectLocalSettings),
-						typeof(ChangeProject),
+						typeof(ImportHoudiniSim),
 					   new PropertyMetadata(null, OnTextPropertyChanged)
 				);
 		//
@@ -39,7 +39,7 @@ namespace HHTools
 				DependencyProperty.Register(
 						"Projects",
 						typeof(List<ProjectLocalSettings>),
-						typeof(ChangeProject),
+						typeof(ImportHoudiniSim),
 					   new PropertyMetadata()
 				);
 		public static void OnTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
@@ -91,7 +91,7 @@ namespace HHTools
 				// will return name.$F.
 				string basename = Path.GetFileNameWithoutExtension(filepath);
 
-				string fileContent = File.ReadAllText(filepath);
+				string fileContent = System.IO.File.ReadAllText(filepath);
 				if (String.IsNullOrWhiteSpace(fileContent))
 				{
 					error = "Error in file '" + filepath + "': Empty file";
@@ -335,7 +335,7 @@ namespace HHTools
 			var		absoluteFilepath = absoluteProjectDirectory + "/" + defaultFilename + simExt;
 
 			// Confirm write if file exists
-			if (File.Exists(absoluteFilepath) && MessageBox.Show("Are you sure you want to overwrite :\n" + absoluteFilepath, "Info", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
+			if (System.IO.File.Exists(absoluteFilepath) && MessageBox.Show("Are you sure you want to overwrite :\n" + absoluteFilepath, "Info", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
 				return;
 
 			int		startFrame = Math.Max(0, dialog.StartFrame);

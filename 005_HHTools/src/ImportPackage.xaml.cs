@@ -73,7 +73,7 @@ namespace HHTools
 				DependencyProperty.Register(
 						"CurrentProjectSettings",
 						typeof(ProjectLocalSettings),
-						typeof(ChangeProject),
+						typeof(ImportPackage),
 					   new PropertyMetadata(null, OnTextPropertyChanged)
 				);
 		//
@@ -85,7 +85,7 @@ namespace HHTools
 		//
 		public static void OnTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
 		{
-			ChangeProject CP = d as ChangeProject;
+			ImportPackage CP = d as ImportPackage;
 			CP.OnPropertyChanged("IsProjectSettingsEnabled");
 		}
 
@@ -93,7 +93,7 @@ namespace HHTools
 				DependencyProperty.Register(
 						"Projects",
 						typeof(List<ProjectLocalSettings>),
-						typeof(ChangeProject),
+						typeof(ImportPackage),
 					   new PropertyMetadata()
 				);
 
@@ -184,7 +184,7 @@ namespace HHTools
 
 			// Open LastSession to know what was lastProject opened, so we can determine which project to select first.
 			{
-				if (File.Exists(projectConfigFilePath))
+				if (System.IO.File.Exists(projectConfigFilePath))
 				{
 					try
 					{
@@ -238,7 +238,7 @@ namespace HHTools
 						if (!String.IsNullOrEmpty(reason))
 						{
 							String projectName = Path.GetFileName(normalizedNewProjectPath);
-							ProjectLocalSettings settings = ProjectHelper.CreateNewProject(projectName, normalizedNewProjectPath, reason);
+							ProjectLocalSettings settings = ProjectHelper.CreateNewProject(projectName, normalizedNewProjectPath, reason, null, false);
 							if (settings != null)
 							{
 								CurrentProjectSettings = settings;

@@ -98,9 +98,9 @@ namespace HHTools
                 {
                     try
                     {
-                        FileAttributes fattr = File.GetAttributes(fpath);
+                        FileAttributes fattr = System.IO.File.GetAttributes(fpath);
                         if (fattr.HasFlag(FileAttributes.ReadOnly))
-                            File.SetAttributes(fpath, fattr & ~FileAttributes.ReadOnly); // Try to remove read-only flag
+                            System.IO.File.SetAttributes(fpath, fattr & ~FileAttributes.ReadOnly); // Try to remove read-only flag
                         string ext = Path.GetExtension(fpath);
                         string filename = Path.GetFileName(fpath);
                         if (ext == ".pkproj" || filename == "PopcornProject.xml")
@@ -171,7 +171,7 @@ namespace HHTools
             _OutAbsProjectDir = UTPath.NormalizePath(System.IO.Path.GetDirectoryName(oldPackDataPath)) + "/";
 
             // When deleting caches, pkproj will be deleted too, then outAbsProjectDir = absPath
-            if (File.Exists(revIdPath))
+            if (System.IO.File.Exists(revIdPath))
             {
                 string projDir = Path.GetDirectoryName(projectPath);
                 // The upgrade reads the global editor settings, so they point at the unpacked
@@ -264,7 +264,7 @@ namespace HHTools
                 {
                     // -1 marks a file that disappeared; the size is truncated to int for display.
                     long fsize = -1;
-                    if (File.Exists(fpath))
+                    if (System.IO.File.Exists(fpath))
                     {
                         FileInfo fileInfo = new FileInfo(fpath);
                         fsize = fileInfo.Length;
@@ -277,7 +277,7 @@ namespace HHTools
                         relDstPath = DstProj.RelocateResourcePath(SrcProj, relSrcPath);
 					}
                     string fullDstPath = _AbsPath + relDstPath;
-                    bool dstExists = File.Exists(fullDstPath);
+                    bool dstExists = System.IO.File.Exists(fullDstPath);
                     if (dstExists)
                         ReplaceCount++;
 
@@ -360,11 +360,11 @@ namespace HHTools
 							// cannot escape it.
 							if (!_IsInsideFolder(_AbsPath, fullDstPath))
 								throw new IOException("Destination outside of project folder: " + fullDstPath);
-							if (File.Exists(fullDstPath))
+							if (System.IO.File.Exists(fullDstPath))
 								Utils.FileOperations.DeleteFileOrFolder(fullDstPath, true);
 							if (!Directory.Exists(fullDstFolder))
 								Directory.CreateDirectory(fullDstFolder);
-							File.Copy(fullTempPath, fullDstPath);
+							System.IO.File.Copy(fullTempPath, fullDstPath);
 						}
 						catch
 						{
@@ -450,7 +450,7 @@ namespace HHTools
             items.ToList().ForEach(it =>
             {
                 int fsize = -1;
-                if (File.Exists(it.Value.AbsolutePath))
+                if (System.IO.File.Exists(it.Value.AbsolutePath))
                 {
                     FileInfo fileInfo = new FileInfo(it.Value.AbsolutePath);
                     fsize = (int)fileInfo.Length;
@@ -501,7 +501,7 @@ namespace HHTools
                         {
                             string srcPath = Utils.UTPath.NormalizePath(it.Value.AbsolutePath); // Normalized absolute path aka "D:/Projects/MyProject/ParticleResources/Dev/foo/bar.pkfx"
 
-                            if (File.Exists(srcPath))
+                            if (System.IO.File.Exists(srcPath))
                             {
                                 // Entries keep their virtual folder so that unpacking restores the
                                 // project-relative layout.
@@ -511,7 +511,7 @@ namespace HHTools
                         string packageFull = packagePath;
                         if (Path.GetExtension(packagePath) != ".pkkg")
                             packageFull += ".pkkg";
-                        if (File.Exists(packageFull))
+                        if (System.IO.File.Exists(packageFull))
                         {
                             if (MessageBox.Show("The file you want to save already exist. \n Do you want to override it ?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                             {

@@ -318,7 +318,7 @@ namespace HHTools
             ContentPresenter cp = container as ContentPresenter;
             DataTemplate template;
             
-            if (item != null)
+            if (item is PropertyHeader)
                 template = cp.FindResource("HeaderNameItemDataTemplate") as DataTemplate;
             else
                 template = cp.FindResource("DisplayNameItemDataTemplate") as DataTemplate;

@@ -83,7 +83,7 @@ namespace HHTools
             // The autosave copy sits beside the physical file with ".tmp" appended, e.g. "x.lvl"
             // gives "x.lvl.tmp".
             var autosaveSpatialPath = EditorBackend.VirtualToPhysical(it.HBOFile.Path) + ".tmp";
-            if (File.Exists(autosaveSpatialPath))
+            if (System.IO.File.Exists(autosaveSpatialPath))
                 FileOperations.DeleteFileOrFolder(autosaveSpatialPath, true);
         }
 

@@ -257,7 +257,7 @@ namespace HHTools
 
     public class SliderValueControlAttributes
     {
-        public SliderValueControlAttributes(int dimension, float min, float max, bool isClamped, bool isIntegerType)
+        public SliderValueControlAttributes(int dimension, float min, float max, bool isClamped, bool isIntegerType = false)
         {
             IsClamped = isClamped;
             Dimension = dimension;

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
+using HHTools.Utils;
 
 namespace HHTools
 {
-    public class ThreadDispatcher
+    public class ThreadDispatcher : IHHDispatcher
     {
         public static bool IsUIThreadSuspended()
         {

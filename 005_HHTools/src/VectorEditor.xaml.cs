@@ -47,6 +47,7 @@ namespace HHTools
             InitializeComponent();
             Content = new VectorEditorExtended(this, null);
             this.Content.Visibility = Visibility.Collapsed;
+            _Full.PanelContent = Content;
             this._Full.ToggleChanged += OnToggleChanged;
         }
 
@@ -80,6 +81,7 @@ namespace HHTools
             // leaves Minimized.
             Content = new VectorEditorExtended(this, property);
             this.Content.Visibility = Visibility.Collapsed;
+            _Full.PanelContent = Content;
             this._Full.ToggleChanged += OnToggleChanged;
             property.UpdateFromSourceNotifier += UpdateFromSourceNotifier;
         }

@@ -15,7 +15,6 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 using HHTools.Editors;
-using Panel = HHUnityEngine.RendererPanel;
 using ProcessPriorityClass = System.Diagnostics.ProcessPriorityClass;
 namespace HHTools
 {
@@ -109,7 +108,7 @@ namespace HHTools
             if (cIt.IsFile && cIt.Parent != target && !ContentBrowserItem.IsThumbnailPath(cIt.VirtualPath))
             {
                 string p = (folderName + '/' + cIt.FileName + cIt.Extension);
-                if (File.Exists(p))
+                if (System.IO.File.Exists(p))
                 {
                     if (!filesToOverwrite.Contains(p))
                         filesToOverwrite.Add(p);
@@ -475,7 +474,7 @@ namespace HHTools
             // Thumbnails for files are reloaded on hover. Folders have none.
             if (!cIt.IsDirectory)
             {
-                cIt.ReloadThumbnailIFN();
+                cIt.ReloadThumbnailIFN(false);
             }
         }
         void                                            OnContentListKeyDown(object sender, KeyEventArgs e)
@@ -532,7 +531,7 @@ namespace HHTools
 
                 it.IsSelected = true;
                 it.OnPropertyChanged("IsSelected");
-                it.RefreshFilteredItemIFN();
+                it.RefreshFilteredItemIFN(false);
             }
 
 
@@ -566,7 +565,7 @@ namespace HHTools
             ModelView.SelectedFolders.Add(it);
             it.IsSelected = true;
             it.OnPropertyChanged("IsSelected");
-            it.RefreshFilteredItemIFN();
+            it.RefreshFilteredItemIFN(false);
         }
 
         /// <summary>
@@ -660,7 +659,7 @@ namespace HHTools
 
                             it.IsSelected = true;
                             it.OnPropertyChanged("IsSelected");
-                            it.RefreshFilteredItemIFN();
+                            it.RefreshFilteredItemIFN(false);
 
                             // A selected file whose parent isn't covered by a selected folder or a
                             // carried-over implicit folder makes that parent an implicit folder.

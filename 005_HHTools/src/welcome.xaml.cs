@@ -70,10 +70,10 @@ namespace HHTools
 		}
 
 		void OnClose(object sender, RoutedEventArgs e) { Close(); }
-		void OnClickWiki(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start("http://www.product.example/wiki/index.php/Main_Page"); }
-		void OnClickAnswers(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start("http://answers.product.example"); }
-		void OnClickWebsite(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start("http://www.product.example"); }
-		void OnClickYoutube(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start("https://www.youtube.com/user/ExampleStudio"); }
+		void OnClickWiki(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.product.example/wiki/index.php/Main_Page") { UseShellExecute = true }); }
+		void OnClickAnswers(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://answers.product.example") { UseShellExecute = true }); }
+		void OnClickWebsite(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.product.example") { UseShellExecute = true }); }
+		void OnClickYoutube(object sender, RoutedEventArgs e) { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.youtube.com/user/ExampleStudio") { UseShellExecute = true }); }
 
 		/// <summary>
 		/// Runs on every close path, including the X button, so user info is saved however the

@@ -1,7 +1,7 @@
 using System.Windows;
 using HHActions;
 
-namespace HHTools.ActionManager
+namespace HHActions
 {
     /// <summary>
     /// Interaction logic for ActionHistoryPanel.xaml

@@ -79,10 +79,10 @@ namespace HHTools.AutoUpdate
 			{
 				bool verified = false;
 				_sparkle.ReportDiagnosticMessage("Performing DSA check");
-				if (File.Exists(_tempName))
+				if (System.IO.File.Exists(_tempName))
 				{
 					string filePath = System.IO.Path.GetFullPath(_tempName);
-					if (!File.Exists(filePath))
+					if (!System.IO.File.Exists(filePath))
 					{
 						throw new FileNotFoundException();
 					}

@@ -192,7 +192,7 @@ namespace HHTools.Editors
 
                 // On a failed "Load" the editor is closed before registration, so no entry or open
                 // files are left behind.
-                if (!e.InvokeDelegate("Load"))
+                if (e.InvokeDelegate("Load") as bool? != true)
                 {
                     editorObj.OnClosed();
                     return false;

@@ -61,7 +61,7 @@ namespace HHTools.Editors
 
         public override void GoToWiki()
         {
-            Process.Start("http://wiki.effects-docs.example/index.php/Particle_samplers");
+            Process.Start(new ProcessStartInfo("http://wiki.effects-docs.example/index.php/Particle_samplers") { UseShellExecute = true });
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace HHTools.Editors
             if (handlerNameSplited.Length == 2)
             {
                 var typeNameToFind = handlerNameSplited[1] + "Node";
-                var t = Type.GetType("HHTools.Editors." + typeNameToFind);
+                var t = System.Type.GetType("HHTools.Editors." + typeNameToFind) ?? System.Type.GetType("HHTools.Data." + typeNameToFind);
                 if (t != null)
                 {
                     // The chosen type needs a constructor taking (object, editor, folder) in that
@@ -191,7 +191,7 @@ namespace HHTools.Editors
         public override Panel RefreshProperties()
         {
             if (m_Editor != null)
-                m_Editor.m_NativeEditor["SelectedBackdrop"] = "";
+                m_Editor.m_NativeEditor["SelectedBackdrop"].Value = "";
             return null;
         }
 

@@ -92,7 +92,7 @@ namespace HHTools.Editors
             // still applies to every child.
             if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.LeftCtrl))
             {
-                m_Editor.OnHideAllExceptSelectedSpawnerIFP();
+                m_Editor.m_Editor.OnHideAllExceptSelectedSpawnerIFP(this);
             }
 
             foreach (var node in Childs)

@@ -10,7 +10,7 @@ namespace HHTools.Editors
 {
     public class BackdropNode : AbstractNode
     {
-        public object m_Editor;
+        public NodeEditor_Backdrop m_Editor;
         protected HHTools.Resources.AbstractResourceType ResourceType;
         protected string TargetFieldName;
         protected EntityEditor_EntrySelector m_EntrySelector;

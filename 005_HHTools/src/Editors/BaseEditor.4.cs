@@ -12,7 +12,7 @@ using HHTools;
 
 namespace HHTools.Editors
 {
-    public partial class BaseEditor : Docking.DockableEditor, IResourceEditor, System.ComponentModel.INotifyPropertyChanged, System.IDisposable
+    public partial class BaseEditor : DockableEditor, IResourceEditor, System.ComponentModel.INotifyPropertyChanged, System.IDisposable
     {
         #region Commands
         /// <summary>

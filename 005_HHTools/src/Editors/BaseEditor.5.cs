@@ -7,11 +7,10 @@ using System.Windows.Controls;
 using HHTools.Controls;
 using HHTools.Data;
 using HHTools.Utils;
-using ProjectManager = HHTools.Modules.EditorManager;
 
 namespace HHTools.Editors
 {
-	public partial class BaseEditor : HHTools.Layout.DockableEditor, IResourceEditor, INotifyPropertyChanged, IDisposable
+	public partial class BaseEditor : DockableEditor, IResourceEditor, INotifyPropertyChanged, IDisposable
     {
         private void OnDrop(object o, DragEventArgs args)
         {

@@ -3,17 +3,13 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using HH2;
-using HH2.IO;
 using HHActions;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Rendering;
-using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Search;
 using HHTools.BaseObjects;
 using HHTools.Preferences;
 using HHTools.Properties;
@@ -59,7 +55,7 @@ namespace HHTools.Editors
             if (this.FrameLimiterName != frameLimiter)
             {
                 this.FrameLimiterName = frameLimiter;
-                base.OnPropertyChanged("FrameLimiterName");
+                this.OnPropertyChanged("FrameLimiterName");
             }
 
             // An unrecognised name falls through to 0, the same value used for

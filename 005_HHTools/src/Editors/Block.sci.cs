@@ -14,14 +14,8 @@ namespace HHTools.Editors
     /// Visual for one node-graph block. Its look comes from a resource dictionary chosen by the
     /// type of the block's base object.
     /// </summary>
-    public class Block : UserControl, IComponentConnector
+    public partial class Block : UserControl
     {
-        internal ContextMenu _BlockMenu;
-        internal MenuItem _BlockMenuEdit;
-        internal MenuItem _BlockCopyReference;
-        internal MenuItem _BlockConvertTo;
-        private bool _contentLoaded;
-
         /// <summary>
         /// Data stays null and DataContext unset here. Only the default resources are merged.
         /// </summary>
@@ -60,41 +54,6 @@ namespace HHTools.Editors
             {
                 this.Resources.MergedDictionaries.Add(new DefaultBlockResource());
             }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Application.LoadComponent(this, new Uri("/ZENDARIX-Tools;component/editors/nodaleditor/block.xaml", UriKind.Relative));
-            }
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Never), DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            // Ids map to the context menu and its items in XAML order.
-            switch (connectionId)
-            {
-                case 1:
-                    this._BlockMenu = (ContextMenu)target;
-                    return;
-
-                case 2:
-                    this._BlockMenuEdit = (MenuItem)target;
-                    return;
-
-                case 3:
-                    this._BlockCopyReference = (MenuItem)target;
-                    return;
-
-                case 4:
-                    this._BlockConvertTo = (MenuItem)target;
-                    return;
-            }
-            this._contentLoaded = true;
         }
 
         public BlockData Data { get; set; }

@@ -109,7 +109,7 @@ namespace HHTools.Editors
 			            select f;
 			    // Array link fields get ArrayInputFieldData. The order follows BaseObject.Fields.
 			    this.InputFields = (from f in i
-			                        select f.IsArray ? new ArrayInputFieldData(f, block, BaseObject) as InputFieldData : new InputFieldData(f, block, baseObject)
+			                        select f.IsArray ? new ArrayInputFieldData(f, block, BaseObject) as InputFieldData : new InputFieldData(f, block, baseObject, null)
 			    ).ToList<InputFieldData>();
 
 			    var o = from f in BaseObject.Fields

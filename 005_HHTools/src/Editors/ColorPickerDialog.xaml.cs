@@ -29,12 +29,11 @@ namespace HHTools.Editors
             InitializeComponent();
         }
         /// <summary>
-        /// The supplied picker only becomes the DataContext. _ColorPicker keeps its own separate
-        /// instance, and ValidateColor reads and writes that one.
+        /// The dialog edits the supplied picker itself, so ValidateColor reads and writes it too.
         /// </summary>
         public ColorPickerDialog(ColorPicker cp)
         {
-            DataContext = cp;
+            DataContext = _ColorPicker = cp;
             InitializeComponent();
         }
 

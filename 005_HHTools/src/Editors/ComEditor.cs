@@ -3,7 +3,6 @@ using System.ComponentModel;
 
 namespace HHTools.Editors
 {
-	using Particles3D;
 
     /// <summary>
     /// Shared editor context; IsDirty and the expand, copy and delete callbacks are public fields

@@ -16,7 +16,7 @@ namespace HHTools.Editors
 					HHBaseObject NewObject = desc.Parent.BaseObject.File.NewObject(desc.Parent.BaseObject.File, handler.PublishedName);
 	        if (NewObject != null)
 	        {
-						NewObject["SamplerName"].Value = desc.GenerateNewSamplerName();
+						NewObject["SamplerName"].Value = ParticleDescriptor.GenerateNewSamplerName(desc.Parent.m_Editor.ToolLayers.m_ParticleEffect.BaseObject, desc.Samplers, handler.PublishedName);
 
 						if (handler.PublishedName == "CParticleSamplerShape")
 						{

@@ -97,6 +97,7 @@ namespace HHTools.Editors
         {
             HHBaseObject item = AsyncBaseObjectResult.WaitingNewBaseObject(parent.m_Editor.m_NativeEditor.File, "CNEdEditorBackdrop_Curve", null, new Point(0, 0));
             HHBaseObjectArrayLink ol = parent.BaseObject[parent.ChildListFieldName].Value as HHBaseObjectArrayLink;
+            ol.Add(new HHBaseObjectLink(item.FullName));
             parent.BaseObject[parent.ChildListFieldName].Value = ol;
         }
     }

@@ -63,7 +63,7 @@ namespace HHTools.Editors
         public static CurvePreset LoadFromXaml(string path)
         {
             string ApplicationDirectory = AppSettings.ApplicationDirectory;
-            if (File.Exists(path))
+            if (System.IO.File.Exists(path))
             {
                 try
                 {

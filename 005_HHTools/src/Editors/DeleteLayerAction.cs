@@ -33,7 +33,7 @@ namespace HHTools.Editors
 
             // The deletion runs synchronously on the tool dispatcher, skipping the listed fields
             // and keeping objects of the filtered type.
-            DispatcherHelper.HHDispatcher.Invoke((Func<HHBaseObject, List<string>, List<string>, bool>)TargetObject.File.DeleteAllConnectedObjects, TargetObject, SupprimerChamps, FiltresSuppression);
+            DispatcherHelper.HHDispatcher.Invoke((Action<HHBaseObject, List<string>, List<string>>)TargetObject.File.DeleteAllConnectedObjects, TargetObject, SupprimerChamps, FiltresSuppression);
 
             // The transaction is closed through a queued call, so it ends after work already
             // pending on the dispatcher.

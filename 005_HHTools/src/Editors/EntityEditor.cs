@@ -13,6 +13,10 @@ namespace HHTools.Editors
         {
         }
 
+        public EntityEditor(HHBaseObject baseObjectEdited, bool floating) : this(baseObjectEdited, floating, "EntityEditor")
+        {
+        }
+
         public override string EditorTitle()
         {
             return "Entity Editor";

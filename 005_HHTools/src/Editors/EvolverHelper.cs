@@ -45,7 +45,7 @@ namespace HHTools.Editors
 			// The transaction opens before any object is created, so the evolver and every helper
 			// object made below undo together as one step, closed by InvokeEndLastTransaction.
 			obj.File.ActionManager.CreateAndRegisterGlobalTransaction("NewEvolver", "Created new " + handler);
-			using (new HHTools.Utils.Scope())
+			using (new HHTools.Scope())
 			{
 				string evoName = GenerateNewEvolverName(obj.File, handler);
 				HHBaseObject newEvolver = AsyncBaseObjectResult.WaitingNewBaseObject(obj.File, handler, evoName);

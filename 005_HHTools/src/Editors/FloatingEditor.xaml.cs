@@ -259,10 +259,10 @@ namespace HHTools.Editors
 			if (ws.WindowSize.Width < kMinWindowWidth || ws.WindowSize.Height < kMinWindowHeight)
 				return;
             StreamWriter XWriter = null;
-			if (!File.Exists(path))
+			if (!System.IO.File.Exists(path))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                XWriter = File.CreateText(path);
+                XWriter = System.IO.File.CreateText(path);
             }
 			try
 			{
@@ -281,10 +281,10 @@ namespace HHTools.Editors
 		public void		SaveLayout(string path)
 		{
             StreamWriter XWriter = null;
-			if (!File.Exists(path))
+			if (!System.IO.File.Exists(path))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                XWriter = File.CreateText(path);
+                XWriter = System.IO.File.CreateText(path);
             }
 			try
 			{
@@ -302,15 +302,15 @@ namespace HHTools.Editors
 
 		public void		LoadWindowSettings(string configFile)
 		{
-			if (!File.Exists(configFile))
+			if (!System.IO.File.Exists(configFile))
             {
                 try
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(configFile));
                     string	globalConfigFile = EditorConfigFolderPath() + "WindowSettings.xml";
-					if (!File.Exists(globalConfigFile))
+					if (!System.IO.File.Exists(globalConfigFile))
 						return;
-                    File.Copy(globalConfigFile, configFile);
+                    System.IO.File.Copy(globalConfigFile, configFile);
                 }
                 catch(Exception)
                 {
@@ -318,7 +318,7 @@ namespace HHTools.Editors
                 }
             }
 
-			if (File.Exists(configFile))
+			if (System.IO.File.Exists(configFile))
 			{
 				try
 				{
@@ -357,18 +357,18 @@ namespace HHTools.Editors
 			}
 		}
 
-		public static void	CopyLayout(string srcLayoutPath, string dstLayoutPath, bool forceCopy)
+		public static void	CopyLayout(string srcLayoutPath, string dstLayoutPath, bool forceCopy = false)
 		{
 			if (srcLayoutPath == dstLayoutPath)
 				return;
 			try
 			{
-				if (File.Exists(srcLayoutPath))
+				if (System.IO.File.Exists(srcLayoutPath))
 				{
 					Directory.CreateDirectory(Path.GetDirectoryName(dstLayoutPath));
-					if (!forceCopy && !File.Exists(dstLayoutPath))
+					if (!forceCopy && !System.IO.File.Exists(dstLayoutPath))
 						return;
-					File.Copy(srcLayoutPath, dstLayoutPath, true);
+					System.IO.File.Copy(srcLayoutPath, dstLayoutPath, true);
 				}
 			}
 			catch (Exception e)
@@ -379,17 +379,17 @@ namespace HHTools.Editors
 
 		public void		LoadLayout(string configFile)
 		{
-			if (!File.Exists(configFile))
+			if (!System.IO.File.Exists(configFile))
 			{
 				string	globalConfigFile = EditorConfigFolderPath() + "Layout.xml";
 				CopyLayout(globalConfigFile, configFile, true);
 			}
 
-			if (File.Exists(configFile))
+			if (System.IO.File.Exists(configFile))
 			{
 				try
 				{
-					string layout = File.ReadAllText(configFile);
+					string layout = System.IO.File.ReadAllText(configFile);
 					layout = layout.Replace("Visibility=\"Collapsed\"", "Visibility=\"Visible\"");
 					m_DockingManager.Layout = layout;
 				}

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Shell;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Highlighting;
-using ICSharpCode.AvalonEdit.Folding;
 using System.Windows.Interop;
 using System.Security.Cryptography;
 using System.Windows.Media.Animation;

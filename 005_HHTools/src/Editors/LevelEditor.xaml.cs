@@ -110,7 +110,7 @@ namespace HHTools.Editors
                 {
                     this.EditableResource["Container"].Value = new HHBaseObjectLink();
                     var script = this.SpawnScript;
-                    DispatcherHelper.HHDispatcher.Invoke(new Func<HHBaseObject, List<string>, List<string>, bool>(script.File.DeleteAllConnectedObjects), script, new List<string>() { "_GlobalAttributes", "EDITOR" }, new List<string>());
+                    DispatcherHelper.HHDispatcher.Invoke(new Action<HHBaseObject, List<string>, List<string>>(script.File.DeleteAllConnectedObjects), script, new List<string>() { "_GlobalAttributes", "EDITOR" }, new List<string>());
                     this.SpawnScript = this.NativeEditor.File.NewObject(this.NativeEditor.File, "CCompilerSyntaxNodeExpression", new Point(0, 0));
                 }
 			}
@@ -124,7 +124,7 @@ namespace HHTools.Editors
             this.m_SceneInspector.Close();
 
             // Script Editor
-            this.m_ScriptEditorInstance = ScriptEditorInstance.GetScriptEditorInstanceFromObjectAndCreateIFN(this.SpawnScript);
+            this.m_ScriptEditorInstance = ScriptEditorInstance.GetScriptEditorInstanceFromObjectAndCreateIFN(this, this.SpawnScript);
             this.RegisterSubEditor(this.m_ScriptEditorInstance);
             // The script editor is detached from its own host before being placed in the docker's
             // custom panel.

@@ -64,7 +64,7 @@ namespace HHTools.Editors
         /// </summary>
         public void NotifyEnd()
         {
-            Editor.NativeEditor.MeshPath=Editor.BuilderConfig["OutputHmmPath"].Value;
+            Editor.NativeEditor["MeshPath"].Value=Editor.BuilderConfig["OutputHmmPath"].Value;
 
             if (Progression != null)
             {
@@ -104,12 +104,12 @@ namespace HHTools.Editors
             Editor.BuilderConfig["TexturePath"].Value=HHTools.Editor.m_ProjectSettings.GetSourcePathFromType(HHTools.Resources.EResourceType.Texture);
             // The config is written to disk before the build is queued, so the build sees the
             // paths set above.
-            Editor.BuilderConfig.File.SaveFile(Editor.BuilderConfig.File,Editor.BuilderConfig.File.Path);
+            Editor.BuilderConfig.File.SaveFile(Editor.BuilderConfig.File.Path);
 
 
             // BeginInvoke only queues the build. ShowDialog below then blocks this call until the
-            // dialog closes, and the queued build and its progress callbacks run while it is open.
-            DispatcherHelper.HHDispatcher.BeginInvoke(EditorBackend.BuildMesh,Editor.BuilderConfig,this);
+            // dialog closes, and the queued build runs while it is open.
+            DispatcherHelper.HHDispatcher.BeginInvoke(EditorBackend.BuildMesh,EditorBackend.VirtualToPhysical(Editor.BuilderConfig.File.Path));
             if (Progression != null)
             {
                 Progression.ShowDialog();

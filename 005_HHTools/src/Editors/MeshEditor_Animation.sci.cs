@@ -16,10 +16,8 @@ namespace HHTools.Editors
     /// Panel that is its own DataContext. Its auto-properties do not notify, so every change the
     /// view must see is followed by a manual OnPropertyChanged call.
     /// </summary>
-    public class MeshEditor_Animation : Grid, INotifyPropertyChanged, IComponentConnector
+    public partial class MeshEditor_Animation : Grid, INotifyPropertyChanged
     {
-        internal MeshEditor_Animation _MeshEditor_Animation;
-        private bool _contentLoaded;
         public bool IsTick;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -87,48 +85,6 @@ namespace HHTools.Editors
                     this.m_Editor.EditableResource["PublishedAnims"].Value = publishedArray;
                 }
             }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Application.LoadComponent(this, new Uri("/ZENDARIX-Tools;component/editors/mesheditor/tools/mesheditor_animation.xaml", UriKind.Relative));
-            }
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        internal Delegate _CreateDelegate(Type delegateType, string handler)
-        {
-            return
-                Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never), GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            // Connection ids follow the XAML: 1 is the root, 2 the play/pause toggle and 3 the
-            // published-animations list.
-            switch (connectionId)
-            {
-                case 1:
-                    this._MeshEditor_Animation = (MeshEditor_Animation)target;
-                    return;
-
-                case 2:
-                    ((ToggleButton)target).Checked += OnPlay;
-                    ((ToggleButton)target).Unchecked += OnPause;
-                    return;
-
-                case 3:
-                    ((ListBox)target).SelectionChanged += this.OnPublishedAnimsSelectedItemChanged;
-                    ((ListBox)target).DragOver += this.OnAnimationDragOver;
-                    ((ListBox)target).Drop += this.OnAnimationDrop;
-                    return;
-            }
-            this._contentLoaded = true;
         }
 
         public void OnPropertyChanged(string propertyName)

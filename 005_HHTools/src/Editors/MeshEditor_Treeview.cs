@@ -1,6 +1,5 @@
 using HHDock;
 using ICSharpCode.AvalonEdit.Document;
-using ICSharpCode.AvalonEdit.Search;
 
 using HHTools;
 

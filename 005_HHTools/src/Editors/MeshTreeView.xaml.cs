@@ -265,7 +265,7 @@ namespace HHTools.Editors
             List<PropertyItem> properties = GetProperties();
             // Returns null rather than an empty grid when there is nothing to show.
             if (properties.Count > 0)
-                return new HHTools.PropertyGrid.PropertyGrid() { SelectedObject = properties };
+                return new HHTools.PropertyGrid() { SelectedObject = properties };
             else
                 return null;
         }
@@ -771,7 +771,7 @@ namespace HHTools.Editors
                     break;
             }
 
-            Process.Start("http://wiki.example/index.php/" + bClass);
+            Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.example/index.php/" + bClass) { UseShellExecute = true });
         }
 
         /// <summary>

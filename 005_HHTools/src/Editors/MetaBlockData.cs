@@ -38,7 +38,7 @@ public class MetaBlockData : DependencyObject
                         // A single link becomes an input only when it has a target outside the
                         // group; an empty link gives no connection point.
                         if (l.BaseObject != null && subBlocks.TrueForAll((sl) => sl.BaseObject != l.BaseObject))
-                            data = new InputFieldData(f, owner, sb.BaseObject);
+                            data = new InputFieldData(f, owner, sb.BaseObject, null);
                     }
                     if (data!=null)
                         d.InputFields.Add(data);

@@ -91,7 +91,7 @@ namespace HHTools.Editors
                 // The target entry drops its children and takes the dropped resource's path and
                 // name before the backend is told about it.
                 hook.Items = null;
-                hook.FullName = drop.FullPath;
+                hook.FullName = drop.VirtualPath;
                 hook.Tag = drop.NameRes;
                 m_Backend.OnNewSubEntity(hook);
             }

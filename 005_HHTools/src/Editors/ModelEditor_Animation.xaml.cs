@@ -50,7 +50,7 @@ namespace HHTools.Editors
 
 
             IsPlaying = true;
-            m_Editor.NativeEditor.OnPlay();
+            m_Editor.NativeEditor.AsyncInvokeDelegate("OnPlay");
         }
 
         private void OnPause(object sender, RoutedEventArgs e)
@@ -64,7 +64,7 @@ namespace HHTools.Editors
 
             IsPlaying = false;
 
-            m_Editor.NativeEditor.OnPause();
+            m_Editor.NativeEditor.AsyncInvokeDelegate("OnPause");
         }
 
         private void Stop()
@@ -73,7 +73,7 @@ namespace HHTools.Editors
             // Cursor goes back to zero before the native stop so the timeline restarts from the
             // beginning.
             m_Editor.NativeEditor["CurrentAnimCursor"].Value = 0.0f;
-            m_Editor.NativeEditor.OnStop();
+            m_Editor.NativeEditor.AsyncInvokeDelegate("OnStop");
         }
 
         private void OnStop(object sender, RoutedEventArgs e)
@@ -126,7 +126,7 @@ namespace HHTools.Editors
 
                 foreach (HHBaseObjectLink obj in publishedAnims)
                 {
-                    if (obj.BaseObject["String1"].Value == item.FullPath + "/Resource")
+                    if (obj.BaseObject["String1"].Value == item.VirtualPath + "/Resource")
                     {
                         e.Effects = DragDropEffects.None;
                         return;
@@ -162,7 +162,7 @@ namespace HHTools.Editors
                     // String1; the selection and duplicate checks read them back.
                     HHBaseObject newObject = file.NewObject(file, "CBaseObjectStringPair", new Point(0, 0));
                     newObject["String0"].Value = item.FileName;
-                    newObject["String1"].Value = item.FullPath + "/Resource";
+                    newObject["String1"].Value = item.VirtualPath + "/Resource";
                     publishedAnims.Add(new HHBaseObjectLink(newObject.FullName));
 
                     // Assigning the list back, rather than only mutating it, lets the resource

@@ -108,7 +108,9 @@ namespace HHTools.Editors
         /// </summary>
         public NodalEditorDock FocusBlockAndAddWorkspaceIFN(string rawName)
         {
-            HHBaseObject obj = HHBaseObjectManager.Interface.BaseObjectAndCreateIFN(rawName);
+            AsyncBaseObjectResult result = new AsyncBaseObjectResult();
+            HHBaseObjectManager.Interface.BaseObjectAndCreateIFN(rawName, result);
+            HHBaseObject obj = result.GetObject();
 
             if (obj != null)
             {

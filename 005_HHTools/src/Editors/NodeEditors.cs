@@ -27,7 +27,7 @@ namespace HHTools.Editors
         public NodeEditor ParentEditorNode;
         public PhysicEnvironmentTools PhysicEnvironmentPanel;
 
-        public NodeEditor_PhysicEnvironment(ParticleEditor ed, NodeEditor parent, HHBaseObject l) : base(ed, parent)
+        public NodeEditor_PhysicEnvironment(ParticleEditor ed, NodeEditor parent, HHBaseObject l) : base(ed, parent, l)
         {
             ParentEditorNode = parent;
             BaseObject = l;
@@ -54,7 +54,7 @@ namespace HHTools.Editors
 
         public NodeEditor ParentEditorNode;
 
-        public NodeEditor_AudioEnvironment(ParticleEditor ed, NodeEditor parent, HHBaseObject l) : base(ed, parent)
+        public NodeEditor_AudioEnvironment(ParticleEditor ed, NodeEditor parent, HHBaseObject l) : base(ed, parent, l)
         {
             ParentEditorNode = parent;
             BaseObject = l;

@@ -35,7 +35,7 @@ namespace HHTools.Editors
         public BaseEditorUpdatableModule m_UpdatableModule;
         List<DockableEditor> m_SubEditorsList = new List<DockableEditor>();
 
-        public ParticleEditor(global::HHBaseObject e, bool floating) :
+        public ParticleEditor(HHBaseObject e, bool floating) :
             base(e, floating, "ParticleEditor")
         {
             m_UpdatableModule = new BaseEditorUpdatableModule(this);

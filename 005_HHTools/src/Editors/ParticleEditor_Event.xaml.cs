@@ -129,7 +129,7 @@ namespace HHTools.Editors
                 var b = e.Data.GetData(typeof(ContentBrowserItem)) as ContentBrowserItem;
                 // Only particle effect resources may be linked. Every other drag shows no drop
                 // effect.
-                if (b.ResourceTypeID == HHTools.Resources.EResourcePathType.ParticleEffect)
+                if (b.ResourceTypeID == HHTools.Resources.EResourceType.ParticleEffect)
                 {
                     e.Effects = DragDropEffects.Link;
                     return;
@@ -194,15 +194,15 @@ namespace HHTools.Editors
                 {
                     HHBaseObjectLink link = fe.DataContext as HHBaseObjectLink;
                     var b = e.Data.GetData(typeof(ContentBrowserItem)) as ContentBrowserItem;
-                    if (b.ResourceTypeID == HHTools.Resources.EResourcePathType.ParticleEffect)
+                    if (b.ResourceTypeID == HHTools.Resources.EResourceType.ParticleEffect)
                     {
                         link.BaseObject["EventAction"].Value = new HHBaseObjectLink(b.VirtualPath + "/Spawner");
                         NotifyPropertyChanged("EventList");
 
-                        // Relies on the item template layout: the ContentPresenter holds a
-                        // StackPanel whose second child is a Panel whose second child is the
+                        // Relies on the item template layout: the ContentPresenter's visual child
+                        // is a StackPanel whose second child is a Panel whose second child is the
                         // ComboBox. OnLoaded then re-selects the entry matching the new path.
-                        var panel = (fe.Content as StackPanel).Children[1];
+                        var panel = (System.Windows.Media.VisualTreeHelper.GetChild(fe, 0) as StackPanel).Children[1];
                         var inner = (panel as Panel).Children[1];
                         OnLoaded(inner, null);
                     }

@@ -53,7 +53,7 @@ namespace HHTools.Editors
 
         public override void GoToWiki()
         {
-            Process.Start("http://wiki.example/index.php/Particle_events");
+            Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.example/index.php/Particle_events") { UseShellExecute = true });
         }
 
         public override System.Windows.Controls.Panel RefreshProperties()

@@ -65,7 +65,7 @@ namespace HHTools.Editors
 
         public override void GoToWiki()
         {
-            System.Diagnostics.Process.Start("http://wiki.particles.example/index.php/Particle_fields");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.particles.example/index.php/Particle_fields") { UseShellExecute = true });
         }
     }
 }

@@ -66,7 +66,7 @@ namespace HHTools.Editors
             }
             if (!executed)
             {
-                using (new Utils.Scope())
+                using (new Scope())
                 {
                     // The layer and all its trail evolvers change inside one transaction, so a
                     // single undo restores them together.

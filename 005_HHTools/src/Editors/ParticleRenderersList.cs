@@ -86,7 +86,7 @@ namespace HHTools.Editors
 
 		public override void GoToWiki()
 		{
-			System.Diagnostics.Process.Start("http://wiki.product.example/index.php/Particle_renderers");
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.product.example/index.php/Particle_renderers") { UseShellExecute = true });
 		}
 
 

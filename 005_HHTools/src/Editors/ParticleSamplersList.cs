@@ -51,7 +51,7 @@ namespace HHTools.Editors
 		
 		public override void GoToWiki()
 		{
-			Process.Start("http://wiki.example/index.php/Particle_samplers");
+			Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.example/index.php/Particle_samplers") { UseShellExecute = true });
 		}
 
 		/// <summary>

@@ -54,7 +54,7 @@ namespace HHTools.Editors
 
         public override void GoToWiki()
         {
-            System.Diagnostics.Process.Start("http://wiki.example/index.php/CParticleSamplerShape");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.example/index.php/CParticleSamplerShape") { UseShellExecute = true });
         }
 
         public bool IsMeshType

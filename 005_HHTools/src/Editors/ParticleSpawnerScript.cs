@@ -71,7 +71,7 @@ namespace HHTools.Editors
 
         public override void GoToWiki()
         {
-            System.Diagnostics.Process.Start("http://wiki.example/index.php/CParticleEvolver_Script");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.example/index.php/CParticleEvolver_Script") { UseShellExecute = true });
         }
 
         public ScriptEditorInstance Editor;

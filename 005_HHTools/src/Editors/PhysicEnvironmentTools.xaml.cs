@@ -138,7 +138,7 @@ namespace HHTools.Editors
                 // backdrops. Every other case falls through to None.
                 if (
                     _Item.ResourceTypeID == HHTools.Resources.EResourceType.Model &&
-                    !_List.Contains(_Item.FullPath)
+                    !_List.Contains(_Item.VirtualPath)
                 ) {
                     e.Effects = System.Windows.DragDropEffects.Copy;
                     return;
@@ -155,7 +155,7 @@ namespace HHTools.Editors
                 if (_Item.ResourceTypeID == HHTools.Resources.EResourceType.Model) {
                     List<string> _List = HHTools.BaseObjects.ModuleConfigManager.ModulesConfig ["BaseEditor"] ["Backdrops"].Value;
 
-                    _List.Add (_Item.FullPath);
+                    _List.Add (_Item.VirtualPath);
 
                     HHTools.BaseObjects.ModuleConfigManager.ModulesConfig ["BaseEditor"] ["Backdrops"].Value = _List;
                 }

@@ -183,7 +183,7 @@ namespace HHTools.Editors
 
         /// <summary>
         /// A handler name must hold exactly one underscore; the part after it plus "Node" names the
-        /// class in this namespace, so "X_Grid" gives GridNode. Any other shape, or a name with no
+        /// class in this namespace (or HHTools.Data), so "X_Grid" gives GridNode. Any other shape, or a name with no
         /// matching class, yields null and the child is skipped.
         /// </summary>
         private BackdropNode CreateBackdropNode(HHBaseObject obj)
@@ -193,7 +193,7 @@ namespace HHTools.Editors
             if (splittedName.Length == 2)
             {
                 string typeName = splittedName[1] + "Node";
-                Type type = Type.GetType("HHTools.Editors." + typeName);
+                Type type = System.Type.GetType("HHTools.Editors." + typeName) ?? System.Type.GetType("HHTools.Data." + typeName);
                 if (type != null)
                 {
                     // The found type needs a constructor taking the object, the editor and a

@@ -103,7 +103,7 @@ namespace HHTools.Editors
             {
                 // Unlike the 2D list, a true result from the editor skips the group change, so
                 // Ctrl can stand in for the normal toggle.
-                isKeyDown = m_Editor.OnHideAllExceptSelectedSpawnerIFP(this);
+                isKeyDown = m_Editor.m_Editor.OnHideAllExceptSelectedSpawnerIFP(this);
             }
 
             if(!isKeyDown)

@@ -241,6 +241,7 @@ namespace HHTools.Editors
 			this.DataContext = this;
 			_IsDisassRefreshPending = false;
 			InitializeComponent();
+			_Slider.ValueChanged += OnValueChanged;
 			Script = script;
 			m_ReportListBytecode = new List<BytecodeData>();
 			m_ReportListDisas = new List<DisasInstructionData>();
@@ -933,6 +934,9 @@ namespace HHTools.Editors
 			m_CompletionWindow = new ScriptCompletionWindow(_TextEditor.TextArea);
 			IList<ICompletionData> data = m_CompletionWindow.CompletionList.CompletionData;
 			data.Clear();
+			// Offers the words already written in the script.
+			foreach (string word in System.Text.RegularExpressions.Regex.Matches(Text, @"\b[A-Za-z_]\w+\b").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).Distinct().OrderBy(w => w))
+				data.Add(new ScriptCompletionData(word, null));
 			m_CompletionWindow.Show();
 			m_CompletionWindow.Closed += delegate
 			{

@@ -158,13 +158,13 @@ namespace HHTools.Editors
 		{
 			foreach (SliderValueControl current in this.m_Sliders)
 			{
-				// Only Frozen and None change the enabled state. Any other value leaves the
+				// Only Frozen and Visible change the enabled state. Any other value leaves the
 				// sliders as they are.
 				if (visibility == EHHBaseObjectFieldVisibility.Field_Frozen)
 				{
 					current.IsEnabled = false;
 				}
-				else if (visibility == EHHBaseObjectFieldVisibility.Field_None)
+				else if (visibility == EHHBaseObjectFieldVisibility.Field_Visible)
 				{
 					current.IsEnabled = true;
 				}

@@ -41,7 +41,7 @@ namespace HHTools.Editors
 
         public override void GoToWiki()
         {
-            System.Diagnostics.Process.Start("http://wiki.example/index.php/CActionFactorySound");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.example/index.php/CActionFactorySound") { UseShellExecute = true });
         }
       
         public override bool UpdateVisibility(object o)

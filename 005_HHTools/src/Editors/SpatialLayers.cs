@@ -110,7 +110,7 @@ namespace HHTools.Editors
 
 		public override void GoToWiki()
 		{
-			Process.Start("http://wiki.vendor.example/index.php/CParticleSpatialDescriptor");
+			Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.vendor.example/index.php/CParticleSpatialDescriptor") { UseShellExecute = true });
 		}
 
 		/// <summary>

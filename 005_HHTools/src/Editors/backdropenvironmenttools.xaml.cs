@@ -75,16 +75,18 @@ namespace HHTools.Editors
             var backdrops = (NativeEditor["Backdrops"].Value as HHBaseObjectLink).BaseObject;
             if (backdrops != null)
             {
+                // The lists share the editor's ComEditor (ParticleEditor and MeshEditor each have one).
+                ComEditor comEditor = ((dynamic)EntityEditor).m_ComEditor;
                 // The order of these adds is the top-to-bottom order of the tree roots.
-                var layers2D = new BackdropLayers2DList(backdrops, this, null, true);
+                var layers2D = new BackdropLayers2DList(backdrops, comEditor, null, true);
                 m_BackdropList.Add(layers2D);
                 layers2D.FillProperties();
 
-                var layers3D = new SceneLayers3DList(backdrops, this, null);
+                var layers3D = new SceneLayers3DList(backdrops, comEditor, null, "SceneLayers3D");
                 m_BackdropList.Add(layers3D);
                 layers3D.FillProperties();
 
-                layers2D = new BackdropLayers2DList(backdrops, this, null, false);
+                layers2D = new BackdropLayers2DList(backdrops, comEditor, null, false);
                 m_BackdropList.Add(layers2D);
                 layers2D.FillProperties();
             }

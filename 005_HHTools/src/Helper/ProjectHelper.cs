@@ -86,7 +86,7 @@ namespace HHTools.Helper
 					newProjectName += "_" + (Index++);
 				}
 				// An existing LastRevision.txt is kept; only a missing one is written.
-				if (File.Exists(revisionPath) || Editor.WriteRevision(absProjectDir, Editor.Revision))
+				if (System.IO.File.Exists(revisionPath) || Editor.WriteRevision(absProjectDir, Editor.Revision))
 				{
 					var lLocalSettings = new ProjectLocalSettings(newProjectName);
 					lLocalSettings.ProjectPath = fullPath;

@@ -134,7 +134,7 @@ namespace HHTools.Preferences
 
             try
             {
-                if (File.Exists(file))
+                if (System.IO.File.Exists(file))
                 {
                     TextReader reader = new StreamReader(file);
 

@@ -13,7 +13,7 @@ namespace HHTools.Projects
         /// <summary>
         /// The project buttons set this just before Close, so read it after the window has closed.
         /// </summary>
-        public SelectProject.ProjectTemplateType ProjectTemplate { get; private set; }
+        public ChangeProject.ProjectTemplateType ProjectTemplate { get; private set; }
 
         public SelectProjectTemplateType()
         {
@@ -23,7 +23,7 @@ namespace HHTools.Projects
 
         private void OnDefaultProjectButton(object sender, RoutedEventArgs e)
         {
-            ProjectTemplate = SelectProject.ProjectTemplateType.Default;
+            ProjectTemplate = ChangeProject.ProjectTemplateType.Default;
             Close();
         }
 
@@ -33,40 +33,40 @@ namespace HHTools.Projects
         /// </summary>
         private void OnDefaultVisitLink(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.product.example/");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.product.example/") { UseShellExecute = true });
         }
 
         private void OnUnityProjectButton(object sender, RoutedEventArgs e)
         {
-            ProjectTemplate = SelectProject.ProjectTemplateType.Unity;
+            ProjectTemplate = ChangeProject.ProjectTemplateType.Unity;
             Close();
         }
 
         private void OnUnityVisitLink(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.unity.com/");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.unity.com/") { UseShellExecute = true });
         }
 
         private void OnUnrealEngineProjectButton(object sender, RoutedEventArgs e)
         {
-            ProjectTemplate = SelectProject.ProjectTemplateType.Unreal;
+            ProjectTemplate = ChangeProject.ProjectTemplateType.Unreal;
             Close();
         }
 
         private void OnUnrealEngineVisitLink(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.unrealengine.com/");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.unrealengine.com/") { UseShellExecute = true });
         }
 
         private void OnICloneProjectButton(object sender, RoutedEventArgs e)
         {
-            ProjectTemplate = SelectProject.ProjectTemplateType.IClone;
+            ProjectTemplate = ChangeProject.ProjectTemplateType.IClone;
             Close();
         }
 
         private void OnICloneVisitLink(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.reallusion.com/linkcount/linkcount.aspx?lid=PFX_enu_01");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.reallusion.com/linkcount/linkcount.aspx?lid=PFX_enu_01") { UseShellExecute = true });
         }
 
         private void OnCancelButton(object sender, RoutedEventArgs e)

@@ -28,11 +28,11 @@ namespace HHTools.Resources
         /// </summary>
         public override bool OnProcess(string basePath, string projectUserPath, IOutputLogger logger)
         {
-            if (File.Exists(basePath))
+            if (System.IO.File.Exists(basePath))
             {
                 try
                 {
-                    string content = File.ReadAllText(basePath);
+                    string content = System.IO.File.ReadAllText(basePath);
                     // The raw text check avoids parsing and rewriting files that have nothing to
                     // convert.
                     if (content.Contains("<Pack>"))

@@ -25,11 +25,11 @@ namespace HHTools.Resources
 
         public override bool OnProcess(string basePath, string projectUserPath, IOutputLogger logger)
         {
-            if (File.Exists(basePath))
+            if (System.IO.File.Exists(basePath))
             {
                 try
                 {
-                    string content = File.ReadAllText(basePath);
+                    string content = System.IO.File.ReadAllText(basePath);
                     string newContent = content;
                     // The revision tag goes just before <MaxRecentFiles>; when that tag is absent,
                     // no revision is added.

@@ -24,7 +24,7 @@ namespace HHTools.Resources
             // the upgrade chain goes on.
             try
             {
-                if (File.Exists(basePath))
+                if (System.IO.File.Exists(basePath))
                 {
                     XmlDocument xmldoc = new XmlDocument();
                     xmldoc.XmlResolver = null;

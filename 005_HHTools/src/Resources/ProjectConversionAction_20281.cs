@@ -22,7 +22,7 @@ namespace HHTools.Resources
         {
             try
             {
-                if (File.Exists(basePath))
+                if (System.IO.File.Exists(basePath))
                 {
                     XmlDocument xmldoc = new XmlDocument();
                     xmldoc.XmlResolver = null;

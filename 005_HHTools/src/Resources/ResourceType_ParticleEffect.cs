@@ -86,7 +86,7 @@ namespace HHTools.Resources
         {
             ContentBrowserItem it = stateInfo as ContentBrowserItem;
             var buildReport = EditorBackend.ProcessParticleEffectBuildReport(it.VirtualPath);
-            HHDock.TaskScheduler.DispatcherHelper.UIThread.BeginInvoke(new Action<ContentBrowserItem, ParticleEffectBuildReport>(NotifyEndResult), it, buildReport);
+            DispatcherHelper.UIThread.BeginInvoke(new Action<ContentBrowserItem, ParticleEffectBuildReport>(NotifyEndResult), it, buildReport);
         }
 
         /// <summary>

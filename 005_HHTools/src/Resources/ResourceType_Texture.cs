@@ -133,7 +133,7 @@ namespace HHTools.Resources
         {
             ContentBrowserItem it = stateInfo as ContentBrowserItem;
             var buildReport = EditorBackend.ProcessVectorFieldReport(it.VirtualPath);
-            HHDock.TaskScheduler.DispatcherHelper.UIThread.BeginInvoke(new Action<ContentBrowserItem, VectorFieldReport>(NotifyEndResult), it, buildReport);
+            DispatcherHelper.UIThread.BeginInvoke(new Action<ContentBrowserItem, VectorFieldReport>(NotifyEndResult), it, buildReport);
         }
 
         /// <summary>
@@ -252,7 +252,7 @@ namespace HHTools.Resources
         {
             ContentBrowserItem it = stateInfo as ContentBrowserItem;
             var buildReport = EditorBackend.ProcessImageReport(it.VirtualPath);
-            HHDock.TaskScheduler.DispatcherHelper.UIThread.BeginInvoke(new Action<ContentBrowserItem, ImageReport>(NotifyEndResult), it, buildReport);
+            DispatcherHelper.UIThread.BeginInvoke(new Action<ContentBrowserItem, ImageReport>(NotifyEndResult), it, buildReport);
         }
 
         /// <summary>

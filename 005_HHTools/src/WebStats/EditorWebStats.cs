@@ -53,7 +53,7 @@ namespace HHTools.WebStats
             // Reset so that a failed read cannot send infos left in memory.
             m_StatsInfos = null;
 
-            if (File.Exists(m_StatsFilePath))
+            if (System.IO.File.Exists(m_StatsFilePath))
             {
                 try
                 {
@@ -87,7 +87,7 @@ namespace HHTools.WebStats
 
             try
             {
-                m_FileStream = File.Create(m_StatsFilePath);
+                m_FileStream = System.IO.File.Create(m_StatsFilePath);
             }
             catch (Exception)
             { }
@@ -214,11 +214,11 @@ namespace HHTools.WebStats
         {
             CloseFileStreamIFN();
 
-            if (File.Exists(m_StatsFilePath))
+            if (System.IO.File.Exists(m_StatsFilePath))
             {
                 try
                 {
-                    File.Delete(m_StatsFilePath);
+                    System.IO.File.Delete(m_StatsFilePath);
                 }
                 catch (Exception)
                 { }

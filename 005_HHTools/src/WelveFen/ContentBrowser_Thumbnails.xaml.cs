@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Markup;
 #endregion
-namespace WelveFen
+namespace HHTools
 {
     /// <summary>
     /// Interaction logic for ContentBrowser_Thumbnails.xaml

@@ -1,11 +1,12 @@
 using System;
+using HHResources = HHTools;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 
-namespace WelveFen.Editors
+namespace HHTools.Editors
 {
 	public class ParticleEffect : ParticleNode
 	{
@@ -48,7 +49,7 @@ namespace WelveFen.Editors
 
 		public override void GoToWiki()
 		{
-			Process.Start(@"http://wiki.fxeditor.example/index.php/CParticleEffect");
+			Process.Start(new ProcessStartInfo(@"http://wiki.fxeditor.example/index.php/CParticleEffect") { UseShellExecute = true });
 		}
 
 		public override bool OnDropNode(AbstractNode draggedNode, int index)

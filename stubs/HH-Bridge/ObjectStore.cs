@@ -1,0 +1,585 @@
+// Stand-in for the native engine bridge: the object model, held in memory. Object files are read
+// from and written to their text (ObjectText); objects and files are kept in HHBaseObjectManager's
+// maps, keyed "file path/object name". Each handler (object type) keeps in its placeholder object
+// the fields seen on objects of that type: they type ambiguous text ("" for an empty link) and give
+// new objects their fields (objects read from a file keep only the fields their text holds).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using HHTools;
+using HHTools.BaseObjects.Actions;
+
+namespace HHBridge
+{
+    public static class ObjectStore
+    {
+        const string Local = "$LOCAL$/";
+        static readonly object s_Lock = new object();
+        static readonly HashSet<HHBaseObjectFile> s_Modified = new HashSet<HHBaseObjectFile>();
+        static readonly Dictionary<HHBaseObjectFile, string> s_Versions = new Dictionary<HHBaseObjectFile, string>();
+        static readonly Dictionary<HHBaseObjectField, object> s_Incoming = new Dictionary<HHBaseObjectField, object>();
+        static long s_LastID;
+
+        public static void Hook()
+        {
+            HHBaseObjectManager m = HHBaseObjectManager.Instance;
+            m.BaseObjectFileAndCreateIFN = (path, serialize, result) => { result.File = Try(() => FileAndCreateIFN(path)); result.OnComplete(); };
+            m.BaseObjectAndCreateIFN = (path, result) => result.SetResult(Try(() => ObjectAndCreateIFN(path)));
+            m.UnloadFile = Unload;
+            m.FindFilePackPath = path => EditorBackend.GetOwnerPackFromFullPath(path);
+            m.ListFiles = () => { lock (s_Lock) return HHBaseObjectManager.BaseObjectFiles.Values.ToList(); };
+            m.GetInternalConnectedObjects = o => Connected(o, true);
+            m.GetConnectedObjects = o => Connected(o, false);
+            m.ConvertToString = ToText;
+            m.ConvertObjectToHumanReadableTemplate = ToText;
+            m.ReferencingObjects = o => Objects().Where(r => Targets(r).Contains(o.CachedKey)).ToList();
+            m.ReferencedObjects = o => Targets(o).Select(Find).Where(r => r != null).Distinct().ToList();
+            m.FileModified = f => { lock (s_Lock) return s_Modified.Contains(f); };
+            m.FieldCanBePluggedInto = (f, other) => f.IsLink && other.IsLink && f.IsLinkOutput != other.IsLinkOutput && f.ParentObject != other.ParentObject;
+            m.FieldCanBePluggedIntoObject = (f, o) => f.IsLink && !f.IsLinkOutput && f.ParentObject != o;
+            m.GetBaseObjectFieldsPuggableWithObject = (l, o) => l.Where(f => m.FieldCanBePluggedIntoObject(f, o)).ToList();
+            m.GetBaseObjectFieldsPuggableWith = (l, f) => l.Where(g => m.FieldCanBePluggedInto(g, f)).ToList();
+            m.GetBaseObjectsPuggableWith = (l, f) => l.Where(o => m.FieldCanBePluggedIntoObject(f, o)).ToList();
+        }
+
+        #region Files
+
+        static HHBaseObjectFile FileAndCreateIFN(string path)
+        {
+            HHBaseObjectFile file;
+            lock (s_Lock)
+            {
+                if (HHBaseObjectManager.BaseObjectFiles.TryGetValue(path, out file))
+                    return file;
+                file = new HHBaseObjectFile { Path = path, CachedObjects = new List<HHBaseObject>(), UnknownObjects = new List<HHUnknownBaseObject>() };
+                file.ReloadImpl = Reload;
+                file.SaveFileImpl = Save;
+                file.RenameImpl = Rename;
+                file.MergeImpl = (f, text, result) => { result.ObjectList = Try(() => Merge(f, ObjectText.Parse(text))) ?? new List<HHBaseObject>(); Changed(f); result.OnComplete(); };
+                file.AsyncNewObject = (f, handler, name, pos, result) => result.SetResult(Try(() => NewObject(f, handler, name, pos)));
+                // Registered before its objects are read, so links into this file find it loaded.
+                HHBaseObjectManager.BaseObjectFiles[path] = file;
+            }
+            try
+            {
+                Reload(file);
+            }
+            catch
+            {
+                lock (s_Lock) HHBaseObjectManager.BaseObjectFiles.Remove(path);
+                throw;
+            }
+            return file;
+        }
+
+        /// <summary>Every request gets its answer: a failure is logged and answers null.</summary>
+        static T Try<T>(Func<T> f) where T : class
+        {
+            try
+            {
+                return f();
+            }
+            catch (Exception e)
+            {
+                HHStartup.Log(e.Message);
+                return null;
+            }
+        }
+
+        static bool Reload(HHBaseObjectFile file)
+        {
+            string physical = EditorBackend.VirtualToPhysical(file.Path);
+            ObjectText text = System.IO.File.Exists(physical) ? ObjectText.Parse(System.IO.File.ReadAllText(physical)) : new ObjectText();
+            foreach (HHBaseObject o in file.CachedObjects.ToList())
+                Remove(o);
+            lock (s_Lock)
+            {
+                s_Versions[file] = text.Version;
+                s_Modified.Remove(file);
+            }
+            Merge(file, text);
+            return true;
+        }
+
+        static void Save(HHBaseObjectFile file, string alternatePath, bool unused, bool removeOldPathIfDifferent, AsyncBaseObjectFileSaveResult result)
+        {
+            bool ok = false;
+            try
+            {
+                string path = string.IsNullOrEmpty(alternatePath) ? file.Path : alternatePath;
+                string physical = EditorBackend.VirtualToPhysical(path);
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(physical));
+                string version;
+                lock (s_Lock) s_Versions.TryGetValue(file, out version);
+                ObjectText text = new ObjectText { Version = version ?? Editor.Version };
+                text.Blocks.AddRange(file.CachedObjects.Select(o => ToBlock(o, file.Path)));
+                System.IO.File.WriteAllText(physical, text.ToString());
+                if (path != file.Path && removeOldPathIfDifferent)
+                {
+                    System.IO.File.Delete(EditorBackend.VirtualToPhysical(file.Path));
+                    Move(file, path);
+                }
+                if (path == file.Path)
+                    lock (s_Lock) s_Modified.Remove(file);
+                ok = true;
+            }
+            catch (Exception e)
+            {
+                HHStartup.Log("Cannot save \"" + file.Path + "\": " + e.Message);
+            }
+            result.OnComplete(ok);
+        }
+
+        static void Rename(HHBaseObjectFile file, string newPath, AsyncBaseObjectFileRenameResult result)
+        {
+            try
+            {
+                string from = EditorBackend.VirtualToPhysical(file.Path), to = EditorBackend.VirtualToPhysical(newPath);
+                if (System.IO.File.Exists(from) && !System.IO.File.Exists(to))
+                    System.IO.File.Move(from, to);
+                result.Result = Move(file, newPath);
+            }
+            catch (Exception e)
+            {
+                HHStartup.Log("Cannot rename \"" + file.Path + "\": " + e.Message);
+            }
+            result.OnComplete();
+        }
+
+        /// <summary>Gives the file and its objects their keys under the new path.</summary>
+        static bool Move(HHBaseObjectFile file, string newPath)
+        {
+            lock (s_Lock)
+            {
+                if (HHBaseObjectManager.BaseObjectFiles.ContainsKey(newPath))
+                    return false;
+                HHBaseObjectManager.BaseObjectFiles.Remove(file.Path);
+                HHBaseObjectManager.BaseObjectFiles[newPath] = file;
+                file.Path = newPath;
+            }
+            foreach (HHBaseObject o in file.CachedObjects)
+                Rekey(o, newPath + "/" + o.Name);
+            if (file.Notifiers != null)
+                file.Notifiers(file);
+            return true;
+        }
+
+        static bool Unload(string path)
+        {
+            HHBaseObjectFile file;
+            lock (s_Lock)
+            {
+                if (!HHBaseObjectManager.BaseObjectFiles.TryGetValue(path, out file))
+                    return false;
+                HHBaseObjectManager.BaseObjectFiles.Remove(path);
+                s_Modified.Remove(file);
+                s_Versions.Remove(file);
+            }
+            foreach (HHBaseObject o in file.CachedObjects.ToList())
+                Remove(o);
+            return true;
+        }
+
+        static void Changed(HHBaseObjectFile file)
+        {
+            lock (s_Lock) s_Modified.Add(file);
+            if (file.BaseObjectsInFileChanged != null)
+                DispatcherHelper.UIThread.BeginInvoke(file.BaseObjectsInFileChanged, file, EventArgs.Empty);
+        }
+
+        #endregion
+
+        #region Objects
+
+        static HHBaseObject Find(string fullName)
+        {
+            HHBaseObject o;
+            lock (s_Lock) HHBaseObjectManager.BaseObjects.TryGetValue(fullName ?? "", out o);
+            return o;
+        }
+
+        static List<HHBaseObject> Objects()
+        {
+            lock (s_Lock) return HHBaseObjectManager.BaseObjects.Values.ToList();
+        }
+
+        static HHBaseObject ObjectAndCreateIFN(string fullName)
+        {
+            string filePath = string.IsNullOrEmpty(fullName) ? null : HHBaseObjectLink.FilePathFromFullName(fullName);
+            if (filePath == null)
+                return null;
+            FileAndCreateIFN(filePath);
+            return Find(fullName);
+        }
+
+        /// <summary>Adds the blocks to the file as objects (renamed when the name is taken).</summary>
+        static List<HHBaseObject> Merge(HHBaseObjectFile file, ObjectText text)
+        {
+            List<HHBaseObject> added = new List<HHBaseObject>();
+            foreach (ObjectText.Block b in text.Blocks)
+            {
+                string name = b.Name.StartsWith(Local) ? b.Name.Substring(Local.Length) : System.IO.Path.GetFileName(b.Name);
+                HHBaseObject o = Create(file, b.Type, name);
+                HHBaseObject template = Handler(b.Type).DummyBaseObject;
+                foreach (var f in b.Fields)
+                {
+                    object value = Parse(f.Value, template.ContainsField(f.Key) ? (object)template[f.Key]["Value"] : null, file.Path);
+                    if (!template.ContainsField(f.Key))
+                        AddField(template, f.Key, Clone(value));
+                    AddField(o, f.Key, value);
+                }
+                added.Add(o);
+            }
+            return added;
+        }
+
+        static HHBaseObject NewObject(HHBaseObjectFile file, string handler, string name, Point position)
+        {
+            HHBaseObject o = Create(file, handler, string.IsNullOrEmpty(name) ? handler : name);
+            o.IsAutoBuiltName = string.IsNullOrEmpty(name);
+            foreach (HHBaseObjectField f in Handler(handler).DummyBaseObject.Fields)
+                AddField(o, f.Name, Clone((object)f["Value"]));
+            o.UpdatePositionAndNotify(position);
+            if (!ActionNewObject.NotRegister)
+                o.RegisterNewObjectAction();
+            Changed(file);
+            return o;
+        }
+
+        static HHBaseObject Create(HHBaseObjectFile file, string handler, string name)
+        {
+            HHBaseObject o = new HHBaseObject { HandlerName = handler, File = file, Tags = new List<string>() };
+            HHBaseObjectHandler h = Handler(handler);
+            o.BaseClassHandlers.Add(h);
+            o.ChildClassHandlers.Add(h);
+            o.GUID = (ulong)System.Threading.Interlocked.Increment(ref s_LastID);
+            o.NativeBaseObject = new IntPtr((long)o.GUID);
+            o.GetRawNativePointer = x => x.NativeBaseObject;
+            o.Rename = (x, newName) => RenameObject(x, x.File.Path + "/" + newName);
+            o.RenameFullName = RenameObject;
+            o.AsyncSetBaseObjectPosition = (x, pt) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject, Point, Point>(Moved), x, x.Position, pt);
+            o.AsyncDeleteObject = Delete;
+            o.AsyncUnlink = Unlink;
+            o.AsyncSetMinificationMode = (x, mode) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject.EMinificationMode>(x.UpdateMinificationModeFromSource), mode);
+            o.AddDelegate("Load", new Func<bool>(Viewport.Load), typeof(Func<bool>), IntPtr.Zero);
+            o.AddDelegate("BuildWindowCore", new Func<IntPtr, IntPtr>(Viewport.BuildWindowCore), typeof(Func<IntPtr, IntPtr>), IntPtr.Zero);
+            o.AddDelegate("DestroyWindowCore", new Action(Viewport.DestroyWindowCore), typeof(Action), IntPtr.Zero);
+            lock (s_Lock)
+            {
+                string key = file.Path + "/" + name;
+                for (int n = 1; HHBaseObjectManager.BaseObjects.ContainsKey(key); n++)
+                    key = file.Path + "/" + name + "_" + n;
+                o.CachedKey = key;
+                HHBaseObjectManager.BaseObjects[key] = o;
+                file.CachedObjects.Add(o);
+            }
+            return o;
+        }
+
+        static HHBaseObjectHandler Handler(string name)
+        {
+            lock (s_Lock)
+            {
+                HHBaseObjectHandler h;
+                if (!HHBaseObjectManager.BaseObjectHandlers.TryGetValue(name, out h))
+                    h = new HHBaseObjectHandler(name, false, new HHBaseObject { HandlerName = name });
+                return h;
+            }
+        }
+
+        static void Moved(HHBaseObject o, Point from, Point to)
+        {
+            ActionSetBaseObjectPosition.Register(o, from, to);
+            o.UpdatePositionAndNotify(to);
+        }
+
+        static void RenameObject(HHBaseObject o, string fullName)
+        {
+            string from = o.CachedKey;
+            if (fullName != from && Find(fullName) == null)
+            {
+                ActionRenameObject.Register(o.File, from, fullName);
+                Rekey(o, fullName);
+                Changed(o.File);
+            }
+            else
+                o.SetCacheKey(from);
+        }
+
+        static void Rekey(HHBaseObject o, string fullName)
+        {
+            lock (s_Lock)
+            {
+                HHBaseObjectManager.BaseObjects.Remove(o.CachedKey);
+                HHBaseObjectManager.BaseObjects[fullName] = o;
+            }
+            string from = o.CachedKey;
+            o.SetCacheKey(fullName);
+            Retarget(from, fullName);
+        }
+
+        static void Delete(HHBaseObject o)
+        {
+            if (o.IsDestroyed || o.IsDestroying)
+                return;
+            o.IsDestroying = true;
+            ActionDeleteObject.Register(o.File, ToText(new List<HHBaseObject> { o }), o.Name);
+            Unlink(o);
+            Remove(o);
+            Changed(o.File);
+        }
+
+        static void Remove(HHBaseObject o)
+        {
+            lock (s_Lock)
+            {
+                HHBaseObjectManager.BaseObjects.Remove(o.CachedKey);
+                o.File.CachedObjects.Remove(o);
+            }
+            o.OnDestroyed();
+        }
+
+        static void Unlink(HHBaseObject o)
+        {
+            Retarget(o.CachedKey, null);
+        }
+
+        /// <summary>
+        /// Points the links to an object at its new full name, or takes them out (to null) through
+        /// the fields' setters, so that undo puts them back.
+        /// </summary>
+        static void Retarget(string from, string to)
+        {
+            foreach (HHBaseObject r in Objects())
+                foreach (HHBaseObjectField f in r.Fields.Where(f => f.IsLink))
+                {
+                    object v = f["Value"];
+                    if (!Links(v).Any(l => l.BasebjectPath() == from))
+                        continue;
+                    Func<HHBaseObjectLink, HHBaseObjectLink> moved = l => l.BasebjectPath() != from ? l
+                        : to == null ? new HHBaseObjectLink() : new HHBaseObjectLink(to + (l.LinkToBaseClass ? "" : "." + l.TargetField_Name));
+                    object value = v is HHBaseObjectLink ? (object)moved((HHBaseObjectLink)v) : null;
+                    if (value == null)
+                    {
+                        HHBaseObjectArrayLink list = new HHBaseObjectArrayLink();
+                        list.AddRange(Links(v).Select(moved).Where(l => !string.IsNullOrEmpty(l.TargetPath)));
+                        value = list;
+                    }
+                    if (to == null)
+                        Set(f, value);
+                    else
+                    {
+                        f.UpdateValueAndAddIFN(value);
+                        f.NotifyAndUpdateVisibility(true);
+                    }
+                }
+        }
+
+        static IEnumerable<HHBaseObjectLink> Links(object v)
+        {
+            return (v is HHBaseObjectArrayLink ? (HHBaseObjectArrayLink)v : new[] { v as HHBaseObjectLink }.AsEnumerable()).Where(l => l != null);
+        }
+
+        static IEnumerable<string> Targets(HHBaseObject o)
+        {
+            return o.Fields.Where(f => f.IsLink).SelectMany(f => Links((object)f["Value"])).Select(l => l.BasebjectPath()).Where(p => p != null);
+        }
+
+        /// <summary>The object, then the objects its links reach (depth first), within its own file if internalOnly.</summary>
+        static List<HHBaseObject> Connected(HHBaseObject o, bool internalOnly)
+        {
+            List<HHBaseObject> found = new List<HHBaseObject>();
+            Stack<HHBaseObject> todo = new Stack<HHBaseObject>();
+            todo.Push(o);
+            while (todo.Count > 0)
+            {
+                HHBaseObject c = todo.Pop();
+                if (c == null || found.Contains(c) || (internalOnly && c.File != o.File))
+                    continue;
+                found.Add(c);
+                foreach (string t in Targets(c).Reverse())
+                    todo.Push(Find(t));
+            }
+            return found;
+        }
+
+        #endregion
+
+        #region Fields
+
+        static void AddField(HHBaseObject o, string name, object value)
+        {
+            HHBaseObjectField f = new HHBaseObjectField { Name = name, ParentObject = o, FieldID = (uint)o.Fields.Count, Category = "", Description = "" };
+            f.IsLink = value is HHBaseObjectLink || value is HHBaseObjectArrayLink;
+            f.IsArray = value is HHBaseObjectArrayLink;
+            f.UpdateValueAndAddIFN(value);
+            f.UpdateType();
+            f.DefaultValue = Clone(value);
+            f.Setter = Set;
+            f.Getter = Get;
+            f.ResetValue = x => { Set(x, Clone(x.DefaultValue)); return true; };
+            o.AddField(name, f);
+        }
+
+        /// <summary>
+        /// The value goes in, then the field reads it back on the UI thread, as the engine calls it
+        /// back: a caller waiting there for the field (an undo or redo) sees it done in its scope.
+        /// </summary>
+        static void Set(HHBaseObjectField f, object value)
+        {
+            lock (s_Incoming) s_Incoming[f] = value;
+            if (DispatcherHelper.UIThread.CheckAccess())
+                f.UpdateFromSource(true);
+            else
+                DispatcherHelper.UIThread.BeginInvoke(new Func<bool, bool>(f.UpdateFromSource), true);
+        }
+
+        static bool Get(HHBaseObjectField f)
+        {
+            object value;
+            lock (s_Incoming)
+            {
+                if (!s_Incoming.TryGetValue(f, out value))
+                    return true;
+                s_Incoming.Remove(f);
+            }
+            f.UpdateValueAndAddIFN(value);
+            ActionSetField.Register(f);
+            lock (s_Lock) s_Modified.Add(f.ParentObject.File);
+            f.NotifyAndUpdateVisibility(true);
+            return true;
+        }
+
+        static object Clone(object v)
+        {
+            if (v is HHBaseObjectLink)
+                return new HHBaseObjectLink();
+            if (v is HHBaseObjectArrayLink)
+                return new HHBaseObjectArrayLink();
+            if (v is IList)
+                return Activator.CreateInstance(v.GetType(), v);
+            return v;
+        }
+
+        #endregion
+
+        #region Text
+
+        static string ToText(List<HHBaseObject> objects)
+        {
+            return string.Concat(objects.Select(o => ObjectText.ToString(ToBlock(o, o.File.Path))));
+        }
+
+        static ObjectText.Block ToBlock(HHBaseObject o, string filePath)
+        {
+            ObjectText.Block b = new ObjectText.Block { Type = o.HandlerName, Name = Local + o.Name };
+            foreach (HHBaseObjectField f in o.Fields)
+            {
+                string text = Format((object)f["Value"], filePath);
+                if (text != null)
+                    b.Fields.Add(new KeyValuePair<string, string>(f.Name, text));
+            }
+            return b;
+        }
+
+        static string Format(object v, string filePath)
+        {
+            if (v is string)
+                return ObjectText.Quote((string)v);
+            if (v is bool)
+                return (bool)v ? "true" : "false";
+            if (v is float)
+            {
+                string s = ((float)v).ToString("R", CultureInfo.InvariantCulture);
+                return s.IndexOfAny(new[] { '.', 'E', 'N', 'I' }) < 0 ? s + ".0" : s;
+            }
+            if (v is int || v is uint)
+                return Convert.ToString(v, CultureInfo.InvariantCulture);
+            if (v is HHBaseObjectLink)
+            {
+                HHBaseObjectLink l = (HHBaseObjectLink)v;
+                return ObjectText.Quote(string.IsNullOrEmpty(l.TargetPath) ? "" : l.ShortPath(filePath));
+            }
+            if (v is HHBaseObjectArrayLink)
+                return ObjectText.List(((HHBaseObjectArrayLink)v).Select(l => Format(l, filePath)));
+            if (v is HHBaseObjectVector<float> || v is HHBaseObjectVector<int> || v is HHBaseObjectVector<uint>)
+            {
+                IList l = (IList)v;
+                string type = v is HHBaseObjectVector<float> ? "float" : v is HHBaseObjectVector<int> ? "int" : "uint";
+                return type + l.Count + "(" + string.Join(", ", l.Cast<object>().Select(x => Format(x, filePath))) + ")";
+            }
+            if (v is IList)
+                return ObjectText.List(((IList)v).Cast<object>().Select(x => Format(x, filePath)));
+            return v == null ? null : ObjectText.Quote(v.ToString());
+        }
+
+        /// <summary>
+        /// A field value from its text. The type comes from the text, or from the value the same field
+        /// of the same handler already holds where the text alone can't tell ("" for a link, 1 for a float).
+        /// </summary>
+        static object Parse(string text, object known, string filePath)
+        {
+            if (text.StartsWith("\""))
+            {
+                string s = ObjectText.Unquote(text);
+                if (known is HHBaseObjectLink || s.StartsWith(Local))
+                    return s.Length == 0 ? new HHBaseObjectLink() : new HHBaseObjectLink(s.StartsWith(Local) ? filePath + "/" + s.Substring(Local.Length) : s);
+                return s;
+            }
+            if (text == "true" || text == "false")
+                return text == "true";
+            if (text.StartsWith("{"))
+            {
+                List<string> items = ObjectText.Items(text);
+                if (known is HHBaseObjectArrayLink || (items.Count == 0 && !(known is IList)) || (items.Count > 0 && items.All(i => i.StartsWith("\"" + Local))))
+                {
+                    HHBaseObjectArrayLink links = new HHBaseObjectArrayLink();
+                    links.AddRange(items.Select(i => (HHBaseObjectLink)Parse(i, new HHBaseObjectLink(), filePath)));
+                    return links;
+                }
+                if (items.Count > 0 && items[0].Contains("("))
+                {
+                    List<object> rows = items.Select(i => Parse(i, null, filePath)).ToList();
+                    if (rows[0] is HHBaseObjectVector<int>)
+                        return new HHBaseObjectVector<HHBaseObjectVector<int>>(rows.Cast<HHBaseObjectVector<int>>().ToList());
+                    if (rows[0] is HHBaseObjectVector<uint>)
+                        return new HHBaseObjectVector<HHBaseObjectVector<uint>>(rows.Cast<HHBaseObjectVector<uint>>().ToList());
+                    return new HHBaseObjectVector<HHBaseObjectVector<float>>(rows.Cast<HHBaseObjectVector<float>>().ToList());
+                }
+                if (known == null && items.Count > 0 ? items[0].StartsWith("\"") : known is HHBaseObjectVector<string>)
+                    return new HHBaseObjectVector<string>(items.Select(ObjectText.Unquote).ToList());
+                return Numbers(items, known);
+            }
+            int open = text.IndexOf('(');
+            if (open > 0 && text.EndsWith(")"))
+            {
+                string type = text.Substring(0, open);
+                return Numbers(ObjectText.Items(text.Substring(open)), type.StartsWith("uint") ? (object)new HHBaseObjectVector<uint>() : type.StartsWith("int") ? (object)new HHBaseObjectVector<int>() : new HHBaseObjectVector<float>());
+            }
+            return Number(text, known) ?? text;
+        }
+
+        static object Numbers(List<string> items, object known)
+        {
+            if (known is HHBaseObjectVector<uint>)
+                return new HHBaseObjectVector<uint>(items.Select(i => Convert.ToUInt32(Number(i, 0u))).ToList());
+            if (known is HHBaseObjectVector<int> || (!(known is HHBaseObjectVector<float>) && items.All(i => Number(i, null) is int)))
+                return new HHBaseObjectVector<int>(items.Select(i => Convert.ToInt32(Number(i, 0))).ToList());
+            return new HHBaseObjectVector<float>(items.Select(i => Convert.ToSingle(Number(i, 0f))).ToList());
+        }
+
+        static object Number(string text, object known)
+        {
+            long n;
+            if (!(known is float) && long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out n))
+                return known is uint ? (object)(uint)n : (int)n;
+            float f;
+            return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? (object)f : null;
+        }
+
+        #endregion
+    }
+}
