@@ -44,8 +44,9 @@ namespace HHTools
 				);
 		public static void OnTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
 		{
-			ChangeProject CP = d as ChangeProject;
-			CP.OnPropertyChanged("IsProjectSettingsEnabled");
+			ImportHoudiniSim CP = d as ImportHoudiniSim;
+			if (CP.PropertyChanged != null)
+				CP.PropertyChanged(CP, new PropertyChangedEventArgs("IsProjectSettingsEnabled"));
 		}
 		public HHTools.Helper.RegistrationInfos UserInfos
 		{

@@ -26,6 +26,7 @@ namespace HHTools.Editors
         public HHCanvas m_DesignerCanvas = new HHCanvas();
         private List<VirtualUnknownBlock> m_UnknownBlocks = new List<VirtualUnknownBlock>();
         private Point? m_DragStart;
+        private OutputFieldData m_LinkFrom;
 
         /// <summary>A copy, so callers may change the graph while going through it.</summary>
         public IEnumerable<VirtualBlock> m_SelectedBlocks
@@ -145,8 +146,25 @@ namespace HHTools.Editors
             return null;
         }
 
+        private static NodalEditorTools.Connector ConnectorAt(DependencyObject d)
+        {
+            for (; d != null && !(d is Block); d = VisualTreeHelper.GetParent(d))
+                if (d is NodalEditorTools.Connector)
+                    return (NodalEditorTools.Connector)d;
+            return null;
+        }
+
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
+            // Pressing an output's connector starts a link, released on an input's connector.
+            NodalEditorTools.Connector from = ConnectorAt(e.OriginalSource as DependencyObject);
+            if (from != null && from.Field is OutputFieldData)
+            {
+                m_LinkFrom = (OutputFieldData)from.Field;
+                m_DesignerCanvas.CaptureMouse();
+                e.Handled = true;
+                return;
+            }
             VirtualBlock block = BlockAt(e.OriginalSource as DependencyObject);
             bool add = Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
             if (!add && (block == null || !block.m_Data.IsSelected))
@@ -175,6 +193,21 @@ namespace HHTools.Editors
 
         private void OnMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (m_LinkFrom != null)
+            {
+                m_DesignerCanvas.ReleaseMouseCapture();
+                NodalEditorTools.Connector to = ConnectorAt(m_DesignerCanvas.InputHitTest(e.GetPosition(m_DesignerCanvas)) as DependencyObject);
+                InputFieldData input = to != null ? to.Field as InputFieldData : null;
+                // Inside an array only the placement holder takes a new link.
+                if (input != null && (!input.IsInArray || input.IsPlacementHolder) && input.OwnerVisualBlock != m_LinkFrom.OwnerVisualBlock)
+                {
+                    m_File.ActionManager.CreateAndRegisterGlobalTransaction("Link", "Linked " + m_LinkFrom.OwnerObject.Name + " to " + input.OwnerObject.Name);
+                    VirtualBlock.Link(m_LinkFrom, input);
+                    m_File.ActionManager.InvokeEndLastTransaction();
+                }
+                m_LinkFrom = null;
+                return;
+            }
             if (m_DesignerCanvas.IsMouseCaptured)
             {
                 m_DesignerCanvas.ReleaseMouseCapture();
