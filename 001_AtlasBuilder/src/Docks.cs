@@ -190,8 +190,8 @@ namespace AtlasBuilder
     }
 
     /// <summary>
-    /// The atlas as packed: background, images at their place and, with the overlay, their
-    /// rectangles. A click selects a rectangle; dragging moves the selected one's bottom-right
+    /// The atlas as packed, under the tool bar: background, images at their place and, with the
+    /// overlay, their rectangles. A click selects a rectangle; dragging moves the selected one's bottom-right
     /// corner, recorded as one action on release.
     /// </summary>
     public class VisualizerDock : DockWindow
@@ -206,7 +206,12 @@ namespace AtlasBuilder
             Name = "_Visualizer";
             Header = "Atlas";
             _ZoomViewer.Content = _Atlas;
-            Content = _ZoomViewer;
+            DockPanel panel = new DockPanel();
+            AtlasBuilderToolBar toolBar = new AtlasBuilderToolBar();
+            DockPanel.SetDock(toolBar, Dock.Top);
+            panel.Children.Add(toolBar);
+            panel.Children.Add(_ZoomViewer);
+            Content = panel;
             SoftwareSettings.Instance.VisualizerPannel = this;
             ProjectInfos.Instance.PropertyChanged += (s, e) => RefreshControls();
             ProjectInfos.Instance.GlobalRectangleList.CollectionChanged += (s, e) => RefreshControls();
@@ -225,7 +230,8 @@ namespace AtlasBuilder
             _Atlas.Background = (Brush)project.BackgroundColor ?? Brushes.Transparent;
             foreach (ImageInfos image in project.LoadedImages)
             {
-                Image view = new Image { Source = image.Source, Width = image.Width, Height = image.Height };
+                Image view = new Image { Width = image.Width, Height = image.Height };
+                view.SetBinding(Image.SourceProperty, new Binding("Source") { Source = image });
                 Canvas.SetLeft(view, image.Position.X);
                 Canvas.SetTop(view, image.Position.Y);
                 _Atlas.Children.Add(view);
