@@ -1,3 +1,5 @@
+// Stand-in for the Visual Studio host automation that ContentBrowser calls (a host program, not
+// rebuilt): it only starts devenv with the command.
 using System;
 using System.Diagnostics;
 
