@@ -503,7 +503,6 @@ namespace HHTools
     {
         object Invoke(Delegate methode, params object[] args);
         object BeginInvoke(Delegate methode, params object[] args);
-        bool CheckAccess();
     }
 
     public static class DispatcherHelper

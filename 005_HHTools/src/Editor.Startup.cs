@@ -20,16 +20,26 @@ namespace HHTools
         private static FileSystemWatcher s_PackWatcher;
 
         /// <summary>
-        /// Opens the project named (-pr) or found in a folder (-af, -apr), or else the one the user
-        /// picks; offers the upgrader when the project is out of date; starts the engine, the
-        /// dispatchers and the editors; shows the content browser (and the welcome dialog on the
-        /// first start); watches the project folder;
-        /// starts the usage statistics session; then opens the resource (-rc, -af) and shows the
-        /// import of the package (-pk).
+        /// Opens the project named (-pr), found in a folder (-af, -apr) or picked in the package's
+        /// import window (-pk), or else the one the user picks; offers the upgrader when the
+        /// project is out of date; starts the engine, the dispatchers and the editors; shows the
+        /// content browser (and the welcome dialog on the first start); watches the project folder;
+        /// starts the usage statistics session; then opens the resource (-rc, -af) and imports the
+        /// package (-pk).
         /// </summary>
         public static void Startup(string projectPath, string projectContainingFolder, string fileName, string packagePath)
         {
             UpgradeLocalProjectSettings(ProjectHelper.ProjectListFolder);
+            // -pk: the import window picks the project to open (or unpacks the package into a new
+            // one, and then hands back no package); cancelling it imports nothing.
+            string packProject;
+            if (!string.IsNullOrEmpty(packagePath))
+            {
+                if (ImportPackage.OpenDialog(ref packagePath, out packProject))
+                    projectPath = packProject;
+                else
+                    packagePath = null;
+            }
             // LoadProjectList has shut the engine down when it fails.
             List<ProjectLocalSettings> projects = ProjectHelper.LoadProjectList();
             if (projects == null)
@@ -61,6 +71,9 @@ namespace HHTools
 
             if (!EditorBackend.StartupCore() || !EditorBackend.Startup(project.RootProjectFolder, project.ProjectPath, IsDeveloperVersion))
                 FileLogger.Instance.AddMessageLog(ELogSeverity.Error, "Startup", "EditorBackend.Startup failed");
+            // The engine worker refreshes the output log on each pass: the log must be built here,
+            // on the UI thread, before the worker starts.
+            _ = Controls.OutputLog.Instance;
             DispatcherHelper.CreateDispatcher(true);
             DispatcherHelper.Start();
 

@@ -1,13 +1,15 @@
 // Stand-in for the native engine bridge: the object model, held in memory. Object files are read
 // from and written to their text (ObjectText); objects and files are kept in HHBaseObjectManager's
 // maps, keyed "file path/object name". Each handler (object type) keeps in its placeholder object
-// the fields seen on objects of that type: they type ambiguous text ("" for an empty link) and give
-// new objects their fields (objects read from a file keep only the fields their text holds).
+// the fields Types knows of that type and those seen on objects of that type: they type ambiguous
+// text ("" for an empty link) and give new objects their fields; an object read from a file has the
+// fields its text holds and those Types knows. Editors' view objects get the viewport's delegates.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows;
 using HHTools;
 using HHTools.BaseObjects.Actions;
@@ -22,6 +24,8 @@ namespace HHBridge
         static readonly Dictionary<HHBaseObjectFile, string> s_Versions = new Dictionary<HHBaseObjectFile, string>();
         static readonly Dictionary<HHBaseObjectField, object> s_Incoming = new Dictionary<HHBaseObjectField, object>();
         static long s_LastID;
+
+        delegate void MessageErrorCall(IntPtr script);
 
         public static void Hook()
         {
@@ -211,8 +215,12 @@ namespace HHBridge
             string filePath = string.IsNullOrEmpty(fullName) ? null : HHBaseObjectLink.FilePathFromFullName(fullName);
             if (filePath == null)
                 return null;
-            FileAndCreateIFN(filePath);
-            return Find(fullName);
+            HHBaseObjectFile file = FileAndCreateIFN(filePath);
+            HHBaseObject o = Find(fullName);
+            string config = o == null ? Types.ConfigHandler(fullName) : null;
+            if (config != null)
+                Fill(o = Create(file, config, HHBaseObjectLink.ObjectNameFromFullName(fullName)));
+            return o;
         }
 
         /// <summary>Adds the blocks to the file as objects (renamed when the name is taken).</summary>
@@ -229,8 +237,12 @@ namespace HHBridge
                     object value = Parse(f.Value, template.ContainsField(f.Key) ? (object)template[f.Key]["Value"] : null, file.Path);
                     if (!template.ContainsField(f.Key))
                         AddField(template, f.Key, Clone(value));
-                    AddField(o, f.Key, value);
+                    AddField(o, f.Key, value, Values(template[f.Key]));
                 }
+                // The engine's object has every field of its type; the text may hold only some.
+                foreach (var k in Types.Fields(b.Type))
+                    if (!o.ContainsField(k.Item1))
+                        AddField(o, k.Item1, Clone(k.Item2), k.Item3);
                 added.Add(o);
             }
             return added;
@@ -240,13 +252,19 @@ namespace HHBridge
         {
             HHBaseObject o = Create(file, handler, string.IsNullOrEmpty(name) ? handler : name);
             o.IsAutoBuiltName = string.IsNullOrEmpty(name);
-            foreach (HHBaseObjectField f in Handler(handler).DummyBaseObject.Fields)
-                AddField(o, f.Name, Clone((object)f["Value"]));
+            Fill(o);
             o.UpdatePositionAndNotify(position);
             if (!ActionNewObject.NotRegister)
                 o.RegisterNewObjectAction();
             Changed(file);
             return o;
+        }
+
+        /// <summary>Gives a new object the fields its handler's objects have.</summary>
+        static void Fill(HHBaseObject o)
+        {
+            foreach (HHBaseObjectField f in Handler(o.HandlerName).DummyBaseObject.Fields)
+                AddField(o, f.Name, Clone((object)f["Value"]), Values(f));
         }
 
         static HHBaseObject Create(HHBaseObjectFile file, string handler, string name)
@@ -264,9 +282,12 @@ namespace HHBridge
             o.AsyncDeleteObject = Delete;
             o.AsyncUnlink = Unlink;
             o.AsyncSetMinificationMode = (x, mode) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject.EMinificationMode>(x.UpdateMinificationModeFromSource), mode);
-            o.AddDelegate("Load", new Func<bool>(Viewport.Load), typeof(Func<bool>), IntPtr.Zero);
-            o.AddDelegate("BuildWindowCore", new Func<IntPtr, IntPtr>(Viewport.BuildWindowCore), typeof(Func<IntPtr, IntPtr>), IntPtr.Zero);
-            o.AddDelegate("DestroyWindowCore", new Action(Viewport.DestroyWindowCore), typeof(Action), IntPtr.Zero);
+            if (Types.IsEditorData(handler))
+                Viewport.Attach(o);
+            // The engine's compiler is not present: a script has no error messages to hook.
+            else if (handler == "CCompilerSyntaxNodeExpression")
+                foreach (string call in new[] { "HookMessageError", "UnhookMessageError" })
+                    AddCall(o, call, new MessageErrorCall(script => { }));
             lock (s_Lock)
             {
                 string key = file.Path + "/" + name;
@@ -279,13 +300,26 @@ namespace HHBridge
             return o;
         }
 
+        /// <summary>
+        /// A named delegate of the object. Its callers name no object, so, as the engine's are, it
+        /// is handed over as the entry point (DelegateDef.Addr) of a delegate bound to the object;
+        /// DelegateDef.Owner keeps that delegate alive with the object.
+        /// </summary>
+        public static void AddCall(HHBaseObject o, string name, Delegate d)
+        {
+            o.AddDelegate(name, d, d.GetType(), Marshal.GetFunctionPointerForDelegate(d));
+        }
+
         static HHBaseObjectHandler Handler(string name)
         {
             lock (s_Lock)
             {
                 HHBaseObjectHandler h;
-                if (!HHBaseObjectManager.BaseObjectHandlers.TryGetValue(name, out h))
-                    h = new HHBaseObjectHandler(name, false, new HHBaseObject { HandlerName = name });
+                if (HHBaseObjectManager.BaseObjectHandlers.TryGetValue(name, out h))
+                    return h;
+                h = new HHBaseObjectHandler(name, false, new HHBaseObject { HandlerName = name });
+                foreach (var k in Types.Fields(name))
+                    AddField(h.DummyBaseObject, k.Item1, Clone(k.Item2), k.Item3);
                 return h;
             }
         }
@@ -410,9 +444,15 @@ namespace HHBridge
 
         #region Fields
 
-        static void AddField(HHBaseObject o, string name, object value)
+        /// <summary>values: the value list of an enumerated (GTT) field, whose value is an index into it.</summary>
+        static void AddField(HHBaseObject o, string name, object value, List<string> values = null)
         {
-            HHBaseObjectField f = new HHBaseObjectField { Name = name, ParentObject = o, FieldID = (uint)o.Fields.Count, Category = "", Description = "" };
+            HHBaseObjectField f = new HHBaseObjectField { Name = name, ParentObject = o, FieldID = (uint)o.Fields.Count, Category = "", Description = "", IsGTT = values != null };
+            // A file may hold a mode past those the stand-in names: it is named by its index.
+            while (values != null && value is int && (int)value >= values.Count)
+                values.Add(values.Count.ToString(CultureInfo.InvariantCulture));
+            if (values != null)
+                f.AddMember("GTTValues", values);
             f.IsLink = value is HHBaseObjectLink || value is HHBaseObjectArrayLink;
             f.IsArray = value is HHBaseObjectArrayLink;
             f.UpdateValueAndAddIFN(value);
@@ -422,6 +462,11 @@ namespace HHBridge
             f.Getter = Get;
             f.ResetValue = x => { Set(x, Clone(x.DefaultValue)); return true; };
             o.AddField(name, f);
+        }
+
+        static List<string> Values(HHBaseObjectField f)
+        {
+            return f.IsGTT ? (List<string>)f["GTTValues"] : null;
         }
 
         /// <summary>

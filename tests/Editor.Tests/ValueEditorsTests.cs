@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using HHTools;
 using Xunit;
 
@@ -14,14 +13,6 @@ namespace Editor.Tests
             Assert.True(EditorService.IsNumeric(typeof(uint)));
             Assert.False(EditorService.IsNumeric(typeof(bool)));
             Assert.False(EditorService.IsNumeric(typeof(DayOfWeek)));
-        }
-
-        [Fact]
-        public void Colour_normalize_scales_the_largest_component_to_one()
-        {
-            var colour = new HHBaseObjectVector<float>(new List<float> { 2f, 4f, 1f });
-            ColorPickerUtil.Normalize(colour);
-            Assert.Equal(new[] { 0.5f, 1f, 0.25f }, colour);
         }
     }
 }

@@ -140,6 +140,9 @@ namespace HHTools.AutoUpdate
 				StartInfo = {
 					FileName = name,
 					WorkingDirectory = appDir,
+					// .NET runs the file itself unless told to go through the shell, which alone
+					// honours the "runas" verb.
+					UseShellExecute = true,
 					Verb = "runas"
 				}
 			};

@@ -109,7 +109,7 @@ namespace HHTools.Editors
 
             // BeginInvoke only queues the build. ShowDialog below then blocks this call until the
             // dialog closes, and the queued build runs while it is open.
-            DispatcherHelper.HHDispatcher.BeginInvoke(EditorBackend.BuildMesh,EditorBackend.VirtualToPhysical(Editor.BuilderConfig.File.Path));
+            DispatcherHelper.HHDispatcher.BeginInvoke(EditorBackend.BuildMesh,EditorBackend.VirtualToPhysical(Editor.ResourcePath));
             if (Progression != null)
             {
                 Progression.ShowDialog();

@@ -332,6 +332,15 @@ namespace HHTools.Editors
                 blok.SizeChanged += OnBlockSizeChange;
                 blok._BlockMenuEdit.Click += _BlockMenuEdit_Click;
                 blok._BlockCopyReference.Click += _BlockCopyReference_Click;
+                // "Convert to" offers the other handlers that share a base class with this object.
+                foreach (HHBaseObjectHandler h in m_Data.BaseObject.BaseClassHandlers.SelectMany(b => b.DummyBaseObject.ExposedChildClassHandlers).Distinct())
+                {
+                    if (h.PublishedName == m_Data.BaseObject.HandlerName)
+                        continue;
+                    MenuItem item = new MenuItem { Header = h.PublishedName, Tag = h };
+                    item.Click += _BlockMenuEdit_ConvertTo;
+                    blok._BlockConvertTo.Items.Add(item);
+                }
                 m_Block = blok;
             }
             return m_Block;

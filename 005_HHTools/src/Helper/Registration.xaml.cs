@@ -57,11 +57,6 @@ namespace HHTools.Helper
             DialogResult = true;
         }
 
-        private void OnCancel(object sender, RoutedEventArgs e)
-        {
-            Infos = null;
-        }
-
         protected override void OnClosed(System.EventArgs e)
         {
             if (DialogResult != true)

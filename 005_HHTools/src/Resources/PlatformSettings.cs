@@ -16,11 +16,6 @@ namespace HHTools.Resources
         {
             PlatformName = platformName;
         }
-
-        public override string ToString()
-        {
-            return PlatformName;
-        }
     }
 
     /// <summary>

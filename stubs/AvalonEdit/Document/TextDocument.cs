@@ -77,11 +77,6 @@ namespace ICSharpCode.AvalonEdit.Document
             get { return Offset + Length; }
         }
 
-        public int TotalLength
-        {
-            get { return Length + DelimiterLength; }
-        }
-
         public override string ToString()
         {
             return "[DocumentLine " + LineNumber + " Offset=" + Offset + " Length=" + Length + "]";
@@ -153,11 +148,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public IList<DocumentLine> Lines
         {
             get { return new ReadOnlyCollection<DocumentLine>(BuildLines()); }
-        }
-
-        public char GetCharAt(int offset)
-        {
-            return m_Text[offset];
         }
 
         public string GetText(int offset, int length)

@@ -73,40 +73,21 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         IHighlightingDefinition GetDefinition(string name);
     }
 
-    /// <summary>The registry of highlighting definitions, by name.</summary>
+    /// <summary>The registry of highlighting definitions, by name. The program registers none: it
+    /// only hands the manager on as the resolver when it loads its .xshd files.</summary>
     public class HighlightingManager : IHighlightingDefinitionReferenceResolver
     {
         private static readonly HighlightingManager s_Instance = new HighlightingManager();
-        private readonly object m_Lock = new object();
-        private readonly Dictionary<string, IHighlightingDefinition> m_ByName = new Dictionary<string, IHighlightingDefinition>();
 
         public static HighlightingManager Instance
         {
             get { return s_Instance; }
         }
 
-        /// <summary>The definition registered under this name, or null.</summary>
+        /// <summary>The definition registered under this name: none is.</summary>
         public IHighlightingDefinition GetDefinition(string name)
         {
-            if (name == null)
-                return null;
-            lock (m_Lock)
-            {
-                IHighlightingDefinition definition;
-                return m_ByName.TryGetValue(name, out definition) ? definition : null;
-            }
-        }
-
-        public void RegisterHighlighting(string name, string[] extensions, IHighlightingDefinition highlighting)
-        {
-            if (name == null)
-                throw new ArgumentNullException("name");
-            if (highlighting == null)
-                throw new ArgumentNullException("highlighting");
-            lock (m_Lock)
-            {
-                m_ByName[name] = highlighting;
-            }
+            return null;
         }
     }
 

@@ -235,11 +235,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
             get { return FirstDocumentLine.Offset; }
         }
 
-        public int VisualLength
-        {
-            get { return m_Text.Length; }
-        }
-
         /// <summary>Top of the line in document coordinates (view coordinates plus the scroll offset).</summary>
         public double VisualTop { get; private set; }
 

@@ -1,8 +1,7 @@
 // Stand-in for AvalonEdit (ICSharpCode.AvalonEdit), not served by the package registry.
 // Reads .xshd highlighting files into an XshdSyntaxDefinition and turns that into a highlighting
-// definition. Both file formats are read: the 2008 one (SyntaxDefinition with Color, RuleSet,
-// Span, Keywords, Rule, Import) and the older one (SyntaxDefinition with RuleSets, KeyWords/Key,
-// Span with Begin/End text).
+// definition, in the 2008 format (SyntaxDefinition with Color, RuleSet, Span, Keywords, Rule,
+// Import).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,7 +19,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
     public abstract class XshdElement
     {
         public int LineNumber { get; set; }
-        public int ColumnNumber { get; set; }
     }
 
     /// <summary>A colour: named at the top of the file, or written inline on the element that uses it.</summary>
@@ -97,12 +95,10 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
     {
         public XshdSyntaxDefinition()
         {
-            Extensions = new List<string>();
             Elements = new List<XshdElement>();
         }
 
         public string Name { get; set; }
-        public IList<string> Extensions { get; private set; }
         /// <summary>Named colours and rule sets, in file order.</summary>
         public IList<XshdElement> Elements { get; private set; }
     }
@@ -128,16 +124,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
                 throw new HighlightingDefinitionInvalidException("The root element must be SyntaxDefinition.");
             XshdSyntaxDefinition definition = new XshdSyntaxDefinition();
             definition.Name = Attr(root, "name");
-            string extensions = Attr(root, "extensions");
-            if (extensions != null)
-            {
-                foreach (string extension in extensions.Split(new[] { ';', '|' }, StringSplitOptions.RemoveEmptyEntries))
-                    definition.Extensions.Add(extension.Trim());
-            }
-            if (Child(root, "RuleSets") != null)
-                ReadOldFormat(root, definition);
-            else
-                ReadFormat2008(root, definition);
+            ReadFormat2008(root, definition);
             return definition;
         }
 
@@ -263,66 +250,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
             return color;
         }
 
-        // ---------------------------------------------------------------- older format
-
-        private static void ReadOldFormat(XElement root, XshdSyntaxDefinition definition)
-        {
-            foreach (XElement element in Child(root, "RuleSets").Elements().Where(e => e.Name.LocalName == "RuleSet"))
-            {
-                XshdRuleSet ruleSet = Positioned(new XshdRuleSet(), element);
-                ruleSet.Name = Attr(element, "name");
-                ruleSet.IgnoreCase = Bool(Attr(element, "ignorecase"));
-                foreach (XElement child in element.Elements())
-                {
-                    switch (child.Name.LocalName)
-                    {
-                        case "Span":
-                            XshdSpan span = Positioned(new XshdSpan(), child);
-                            XElement begin = Child(child, "Begin");
-                            XElement end = Child(child, "End");
-                            span.BeginRegex = begin != null ? Regex.Escape(begin.Value) : null;
-                            span.EndRegex = end != null ? Regex.Escape(end.Value) : null;
-                            span.Multiline = !(Bool(Attr(child, "stopateol")) ?? false);
-                            span.SpanColor = ReadOldColor(child);
-                            span.RuleSetName = Attr(child, "rule");
-                            if (span.BeginRegex != null)
-                                ruleSet.Elements.Add(span);
-                            break;
-                        case "KeyWords":
-                            XshdKeywords keywords = Positioned(new XshdKeywords(), child);
-                            keywords.Color = ReadOldColor(child);
-                            foreach (XElement key in child.Elements().Where(e => e.Name.LocalName == "Key"))
-                            {
-                                string word = Attr(key, "word");
-                                if (!string.IsNullOrEmpty(word))
-                                    keywords.Words.Add(word);
-                            }
-                            ruleSet.Elements.Add(keywords);
-                            break;
-                    }
-                }
-                definition.Elements.Add(ruleSet);
-            }
-        }
-
-        private static XshdColorReference ReadOldColor(XElement element)
-        {
-            string foreground = Attr(element, "color");
-            string background = Attr(element, "bgcolor");
-            bool bold = Bool(Attr(element, "bold")) ?? false;
-            bool italic = Bool(Attr(element, "italic")) ?? false;
-            if (foreground == null && background == null && !bold && !italic)
-                return null;
-            XshdColor color = Positioned(new XshdColor(), element);
-            color.Foreground = foreground;
-            color.Background = background;
-            if (bold)
-                color.FontWeight = FontWeights.Bold;
-            if (italic)
-                color.FontStyle = FontStyles.Italic;
-            return new XshdColorReference { InlineColor = color };
-        }
-
         // ---------------------------------------------------------------- XML helpers
 
         private static string Attr(XElement element, string name)
@@ -349,7 +276,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
             if (info.HasLineInfo())
             {
                 item.LineNumber = info.LineNumber;
-                item.ColumnNumber = info.LinePosition;
             }
             return item;
         }
