@@ -240,7 +240,7 @@ namespace HHBridge
                     AddField(o, f.Key, value, Values(template[f.Key]));
                 }
                 // The engine's object has every field of its type; the text may hold only some.
-                foreach (var k in Types.Fields(b.Type))
+                foreach (var k in Types.Fields(Types.ConfigHandler(o.CachedKey) ?? b.Type))
                     if (!o.ContainsField(k.Item1))
                         AddField(o, k.Item1, Clone(k.Item2), k.Item3);
                 added.Add(o);

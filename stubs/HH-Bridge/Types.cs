@@ -4,7 +4,8 @@
 // configs "Config/Editor.pkcf/<module>"). The engine's type information is not here: each field set
 // is derived from what the program's own code reads and writes on those objects (the files named
 // below), with the value the code treats as unset. Enumerated (GTT) fields hold an index into their
-// value list; where the code names no values, the list names the one mode the stand-in has.
+// value list; where the code names no values, they are named by their index, or the list names the
+// one mode the stand-in has when the code gives no count either.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,7 +91,10 @@ namespace HHBridge
             return handler.StartsWith("CNEdEditor", StringComparison.OrdinalIgnoreCase) && handler.EndsWith("_Data");
         }
 
-        /// <summary>The handler of a module config object, which the stand-in creates when asked for it; else null.</summary>
+        /// <summary>
+        /// For a module config object, the stand-in's handler whose fields it has (it is created
+        /// when asked for and missing, and a file's one gets those its text lacks); else null.
+        /// </summary>
         public static string ConfigHandler(string fullName)
         {
             string handler = "Config_" + HHBaseObjectLink.ObjectNameFromFullName(fullName);
