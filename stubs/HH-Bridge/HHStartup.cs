@@ -115,7 +115,7 @@ namespace HHBridge
             if (v == null)
                 return null;
             v = UTPath.NormalizePath(v);
-            return Path.IsPathRooted(v) ? v : UTPath.Join(Root, v);
+            return Path.IsPathFullyQualified(v) ? v : UTPath.Join(Root, v);
         }
 
         /// <summary>The path inside the project's root folder, or null when it is outside.</summary>

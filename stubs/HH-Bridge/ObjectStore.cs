@@ -29,6 +29,8 @@ namespace HHBridge
 
         public static void Hook()
         {
+            foreach (string c in Types.TestedClasses)
+                Handler(c);
             HHBaseObjectManager m = HHBaseObjectManager.Instance;
             m.BaseObjectFileAndCreateIFN = (path, serialize, result) => { result.File = Try(() => FileAndCreateIFN(path)); result.OnComplete(); };
             m.BaseObjectAndCreateIFN = (path, result) => result.SetResult(Try(() => ObjectAndCreateIFN(path)));
@@ -273,6 +275,8 @@ namespace HHBridge
             HHBaseObjectHandler h = Handler(handler);
             o.BaseClassHandlers.Add(h);
             o.ChildClassHandlers.Add(h);
+            foreach (string baseClass in Types.TestedClasses.Where(c => Types.Derives(handler, c)))
+                o.BaseClassHandlers.Add(Handler(baseClass));
             o.GUID = (ulong)System.Threading.Interlocked.Increment(ref s_LastID);
             o.NativeBaseObject = new IntPtr((long)o.GUID);
             o.GetRawNativePointer = x => x.NativeBaseObject;
@@ -320,6 +324,10 @@ namespace HHBridge
                 h = new HHBaseObjectHandler(name, false, new HHBaseObject { HandlerName = name });
                 foreach (var k in Types.Fields(name))
                     AddField(h.DummyBaseObject, k.Item1, Clone(k.Item2), k.Item3);
+                // A class met in a file joins the child lists of the tested classes it derives from
+                // (the "New ..." and "Convert to" menus list them).
+                foreach (string baseClass in Types.TestedClasses.Where(c => Types.Derives(name, c)))
+                    Handler(baseClass).DummyBaseObject.ChildClassHandlers.Add(h);
                 return h;
             }
         }

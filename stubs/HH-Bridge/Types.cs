@@ -18,7 +18,7 @@ namespace HHBridge
         const string ConfigFile = "Config/Editor.pkcf";
         static readonly string[] One = { "Default" };
 
-        // BaseEditor*.cs (every editor's view: resize, resolution, commands), ResolutionSettings.
+        // BaseEditor*.cs (every editor's view: resize, resolution, commands), ResolutionMenuItem.
         static readonly object[] s_View =
         {
             "AspectRatio", -1f, "WidthResolution", -1f, "HeightResolution", -1f, "ResolutionName", "Default",
@@ -117,6 +117,28 @@ namespace HHBridge
                 string[] values = pairs[i + 1] as string[];
                 yield return Tuple.Create((string)pairs[i], values != null ? 0 : pairs[i + 1], values != null ? values.ToList() : null);
             }
+        }
+
+        /// <summary>
+        /// The classes the program's own code tests objects against (IsTypeOf, BaseObjectHandlers[...]):
+        /// the engine registers every class at start, so these exist before any object does.
+        /// </summary>
+        public static readonly string[] TestedClasses =
+        {
+            "CActionFactory", "CActionFactoryDecalSpawner", "CActionFactoryParticleSpawnerBase", "CActionFactorySound",
+            "CActionFactoryWithChilds", "CActionFactoryWithRandomChilds", "CActionFactoryWithSequentialChilds",
+            "CCMGameDescriptor", "CCompilerSyntaxNodeExpression", "CEntityContainerFactory", "CEntityFactory",
+            "CNEdLayerBlock", "CNEdMetaBlock", "CParticleEvolver", "CParticleRenderer", "CParticleSampler",
+            "CParticleSamplerShape", "CParticleSpatialDescriptor", "CShapeDescriptor",
+        };
+
+        /// <summary>
+        /// Without the engine's class tree, a class derives from each tested class its name extends
+        /// (CParticleSamplerCurve is a CParticleSampler); descriptors stay apart from what they describe.
+        /// </summary>
+        public static bool Derives(string handler, string baseClass)
+        {
+            return handler.Length > baseClass.Length && handler.StartsWith(baseClass) && !handler.EndsWith("_Descriptor");
         }
 
         static HHBaseObjectVector<float> Vector(params float[] v)
