@@ -7,7 +7,7 @@ namespace Ookii.Dialogs.Wpf
 	internal static class FilterText
 	{
 		/// <summary>
-		/// Trims the blanks around each description and pattern, so "PopcornFX Package | *.pkkg"
+		/// Trims the blanks around each description and pattern, so "Package | *.pkkg"
 		/// filters on "*.pkkg" and the framework dialog can add that extension to a bare name.
 		/// Null stays null.
 		/// </summary>
