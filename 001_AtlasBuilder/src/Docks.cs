@@ -16,12 +16,11 @@ namespace AtlasBuilder
     /// </summary>
     static class DockParts
     {
-        public static Button AddButton(Panel bar, string text, RoutedEventHandler onClick)
+        public static void AddButton(Panel bar, string text, RoutedEventHandler onClick)
         {
             Button button = new Button { Content = text, Margin = new Thickness(2) };
             button.Click += onClick;
             bar.Children.Add(button);
-            return button;
         }
 
         public static void Record(HHActions.AbstractAction action)

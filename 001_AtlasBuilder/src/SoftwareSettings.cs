@@ -41,7 +41,6 @@ namespace AtlasBuilder
             ShowOverlay = true;
             ShowR = ShowG = ShowB = ShowA = true;
             AutoResize = true;
-            LastExportedFormat = FREE_IMAGE_FORMAT.FIF_PNG;
         }
 
         public ActionManager ActionManager { get; private set; }

@@ -135,7 +135,7 @@ namespace HHTools
             public override Panel RefreshProperties()
             {
                 // We update the name of the active camera, all cameras share the same value
-                ((dynamic)m_Editor).m_NativeEditor["SelectedBackdrop"].Value = BaseObject.FullName;
+                m_Editor.m_NativeEditor["SelectedBackdrop"].Value = BaseObject.FullName;
                 
                 return base.RefreshProperties();
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -36,7 +37,10 @@ namespace HHTools
         public static void ImportHistory(string path)
         {
             FileLogger.Instance.AddMessageLog(ELogSeverity.Info, "ImportHistory", path);
-            new HHActions.ActionManager().LoadHistoryFromXml(path);
+            XmlDocument doc = new XmlDocument();
+            doc.Load(path);
+            HHBaseObjectFile file = AsyncBaseObjectFileResult.BaseObjectFileAndCreateIFN(doc.DocumentElement.GetAttribute("File"), true);
+            file.ActionManager.LoadHistoryFromXml(path);
         }
 
         /// <summary>

@@ -24,9 +24,7 @@ namespace HHTools
             get
             {
                 List<ConversionAction> list = CreateConversionActions(false);
-                List<UpgradeDesc> native = EditorBackend.GetNativeUpgradeList == null ? null : EditorBackend.GetNativeUpgradeList();
-                if (native != null)
-                    list.AddRange(native.Select(d => new ConversionAction_NativeProxy(d.m_Version, d.m_Description)));
+                list.AddRange(EditorBackend.GetNativeUpgradeList().Select(d => new ConversionAction_NativeProxy(d.m_Version, d.m_Description)));
                 return list;
             }
         }
@@ -64,16 +62,9 @@ namespace HHTools
         public static System.Version GetPackageRevisionID(string projectFolder)
         {
             System.Version rev = null;
-            try
-            {
-                string path = projectFolder + "/" + kRevisionFileName;
-                if (System.IO.File.Exists(path))
-                    System.Version.TryParse(System.IO.File.ReadAllText(path).Trim(), out rev);
-            }
-            catch (Exception e)
-            {
-                FileLogger.Instance.AddMessageLog(ELogSeverity.Error, "Editor.GetPackageRevisionID", projectFolder + " : " + e.Message);
-            }
+            string path = projectFolder + "/" + kRevisionFileName;
+            if (System.IO.File.Exists(path))
+                System.Version.TryParse(System.IO.File.ReadAllText(path).Trim(), out rev);
             return rev ?? new System.Version(0, 0, 0, 0);
         }
 

@@ -70,14 +70,12 @@ namespace HHTools
 
             public void RegisterComponent(IControlledValueUpdater component, string inputName)
             {
-                lock (m_Components)
-                    m_Components[component] = inputName;
+                m_Components[component] = inputName;
             }
 
             public void UnregisterComponent(IControlledValueUpdater component)
             {
-                lock (m_Components)
-                    m_Components.Remove(component);
+                m_Components.Remove(component);
             }
         }
     }

@@ -48,7 +48,7 @@ namespace HHTools
             public static void SelfInsert(BackdropFolder parent, ContentBrowserItem src)
             {
                 // We create a new object.
-                HHBaseObject newObj = AsyncBaseObjectResult.WaitingNewBaseObject(((dynamic)parent.m_Editor).m_NativeEditor.File, "CNEdEditorBackdrop_Effect", null, new System.Windows.Point(0.0, 0.0));
+                HHBaseObject newObj = AsyncBaseObjectResult.WaitingNewBaseObject(parent.m_Editor.m_NativeEditor.File, "CNEdEditorBackdrop_Effect", null, new System.Windows.Point(0.0, 0.0));
 
                 // Get the list for the parent object.
                 HHBaseObjectArrayLink list = parent.BaseObject[parent.ChildListFieldName].Value as HHBaseObjectArrayLink;

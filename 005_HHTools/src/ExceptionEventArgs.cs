@@ -3,15 +3,12 @@ using System;
 namespace HHTools
 {
     /// <summary>
-    /// Carries the exception of a failed value write (PropertyItem.ValueError).
+    /// The arguments of PropertyItem.ValueError, raised when a value write fails.
     /// </summary>
     public class ExceptionEventArgs : EventArgs
     {
-        public Exception Exception { get; private set; }
-
         public ExceptionEventArgs(Exception ex)
         {
-            Exception = ex;
         }
     }
 }

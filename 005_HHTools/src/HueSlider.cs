@@ -57,8 +57,7 @@ namespace HHTools
 
         void Pick(MouseEventArgs e)
         {
-            if (ActualWidth > 0)
-                Hue = (float)Math.Max(0.0, Math.Min(1.0, e.GetPosition(this).X / ActualWidth));
+            Hue = (float)Math.Max(0.0, Math.Min(1.0, e.GetPosition(this).X / ActualWidth));
         }
 
         protected override void OnRender(DrawingContext dc)

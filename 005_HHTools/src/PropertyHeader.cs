@@ -23,7 +23,7 @@ namespace HHTools
         /// </summary>
         public void Refresh()
         {
-            Visibility = SubFields != null && SubFields.Any(f => f.Visible) ? Visibility.Visible : Visibility.Collapsed;
+            Visibility = SubFields.Any(f => f.Visible) ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }

@@ -15,25 +15,7 @@ namespace ICSharpCode.AvalonEdit
 {
     public class TextEditor : Control
     {
-        public static readonly DependencyProperty IsReadOnlyProperty =
-            DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(TextEditor),
-                new FrameworkPropertyMetadata(false, (d, e) => ((TextEditor)d).m_TextArea.Box.IsReadOnly = (bool)e.NewValue));
-
-        public static readonly DependencyProperty ShowLineNumbersProperty =
-            DependencyProperty.Register("ShowLineNumbers", typeof(bool), typeof(TextEditor),
-                new FrameworkPropertyMetadata(false, (d, e) => ((TextEditor)d).m_TextArea.ShowLineNumbers = (bool)e.NewValue));
-
-        public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty =
-            ScrollViewer.HorizontalScrollBarVisibilityProperty.AddOwner(typeof(TextEditor),
-                new FrameworkPropertyMetadata(ScrollBarVisibility.Auto, (d, e) => ((TextEditor)d).m_TextArea.Box.HorizontalScrollBarVisibility = (ScrollBarVisibility)e.NewValue));
-
-        public static readonly DependencyProperty VerticalScrollBarVisibilityProperty =
-            ScrollViewer.VerticalScrollBarVisibilityProperty.AddOwner(typeof(TextEditor),
-                new FrameworkPropertyMetadata(ScrollBarVisibility.Auto, (d, e) => ((TextEditor)d).m_TextArea.Box.VerticalScrollBarVisibility = (ScrollBarVisibility)e.NewValue));
-
         private readonly TextArea m_TextArea;
-        private IHighlightingDefinition m_SyntaxHighlighting;
-        private TextDocument m_HookedDocument;
 
         static TextEditor()
         {
@@ -49,13 +31,20 @@ namespace ICSharpCode.AvalonEdit
             SetCurrentValue(BackgroundProperty, SystemColors.WindowBrush);
             AddVisualChild(m_TextArea);
 
-            m_TextArea.DocumentChanged += OnTextAreaDocumentChanged;
-            m_HookedDocument = m_TextArea.Document;
-            m_HookedDocument.TextChanged += OnDocumentTextChanged;
+            m_TextArea.Document.TextChanged += delegate
+            {
+                if (TextChanged != null)
+                    TextChanged(this, EventArgs.Empty);
+            };
         }
 
-        /// <summary>Raised when Document is replaced.</summary>
-        public event EventHandler DocumentChanged;
+        /// <summary>Raised when Document is replaced, which never happens here: the editor keeps
+        /// the document it starts with.</summary>
+        public event EventHandler DocumentChanged
+        {
+            add { }
+            remove { }
+        }
 
         /// <summary>Raised after every change of the text.</summary>
         public event EventHandler TextChanged;
@@ -68,106 +57,83 @@ namespace ICSharpCode.AvalonEdit
         public TextDocument Document
         {
             get { return m_TextArea.Document; }
-            set { m_TextArea.Document = value; }
         }
 
         /// <summary>The whole text. Setting it puts the caret at the start.</summary>
         public string Text
         {
-            get { return Document != null ? Document.Text : ""; }
+            get { return Document.Text; }
             set
             {
-                if (Document == null)
-                    Document = new TextDocument();
                 Document.Text = value ?? "";
-                CaretOffset = 0;
+                m_TextArea.Caret.Offset = 0;
             }
         }
 
         public int LineCount
         {
-            get { return Document != null ? Document.LineCount : 1; }
+            get { return Document.LineCount; }
         }
 
         public int CaretOffset
         {
             get { return m_TextArea.Caret.Offset; }
-            set { m_TextArea.Caret.Offset = value; }
         }
 
-        /// <summary>The colouring of the text; null shows plain text.</summary>
+        /// <summary>The colouring of the text.</summary>
         public IHighlightingDefinition SyntaxHighlighting
         {
-            get { return m_SyntaxHighlighting; }
-            set
-            {
-                m_SyntaxHighlighting = value;
-                m_TextArea.Highlighting = value;
-            }
+            set { m_TextArea.Highlighting = value; }
         }
 
         public bool IsReadOnly
         {
-            get { return (bool)GetValue(IsReadOnlyProperty); }
-            set { SetValue(IsReadOnlyProperty, value); }
+            get { return m_TextArea.Box.IsReadOnly; }
+            set { m_TextArea.Box.IsReadOnly = value; }
         }
 
         public bool ShowLineNumbers
         {
-            get { return (bool)GetValue(ShowLineNumbersProperty); }
-            set { SetValue(ShowLineNumbersProperty, value); }
+            get { return m_TextArea.ShowLineNumbers; }
+            set { m_TextArea.ShowLineNumbers = value; }
         }
 
         public ScrollBarVisibility HorizontalScrollBarVisibility
         {
-            get { return (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); }
-            set { SetValue(HorizontalScrollBarVisibilityProperty, value); }
+            get { return m_TextArea.Box.HorizontalScrollBarVisibility; }
+            set { m_TextArea.Box.HorizontalScrollBarVisibility = value; }
         }
 
         public ScrollBarVisibility VerticalScrollBarVisibility
         {
-            get { return (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); }
-            set { SetValue(VerticalScrollBarVisibilityProperty, value); }
+            get { return m_TextArea.Box.VerticalScrollBarVisibility; }
+            set { m_TextArea.Box.VerticalScrollBarVisibility = value; }
         }
 
         public int SelectionStart
         {
             get { return m_TextArea.Box.SelectionStart; }
-            set { Select(value, SelectionLength); }
         }
 
         public int SelectionLength
         {
             get { return m_TextArea.Box.SelectionLength; }
-            set { Select(SelectionStart, value); }
         }
 
-        /// <summary>The selected text; setting it replaces the selection and selects the new text.</summary>
         public string SelectedText
         {
             get { return m_TextArea.Box.SelectedText; }
-            set
-            {
-                int start = SelectionStart;
-                Document.Replace(start, SelectionLength, value ?? "");
-                Select(start, (value ?? "").Length);
-            }
         }
 
         public void Select(int start, int length)
         {
-            int textLength = m_TextArea.Box.Text.Length;
-            start = Math.Min(Math.Max(start, 0), textLength);
-            length = Math.Min(Math.Max(length, 0), textLength - start);
             m_TextArea.Box.Select(start, length);
         }
 
         /// <summary>Adds text at the end of the document.</summary>
         public void AppendText(string textData)
         {
-            if (Document == null)
-                Document = new TextDocument();
-            Document.Insert(Document.TextLength, textData ?? "");
+            Document.Insert(Document.TextLength, textData);
         }
 
         /// <summary>Empties the document.</summary>
@@ -184,27 +150,7 @@ namespace ICSharpCode.AvalonEdit
         /// <summary>Scrolls so that the 1-based line is in view.</summary>
         public void ScrollToLine(int line)
         {
-            int count = m_TextArea.Box.LineCount;
-            if (count > 0)
-                m_TextArea.Box.ScrollToLine(Math.Min(Math.Max(line - 1, 0), count - 1));
-        }
-
-        private void OnTextAreaDocumentChanged(object sender, EventArgs e)
-        {
-            // TextChanged follows the document now shown.
-            if (m_HookedDocument != null)
-                m_HookedDocument.TextChanged -= OnDocumentTextChanged;
-            m_HookedDocument = m_TextArea.Document;
-            if (m_HookedDocument != null)
-                m_HookedDocument.TextChanged += OnDocumentTextChanged;
-            if (DocumentChanged != null)
-                DocumentChanged(this, EventArgs.Empty);
-        }
-
-        private void OnDocumentTextChanged(object sender, EventArgs e)
-        {
-            if (TextChanged != null)
-                TextChanged(this, EventArgs.Empty);
+            m_TextArea.Box.ScrollToLine(line - 1);
         }
 
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)

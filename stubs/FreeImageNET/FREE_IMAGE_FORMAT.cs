@@ -7,8 +7,6 @@ namespace FreeImageAPI
 	/// <summary>Image file formats.</summary>
 	public enum FREE_IMAGE_FORMAT
 	{
-		/// <summary>No known format; saving takes the format from the file name.</summary>
-		FIF_UNKNOWN = -1,
 		/// <summary>Windows bitmap (.bmp).</summary>
 		FIF_BMP = 0,
 		/// <summary>JPEG (.jpg).</summary>

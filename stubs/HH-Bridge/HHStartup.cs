@@ -29,8 +29,6 @@ namespace HHBridge
 
         public static void Hook()
         {
-            EditorBackend.CLogInfo = Log;
-
             EditorBackend.PurifyPath = p => UTPath.NormalizePath(p);
             EditorBackend.VirtualToPhysical = VirtualToPhysical;
             EditorBackend.PhysicalToVirtual = PhysicalToVirtual;
@@ -53,7 +51,7 @@ namespace HHBridge
             EditorBackend.GetImageFromPath = Image;
             EditorBackend.GetNativeImageFromPath = Image;
             EditorBackend.LoadAndCacheNativeImageFromPath = q => (!q.ForceReload && s_Images.ContainsKey(q.Path)) || Cache(q.Path, Decode(q.IsEditorImage ? Path.Combine(AppSettings.ApplicationDirectory, q.Path) : VirtualToPhysical(q.Path)));
-            EditorBackend.GetImageResult = p => { BitmapSource b; return p != null && s_Images.TryGetValue(p, out b) ? b : null; };
+            EditorBackend.GetImageResult = p => { BitmapSource b; return s_Images.TryGetValue(p, out b) ? b : null; };
             EditorBackend.MaskImage = MaskImage;
             EditorBackend.UnloadOpenedFiles = () => { s_Images.Clear(); return true; };
             EditorBackend.NotifyResourceCreate = Forget;
@@ -93,8 +91,7 @@ namespace HHBridge
         public static void Log(string message)
         {
             FileLogger.Instance.AddMessageLog(ELogSeverity.Warning, "Engine", message);
-            if (Application.Current != null)
-                Application.Current.Dispatcher.BeginInvoke(new Action(() => OutputLog.Instance.m_Output.AddMessageLog(ELogSeverity.Warning, "Engine", message)));
+            Application.Current.Dispatcher.BeginInvoke(new Action(() => OutputLog.Instance.m_Output.AddMessageLog(ELogSeverity.Warning, "Engine", message)));
         }
 
         static bool Absent(string what)

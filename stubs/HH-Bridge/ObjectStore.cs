@@ -44,10 +44,9 @@ namespace HHBridge
             m.ReferencingObjects = o => Objects().Where(r => Targets(r).Contains(o.CachedKey)).ToList();
             m.ReferencedObjects = o => Targets(o).Select(Find).Where(r => r != null).Distinct().ToList();
             m.FileModified = f => { lock (s_Lock) return s_Modified.Contains(f); };
-            m.FieldCanBePluggedInto = (f, other) => f.IsLink && other.IsLink && f.IsLinkOutput != other.IsLinkOutput && f.ParentObject != other.ParentObject;
             m.FieldCanBePluggedIntoObject = (f, o) => f.IsLink && !f.IsLinkOutput && f.ParentObject != o;
             m.GetBaseObjectFieldsPuggableWithObject = (l, o) => l.Where(f => m.FieldCanBePluggedIntoObject(f, o)).ToList();
-            m.GetBaseObjectFieldsPuggableWith = (l, f) => l.Where(g => m.FieldCanBePluggedInto(g, f)).ToList();
+            m.GetBaseObjectFieldsPuggableWith = (l, f) => l.Where(g => g.IsLink && f.IsLink && g.IsLinkOutput != f.IsLinkOutput && g.ParentObject != f.ParentObject).ToList();
             m.GetBaseObjectsPuggableWith = (l, f) => l.Where(o => m.FieldCanBePluggedIntoObject(f, o)).ToList();
         }
 

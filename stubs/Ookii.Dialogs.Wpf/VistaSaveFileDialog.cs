@@ -1,6 +1,5 @@
 // Stand-in for Ookii.Dialogs.Wpf's VistaSaveFileDialog (not served by the package registry). It
 // hands on to WPF's Microsoft.Win32.SaveFileDialog.
-using System;
 
 namespace Ookii.Dialogs.Wpf
 {
@@ -13,20 +12,13 @@ namespace Ookii.Dialogs.Wpf
 		/// <summary>The chosen file; set before showing to propose a name.</summary>
 		public string FileName { get; set; }
 
-		/// <summary>
-		/// Shows the dialog, owned by the application's active window. True when a name was chosen
-		/// (then <see cref="FileName"/> holds its full path), false when cancelled.
-		/// </summary>
+		/// <summary>True when a file was chosen (then <see cref="FileName"/> holds its full path), false when cancelled.</summary>
 		public bool? ShowDialog()
 		{
-			Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
-			dialog.Filter = FilterText.Normalize(Filter);
-			if (!string.IsNullOrEmpty(FileName))
-				dialog.FileName = FileName;
-			bool? result = dialog.ShowDialog();
-			if (result == true)
-				FileName = dialog.FileName;
-			return result;
+			string chosen = FileDialogs.Show(new Microsoft.Win32.SaveFileDialog(), Filter, FileName);
+			if (chosen != null)
+				FileName = chosen;
+			return chosen != null;
 		}
 	}
 }

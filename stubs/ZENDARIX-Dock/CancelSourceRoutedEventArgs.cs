@@ -8,7 +8,7 @@ namespace HHDock
 
 	public class CancelSourceRoutedEventArgs : RoutedEventArgs
 	{
-		public CancelSourceRoutedEventArgs(RoutedEvent routedEvent, object source)
+		internal CancelSourceRoutedEventArgs(RoutedEvent routedEvent, object source)
 			: base(routedEvent, source)
 		{
 		}

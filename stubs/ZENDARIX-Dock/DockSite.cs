@@ -7,12 +7,12 @@
 // Layout (get/set) is this XML text:
 //   <DockLayout>
 //     <Side Name="Left" Size="260" />                     (Left, Right: width; Bottom: height)
-//     <Window Name="_ToolLayers" Header="" Side="Right" Visibility="Visible" Selected="True" />
+//     <Window Name="_ToolLayers" Side="Right" Visibility="Visible" Selected="True" />
 //   </DockLayout>
-// Side is Left, Right, Bottom or Center (any eDockSide spelling is read); Visibility is Visible or
-// Collapsed. Windows are listed in tab order. On load a Window entry names a registered window by
-// its Name, or by its Header when Name is empty; entries naming no registered window are skipped,
-// and registered windows that no entry names keep their side and visibility.
+// Side is Left, Right, Bottom or Center; Visibility is Visible or Collapsed. Windows are listed in
+// tab order. On load a Window entry names a registered window by its Name; entries naming no
+// registered window are skipped, and registered windows that no entry names keep their side and
+// visibility.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -105,15 +105,10 @@ namespace HHDock
 		/// </summary>
 		public void DockWindow(HHDock.DockWindow window, eDockSide side)
 		{
-			if (window == null)
-				throw new ArgumentNullException(nameof(window));
-			if (window.Site != null && window.Site != this)
-				window.Site.Forget(window);
-
 			if (!m_Windows.Contains(window))
 				m_Windows.Add(window);
 			window.Site = this;
-			window.Side = Enum.IsDefined(typeof(eDockSide), side) ? side : eDockSide.Center;
+			window.Side = side;
 			window.Floating = false;
 
 			if (window.Visible)
@@ -122,18 +117,8 @@ namespace HHDock
 				window.Visible = true; // places it through the property's change
 		}
 
-		private void Forget(HHDock.DockWindow w)
-		{
-			m_Windows.Remove(w);
-			Detach(w);
-			UpdateSides();
-			w.Site = null;
-		}
-
 		internal void SetFloating(HHDock.DockWindow w, bool floating)
 		{
-			if (floating && !w.CanFloat)
-				return;
 			w.Floating = floating;
 			Place(w);
 		}
@@ -254,8 +239,7 @@ namespace HHDock
 				foreach (HHDock.DockWindow w in m_Windows)
 				{
 					root.Add(new XElement("Window",
-						new XAttribute("Name", w.Name ?? ""),
-						new XAttribute("Header", HeaderText(w)),
+						new XAttribute("Name", w.Name),
 						new XAttribute("Side", s_SideNames[(int)w.Side]),
 						new XAttribute("Visibility", w.Visible ? "Visible" : "Collapsed"),
 						new XAttribute("Selected", w.IsSelected ? "True" : "False")));
@@ -268,12 +252,8 @@ namespace HHDock
 
 				foreach (XElement e in root.Elements("Side"))
 				{
-					eDockSide side;
-					double size;
-					if (!ReadSide((string)e.Attribute("Name"), out side) || side == eDockSide.Center)
-						continue;
-					if (!double.TryParse((string)e.Attribute("Size"), NumberStyles.Float, CultureInfo.InvariantCulture, out size) || size < kMinSize)
-						continue;
+					eDockSide side = ReadSide((string)e.Attribute("Name"));
+					double size = double.Parse((string)e.Attribute("Size"), CultureInfo.InvariantCulture);
 					if (side == eDockSide.Bottom)
 						m_Groups[(int)side].Height = size;
 					else
@@ -288,20 +268,17 @@ namespace HHDock
 				{
 					foreach (XElement e in root.Elements("Window"))
 					{
-						HHDock.DockWindow w = Find(rest, (string)e.Attribute("Name"), (string)e.Attribute("Header"));
+						string name = (string)e.Attribute("Name");
+						HHDock.DockWindow w = rest.Find(x => x.Name == name);
 						if (w == null)
 							continue;
 						rest.Remove(w);
 						order.Add(w);
 
-						eDockSide side;
-						if (ReadSide((string)e.Attribute("Side"), out side))
-							w.Side = side;
+						w.Side = ReadSide((string)e.Attribute("Side"));
 						w.Floating = false;
-						string visibility = (string)e.Attribute("Visibility");
-						if (visibility != null)
-							w.Visible = visibility == "Visible";
-						if (string.Equals((string)e.Attribute("Selected"), "True", StringComparison.OrdinalIgnoreCase))
+						w.Visible = (string)e.Attribute("Visibility") == "Visible";
+						if ((string)e.Attribute("Selected") == "True")
 							selected.Add(w);
 					}
 				}
@@ -331,38 +308,9 @@ namespace HHDock
 			}
 		}
 
-		private static string HeaderText(HHDock.DockWindow w)
+		private static eDockSide ReadSide(string text)
 		{
-			return w.Header == null ? "" : w.Header.ToString();
-		}
-
-		private static HHDock.DockWindow Find(List<HHDock.DockWindow> windows, string name, string header)
-		{
-			if (!string.IsNullOrEmpty(name))
-			{
-				foreach (HHDock.DockWindow w in windows)
-				{
-					if (w.Name == name)
-						return w;
-				}
-			}
-			if (!string.IsNullOrEmpty(header))
-			{
-				foreach (HHDock.DockWindow w in windows)
-				{
-					if (HeaderText(w) == header)
-						return w;
-				}
-			}
-			return null;
-		}
-
-		private static bool ReadSide(string text, out eDockSide side)
-		{
-			side = eDockSide.Center;
-			if (string.IsNullOrEmpty(text) || char.IsDigit(text[0]) || text[0] == '-')
-				return false;
-			return Enum.TryParse(text, true, out side) && Enum.IsDefined(typeof(eDockSide), side);
+			return (eDockSide)Enum.Parse(typeof(eDockSide), text);
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace HHDock
 		// Properties
 		//
 
-		public static readonly DependencyProperty HeaderProperty =
+		private static readonly DependencyProperty HeaderProperty =
 			DependencyProperty.Register("Header", typeof(object), typeof(DockWindow), new PropertyMetadata(null));
 
 		/// <summary>Text of the window's tab (and of its own window while floating).</summary>
@@ -47,7 +47,7 @@ namespace HHDock
 			set { SetValue(HeaderProperty, value); }
 		}
 
-		public static readonly DependencyProperty CanCloseProperty =
+		private static readonly DependencyProperty CanCloseProperty =
 			DependencyProperty.Register("CanClose", typeof(bool), typeof(DockWindow), new PropertyMetadata(true));
 
 		/// <summary>While false, Close() does nothing and the tab shows no close button.</summary>
@@ -57,17 +57,10 @@ namespace HHDock
 			set { SetValue(CanCloseProperty, value); }
 		}
 
-		public static readonly DependencyProperty AutoCloseProperty =
-			DependencyProperty.Register("AutoClose", typeof(bool), typeof(DockWindow), new PropertyMetadata(false));
-
 		/// <summary>Read by the windows themselves (a middle click closes a document while it is set).</summary>
-		public bool AutoClose
-		{
-			get { return (bool)GetValue(AutoCloseProperty); }
-			set { SetValue(AutoCloseProperty, value); }
-		}
+		public bool AutoClose { get; set; }
 
-		public static readonly DependencyProperty CanFloatProperty =
+		private static readonly DependencyProperty CanFloatProperty =
 			DependencyProperty.Register("CanFloat", typeof(bool), typeof(DockWindow), new PropertyMetadata(true));
 
 		/// <summary>While true, the tab's menu offers to move the window into a window of its own.</summary>
@@ -77,17 +70,10 @@ namespace HHDock
 			set { SetValue(CanFloatProperty, value); }
 		}
 
-		public static readonly DependencyProperty CanDockAsDocumentProperty =
-			DependencyProperty.Register("CanDockAsDocument", typeof(bool), typeof(DockWindow), new PropertyMetadata(true));
+		/// <summary>Set by callers, read by nothing: every window may be placed at the center (document) side.</summary>
+		public bool CanDockAsDocument { get; set; }
 
-		/// <summary>Kept for callers; every window may be placed at the center (document) side.</summary>
-		public bool CanDockAsDocument
-		{
-			get { return (bool)GetValue(CanDockAsDocumentProperty); }
-			set { SetValue(CanDockAsDocumentProperty, value); }
-		}
-
-		public static readonly DependencyProperty IsSelectedProperty =
+		private static readonly DependencyProperty IsSelectedProperty =
 			DependencyProperty.Register("IsSelected", typeof(bool), typeof(DockWindow),
 				new PropertyMetadata(false, OnIsSelectedChanged));
 
@@ -106,7 +92,7 @@ namespace HHDock
 				group.SelectedItem = w;
 		}
 
-		public static readonly DependencyProperty VisibleProperty =
+		private static readonly DependencyProperty VisibleProperty =
 			DependencyProperty.Register("Visible", typeof(bool), typeof(DockWindow),
 				new PropertyMetadata(true, OnVisibleChanged));
 
@@ -124,22 +110,17 @@ namespace HHDock
 				w.Site.Place(w);
 		}
 
-		/// <summary>Tab text when no Header is set: the name without its underscores, or the type name.</summary>
+		/// <summary>Tab text when no Header is set: the name without its underscores.</summary>
 		internal string FallbackTitle
 		{
-			get
-			{
-				string name = string.IsNullOrEmpty(Name) ? GetType().Name : Name;
-				string title = name.Replace('_', ' ').Trim();
-				return title.Length != 0 ? title : GetType().Name;
-			}
+			get { return Name.Replace('_', ' ').Trim(); }
 		}
 
 		//
 		// Events
 		//
 
-		public static readonly RoutedEvent ClosingEvent =
+		private static readonly RoutedEvent ClosingEvent =
 			EventManager.RegisterRoutedEvent("Closing", RoutingStrategy.Direct,
 				typeof(CancelSourceRoutedEventHandler), typeof(DockWindow));
 
@@ -150,7 +131,7 @@ namespace HHDock
 			remove { RemoveHandler(ClosingEvent, value); }
 		}
 
-		public static readonly RoutedEvent ClosedEvent =
+		private static readonly RoutedEvent ClosedEvent =
 			EventManager.RegisterRoutedEvent("Closed", RoutingStrategy.Direct,
 				typeof(RoutedEventHandler), typeof(DockWindow));
 

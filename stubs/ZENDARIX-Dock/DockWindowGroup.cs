@@ -22,10 +22,8 @@ namespace HHDock
 		{
 			base.PrepareContainerForItemOverride(element, item);
 
-			TabItem tab = element as TabItem;
-			DockWindow w = item as DockWindow;
-			if (tab == null || w == null)
-				return;
+			TabItem tab = (TabItem)element;
+			DockWindow w = (DockWindow)item;
 
 			TextBlock text = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
 			text.SetBinding(TextBlock.TextProperty,
@@ -52,31 +50,20 @@ namespace HHDock
 			tab.ContextMenu = MakeMenu(w);
 		}
 
-		protected override void ClearContainerForItemOverride(DependencyObject element, object item)
-		{
-			TabItem tab = element as TabItem;
-			if (tab != null)
-			{
-				tab.Header = null;
-				tab.ContextMenu = null;
-			}
-			base.ClearContainerForItemOverride(element, item);
-		}
-
 		private ContextMenu MakeMenu(DockWindow w)
 		{
 			ContextMenu menu = new ContextMenu();
 			if (IsFloating)
 			{
 				MenuItem dock = new MenuItem { Header = "Dock" };
-				dock.Click += (s, e) => { if (w.Site != null) w.Site.SetFloating(w, false); };
+				dock.Click += (s, e) => w.Site.SetFloating(w, false);
 				menu.Items.Add(dock);
 			}
 			else
 			{
 				MenuItem floating = new MenuItem { Header = "Float" };
 				floating.SetBinding(IsEnabledProperty, new Binding("CanFloat") { Source = w });
-				floating.Click += (s, e) => { if (w.Site != null) w.Site.SetFloating(w, true); };
+				floating.Click += (s, e) => w.Site.SetFloating(w, true);
 				menu.Items.Add(floating);
 			}
 			MenuItem close = new MenuItem { Header = "Close" };

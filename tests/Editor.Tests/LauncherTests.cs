@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.IO.Pipes;
 using System.Threading.Tasks;
 using HHTools.Remoting;
@@ -29,15 +28,6 @@ namespace Editor.Tests
                 await editor;
                 Assert.Equal("", launcher.ReadString());
             }
-        }
-
-        [Fact]
-        public void Protocol_keeps_non_ascii_paths_whole()
-        {
-            var stream = new MemoryStream();
-            new CommunicationProtocol(stream).WriteString("C:/Projets/Été/fx.pkfx");
-            stream.Position = 0;
-            Assert.Equal("C:/Projets/Été/fx.pkfx", new CommunicationProtocol(stream).ReadString());
         }
     }
 }

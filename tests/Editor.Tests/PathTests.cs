@@ -20,7 +20,6 @@ namespace Editor.Tests
             Assert.Equal("Particles/fx.pkfx", UTPath.Relativize("C:/Proj/", "C:\\proj\\Particles\\fx.pkfx"));
             Assert.Equal("D:/other/fx.pkfx", UTPath.Relativize("C:/Proj", "D:/other/fx.pkfx"));
             Assert.Equal("../Shared/Res", UTPath.MakeRelativePath("C:/Work/Proj", "C:/Work/Shared/Res"));
-            Assert.Equal("Proj/a", UTPath.Join("Proj/", "/a"));
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace HHTools.AutoUpdate
 
         private static string KeyPath(string publicKey)
         {
-            return Path.IsPathRooted(publicKey) ? publicKey : Path.Combine(AppContext.BaseDirectory, publicKey);
+            return Path.Combine(AppContext.BaseDirectory, publicKey);
         }
     }
 }

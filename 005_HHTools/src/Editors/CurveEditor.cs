@@ -18,8 +18,7 @@ namespace HHTools.Editors
         {
             ParentEditor = parentEditor;
             EditableResource = curve;
-            if (NativeEditor.ContainsField("IsEditable"))
-                NativeEditor["IsEditable"].Value = editable;
+            NativeEditor["IsEditable"].Value = editable;
         }
 
         public override string EditorTitle()
@@ -84,8 +83,7 @@ namespace HHTools.Editors
                     edData = AsyncBaseObjectResult.WaitingNewBaseObject(file, "CNEdEditorCurve_Data", name, new Point(0, 0));
                 if (edData != null)
                 {
-                    if (edData.ContainsField("ShowColorBars"))
-                        edData["ShowColorBars"].Value = showColorBars;
+                    edData["ShowColorBars"].Value = showColorBars;
                     // The link field is named after the curve's handler, e.g. "ParticleSamplerCurve".
                     if (edData.ContainsField(curve.HandlerName.Substring(1)))
                         edData[curve.HandlerName.Substring(1)].Value = new HHBaseObjectLink(curve.FullName);

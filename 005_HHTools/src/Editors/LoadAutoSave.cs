@@ -21,7 +21,7 @@ namespace HHTools.Editors
                 File = m_SavedFile + ".tmp";
         }
 
-        public bool? ShowDialog()
+        public void ShowDialog()
         {
             MessageBoxResult answer = MessageBox.Show("An autosave of \"" + m_SavedFile + "\" was found.\nOpen the autosave (Yes) or the saved file, discarding the autosave (No)?", "Autosave", MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
             m_Canceled = answer == MessageBoxResult.Cancel;
@@ -29,7 +29,6 @@ namespace HHTools.Editors
                 System.IO.File.Copy(File, m_SavedFile, true);
             if (!m_Canceled)
                 FileOperations.DeleteFileOrFolder(File, true);
-            return !m_Canceled;
         }
     }
 }

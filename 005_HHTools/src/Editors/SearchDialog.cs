@@ -64,38 +64,37 @@ namespace HHTools.Editors
             m_Renderer.SetHighlight(words.Count > 0 ? words : null);
         }
 
-        public bool Find()
+        public void Find()
         {
             string text = m_Editor.Text;
             if (String.IsNullOrEmpty(SearchWhat))
-                return false;
+                return;
             int from = Math.Min(m_Editor.SelectionStart + Math.Max(m_Editor.SelectionLength, 0), text.Length);
             int i = text.IndexOf(SearchWhat, from, StringComparison.Ordinal);
             if (i < 0)
                 i = text.IndexOf(SearchWhat, StringComparison.Ordinal);
-            return SelectMatch(i);
+            SelectMatch(i);
         }
 
-        public bool FindPrevious()
+        public void FindPrevious()
         {
             string text = m_Editor.Text;
             if (String.IsNullOrEmpty(SearchWhat))
-                return false;
+                return;
             int from = m_Editor.SelectionStart - 1;
             int i = from >= 0 ? text.LastIndexOf(SearchWhat, from, StringComparison.Ordinal) : -1;
             if (i < 0)
                 i = text.LastIndexOf(SearchWhat, StringComparison.Ordinal);
-            return SelectMatch(i);
+            SelectMatch(i);
         }
 
-        private bool SelectMatch(int offset)
+        private void SelectMatch(int offset)
         {
             HightLightAllOccurrences();
             if (offset < 0)
-                return false;
+                return;
             m_Editor.Select(offset, SearchWhat.Length);
             m_Editor.ScrollToLine(m_Editor.Document.GetLineByOffset(offset).LineNumber);
-            return true;
         }
     }
 }

@@ -17,14 +17,12 @@ namespace HHTools.File
         /// </summary>
         public static string SelectResource(System.Windows.Window owner, string path, DelegateCommand<string> onModify, EResourcePathType type)
         {
-            var types = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes;
-            var exts = (int)type < types.Count ? types[(int)type].SupportedExtensions : new System.Collections.Generic.List<string>();
+            var exts = Editor.m_ProjectSettings.GlobalSettings.ResourcesTypes[(int)type].SupportedExtensions;
             var dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.Filter = type + "|" + (exts.Count > 0 ? string.Join(";", exts.Select(e => "*" + e)) : "*.*");
             string current = string.IsNullOrEmpty(path) ? Editor.m_ProjectSettings.RootProjectFolder : EditorBackend.VirtualToPhysical(path);
-            if (!string.IsNullOrEmpty(current))
-                dlg.InitialDirectory = System.IO.Directory.Exists(current) ? current.Replace('/', '\\') : System.IO.Path.GetDirectoryName(current);
-            if ((owner != null ? dlg.ShowDialog(owner) : dlg.ShowDialog()) != true)
+            dlg.InitialDirectory = System.IO.Directory.Exists(current) ? current.Replace('/', '\\') : System.IO.Path.GetDirectoryName(current);
+            if (dlg.ShowDialog() != true)
                 return path;
             string vpath = EditorBackend.PhysicalToVirtual(UTPath.NormalizePath(dlg.FileName));
             return string.IsNullOrEmpty(vpath) ? path : vpath;

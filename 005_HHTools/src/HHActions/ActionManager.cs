@@ -193,7 +193,10 @@ namespace HHActions
         public void SaveHistoryIntoXml(string path)
         {
             var doc = new XmlDocument();
-            var root = doc.AppendChild(doc.CreateElement("History"));
+            var root = (XmlElement)doc.AppendChild(doc.CreateElement("History"));
+            // The file the actions apply to, so that importing the history replays them there.
+            if (RegisteredFiles.Count > 0)
+                root.SetAttribute("File", RegisteredFiles[0].Path);
             for (var node = History.Head; node != History.CurrentState; node = node.NextNode)
                 node.NextAction.Serialize(doc, root);
             doc.Save(path);

@@ -9,8 +9,6 @@ namespace HHActions
     {
         void Execute();
         void UnExecute();
-        bool CanExecute();
-        bool CanUnExecute();
         /// <summary>
         /// Lets the last recorded action absorb the one recorded after it.
         /// </summary>

@@ -39,8 +39,6 @@ namespace HHActions
                 this[i].UnExecute();
         }
 
-        public bool CanExecute() { return TrueForAll(a => a.CanExecute()); }
-        public bool CanUnExecute() { return TrueForAll(a => a.CanUnExecute()); }
         public bool TryToMerge(IAction followingAction) { return false; }
 
         public void Serialize(XmlDocument doc, XmlNode current)

@@ -10,7 +10,6 @@ namespace HHTools.Helper
     public partial class Registration : Window
     {
         public RegistrationInfos Infos { get; private set; }
-        private bool m_Required;
 
         public Registration(bool required)
             : this(new RegistrationInfos(), required)
@@ -23,9 +22,8 @@ namespace HHTools.Helper
         public Registration(RegistrationInfos infos, bool required)
         {
             Infos = new RegistrationInfos { LastName = infos.LastName, ID = infos.ID, ProjectDataFolder = infos.ProjectDataFolder, Version = infos.Version };
-            m_Required = required;
             InitializeComponent();
-            if (m_Required)
+            if (required)
                 Title = "Registration (required to start the editor)";
         }
 

@@ -1,6 +1,4 @@
-using System;
 using Microsoft.Win32;
-using HHTools.Utils;
 
 namespace HHTools.Helper
 {
@@ -28,47 +26,30 @@ namespace HHTools.Helper
         /// </summary>
         public static RegistrationInfos LoadInfos()
         {
-            try
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(kRegistryKey))
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(kRegistryKey))
-                {
-                    if (key == null)
-                        return null;
-                    RegistrationInfos infos = new RegistrationInfos();
-                    infos.LastName = key.GetValue("LastName") as string;
-                    infos.ID = key.GetValue("ID") as string;
-                    infos.ProjectDataFolder = key.GetValue("ProjectDataFolder") as string;
-                    infos.Version = key.GetValue("Version") as string;
-                    if (string.IsNullOrEmpty(infos.LastName) || string.IsNullOrEmpty(infos.ProjectDataFolder))
-                        return null;
-                    return infos;
-                }
+                if (key == null)
+                    return null;
+                RegistrationInfos infos = new RegistrationInfos();
+                infos.LastName = key.GetValue("LastName") as string;
+                infos.ID = key.GetValue("ID") as string;
+                infos.ProjectDataFolder = key.GetValue("ProjectDataFolder") as string;
+                infos.Version = key.GetValue("Version") as string;
+                if (string.IsNullOrEmpty(infos.LastName) || string.IsNullOrEmpty(infos.ProjectDataFolder))
+                    return null;
+                return infos;
             }
-            catch (Exception e)
-            {
-                FileLogger.Instance.AddMessageLog(ELogSeverity.Error, "RegistrationInfos.LoadInfos", e.Message);
-            }
-            return null;
         }
 
-        public bool Save()
+        public void Save()
         {
-            try
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(kRegistryKey))
             {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(kRegistryKey))
-                {
-                    key.SetValue("LastName", LastName ?? "");
-                    key.SetValue("ID", ID ?? "");
-                    key.SetValue("ProjectDataFolder", ProjectDataFolder ?? "");
-                    key.SetValue("Version", Version ?? "");
-                }
-                return true;
+                key.SetValue("LastName", LastName ?? "");
+                key.SetValue("ID", ID ?? "");
+                key.SetValue("ProjectDataFolder", ProjectDataFolder ?? "");
+                key.SetValue("Version", Version ?? "");
             }
-            catch (Exception e)
-            {
-                FileLogger.Instance.AddMessageLog(ELogSeverity.Error, "RegistrationInfos.Save", e.Message);
-            }
-            return false;
         }
     }
 }

@@ -12,20 +12,18 @@ namespace HHTools.Helper
         /// Merges the skin Editor/WPF/Themes/NAME.xaml (beside the executable) into the
         /// application's resources; a missing or broken skin is logged and the default look stays.
         /// </summary>
-        public static bool ApplyTheme(Application app, string themeName)
+        public static void ApplyTheme(Application app, string themeName)
         {
             string path = AppSettings.ApplicationDirectory + "/Editor/WPF/Themes/" + themeName + ".xaml";
             try
             {
                 using (FileStream stream = System.IO.File.OpenRead(path))
                     app.Resources.MergedDictionaries.Add((ResourceDictionary)XamlReader.Load(stream));
-                return true;
             }
             catch (Exception e)
             {
                 FileLogger.Instance.AddMessageLog(ELogSeverity.Warning, "ThemeManager", "Theme " + path + " not applied : " + e.Message);
             }
-            return false;
         }
     }
 }

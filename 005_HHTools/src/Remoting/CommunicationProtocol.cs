@@ -29,7 +29,7 @@ namespace HHTools.Remoting
             return bytes == null ? "" : Encoding.UTF8.GetString(bytes);
         }
 
-        public int WriteString(string text)
+        public void WriteString(string text)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(text);
             int length = Math.Min(bytes.Length, UInt16.MaxValue);
@@ -37,7 +37,6 @@ namespace HHTools.Remoting
             m_Stream.WriteByte((byte)(length & 0xFF));
             m_Stream.Write(bytes, 0, length);
             m_Stream.Flush();
-            return length + 2;
         }
 
         private byte[] ReadBytes(int count)

@@ -6,7 +6,10 @@ using System.Linq;
 using System.Windows;
 using System.IO;
 using System.Xml.Serialization;
+using HHTools.Utils.AppSettings;
+using Editor;
 using System.ComponentModel;
+using Editor.Extensions.ContentBrowser;
 
 namespace HHTools.Resources
 {

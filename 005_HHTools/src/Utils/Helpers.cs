@@ -27,10 +27,6 @@ namespace HHTools.Utils
     /// </summary>
     public class SortableObservableCollection<T> : ObservableCollection<T>
     {
-        public SortableObservableCollection()
-        {
-        }
-
         public SortableObservableCollection(IEnumerable<T> collection) : base(collection)
         {
         }
@@ -182,11 +178,6 @@ namespace HHTools.Utils
         public static void SetKey(DependencyObject element, string value)
         {
             element.SetValue(KeyProperty, value);
-        }
-
-        public static string GetKey(DependencyObject element)
-        {
-            return (string)element.GetValue(KeyProperty);
         }
 
         private static void OnKeyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -46,9 +46,7 @@ namespace HHTools.Utils
 
         public void AddMessageLog(ELogSeverity severity, string module, string message)
         {
-            IOutputLogger target = severity == ELogSeverity.Error ? m_Error : m_Info;
-            if (target != null)
-                target.AddMessageLog(severity, module, message);
+            (severity == ELogSeverity.Error ? m_Error : m_Info).AddMessageLog(severity, module, message);
         }
     }
 
@@ -71,11 +69,11 @@ namespace HHTools.Utils
             }
         }
 
-        public string LogFilePath { get; private set; }
+        private string m_LogFilePath;
 
         public FileLogger(string logFilePath)
         {
-            LogFilePath = logFilePath;
+            m_LogFilePath = logFilePath;
         }
 
         public void AddMessageLog(ELogSeverity severity, string module, string message)
@@ -85,8 +83,8 @@ namespace HHTools.Utils
             {
                 try
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(LogFilePath));
-                    System.IO.File.AppendAllText(LogFilePath, line);
+                    Directory.CreateDirectory(Path.GetDirectoryName(m_LogFilePath));
+                    System.IO.File.AppendAllText(m_LogFilePath, line);
                 }
                 catch (IOException)
                 {

@@ -92,7 +92,7 @@ namespace HHTools.Utils
 
         public static bool IsAbsolute(string path)
         {
-            return !string.IsNullOrEmpty(path) && (Path.IsPathRooted(path) || (path.Length > 1 && path[1] == ':'));
+            return Path.IsPathRooted(path);
         }
 
         public static string GetFolderName(string path)
@@ -168,13 +168,11 @@ namespace HHTools.Utils
     public static class Command
     {
         /// <summary>
-        /// Runs a command line through the system shell and waits for it; true when it exits with 0.
+        /// Runs a command line through cmd.exe and waits for it; true when it exits with 0.
         /// </summary>
         public static bool RunCommandLine(string commandLine)
         {
-            ProcessStartInfo info = OperatingSystem.IsWindows()
-                ? new ProcessStartInfo("cmd.exe", "/C " + commandLine)
-                : new ProcessStartInfo("/bin/sh", new[] { "-c", commandLine });
+            ProcessStartInfo info = new ProcessStartInfo("cmd.exe", "/C " + commandLine);
             info.UseShellExecute = false;
             info.CreateNoWindow = true;
             using (Process process = Process.Start(info))

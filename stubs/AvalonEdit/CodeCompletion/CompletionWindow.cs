@@ -76,7 +76,6 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         public ICompletionData SelectedItem
         {
             get { return m_ListBox.SelectedItem as ICompletionData; }
-            set { m_ListBox.SelectedItem = value; }
         }
 
         /// <summary>Asks for the selected entry to be inserted.</summary>
@@ -93,7 +92,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
                 return;
             foreach (ICompletionData item in m_CompletionData)
             {
-                if (item.Text != null && item.Text.StartsWith(typed, StringComparison.OrdinalIgnoreCase))
+                if (item.Text.StartsWith(typed, StringComparison.OrdinalIgnoreCase))
                 {
                     m_ListBox.SelectedItem = item;
                     m_ListBox.ScrollIntoView(item);
@@ -151,8 +150,6 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 
         public CompletionWindow(TextArea textArea)
         {
-            if (textArea == null)
-                throw new ArgumentNullException("textArea");
             m_TextArea = textArea;
             m_Document = textArea.Document;
 
@@ -181,13 +178,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             m_TextArea.PreviewKeyDown += OnEditorPreviewKeyDown;
             m_TextArea.LostKeyboardFocus += OnEditorLostKeyboardFocus;
             m_TextArea.Caret.PositionChanged += OnCaretPositionChanged;
-            if (m_Document != null)
-                m_Document.Changed += OnDocumentChanged;
-        }
-
-        public TextArea TextArea
-        {
-            get { return m_TextArea; }
+            m_Document.Changed += OnDocumentChanged;
         }
 
         public CompletionList CompletionList { get; private set; }
@@ -229,8 +220,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             m_TextArea.PreviewKeyDown -= OnEditorPreviewKeyDown;
             m_TextArea.LostKeyboardFocus -= OnEditorLostKeyboardFocus;
             m_TextArea.Caret.PositionChanged -= OnCaretPositionChanged;
-            if (m_Document != null)
-                m_Document.Changed -= OnDocumentChanged;
+            m_Document.Changed -= OnDocumentChanged;
             base.OnClosed(e);
         }
 
@@ -242,11 +232,8 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
             RoutedEventArgs routed = e as RoutedEventArgs;
             if (routed != null && routed.RoutedEvent != null)
                 routed.Handled = true;
-            int length = m_Document != null ? m_Document.TextLength : 0;
-            int start = Math.Min(Math.Max(StartOffset, 0), length);
-            int end = Math.Min(Math.Max(EndOffset, start), length);
             CloseOnce();
-            item.Complete(m_TextArea, new TextSegment { StartOffset = start, EndOffset = end }, e);
+            item.Complete(m_TextArea, new TextSegment { StartOffset = StartOffset, Length = EndOffset - StartOffset }, e);
         }
 
         private void OnEditorPreviewKeyDown(object sender, KeyEventArgs e)
@@ -298,8 +285,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
                     CloseOnce();
                 return;
             }
-            if (m_Document != null && EndOffset <= m_Document.TextLength)
-                CompletionList.SelectByPrefix(m_Document.GetText(StartOffset, EndOffset - StartOffset));
+            CompletionList.SelectByPrefix(m_Document.GetText(StartOffset, EndOffset - StartOffset));
         }
 
         private void OnCaretPositionChanged(object sender, EventArgs e)
@@ -335,7 +321,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
         protected override void OnTextInput(TextCompositionEventArgs e)
         {
             base.OnTextInput(e);
-            if (!e.Handled && m_Document != null && !string.IsNullOrEmpty(e.Text))
+            if (!e.Handled && !string.IsNullOrEmpty(e.Text))
             {
                 int caret = m_TextArea.Caret.Offset;
                 m_Document.Insert(caret, e.Text);

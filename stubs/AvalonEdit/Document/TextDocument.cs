@@ -2,7 +2,6 @@
 // The document: one string, split into lines on demand, changed through Replace.
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 
 namespace ICSharpCode.AvalonEdit.Document
 {
@@ -23,7 +22,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public int EndOffset
         {
             get { return StartOffset + Length; }
-            set { Length = value - StartOffset; }
         }
 
         int ISegment.Offset
@@ -33,20 +31,15 @@ namespace ICSharpCode.AvalonEdit.Document
     }
 
     /// <summary>How a replacement moves positions that lie in it. The stand-in keeps no anchors,
-    /// so every kind behaves the same.</summary>
+    /// so it changes nothing.</summary>
     public enum OffsetChangeMappingType
     {
-        Normal,
-        RemoveAndInsert,
-        CharacterReplace,
-        KeepAnchorBeforeInsertion
+        RemoveAndInsert
     }
 
     /// <summary>Where a word-wise caret move may stop.</summary>
     public enum CaretPositioningMode
     {
-        /// <summary>Every character position.</summary>
-        Normal,
         /// <summary>Both ends of a word.</summary>
         WordBorder,
         /// <summary>Only the start of a word.</summary>
@@ -54,14 +47,13 @@ namespace ICSharpCode.AvalonEdit.Document
     }
 
     /// <summary>One line of the document, as it was when the line list was last built.</summary>
-    public sealed class DocumentLine : ISegment
+    public sealed class DocumentLine
     {
-        internal DocumentLine(int lineNumber, int offset, int length, int delimiterLength)
+        internal DocumentLine(int lineNumber, int offset, int length)
         {
             LineNumber = lineNumber;
             Offset = offset;
             Length = length;
-            DelimiterLength = delimiterLength;
         }
 
         /// <summary>1-based.</summary>
@@ -69,38 +61,26 @@ namespace ICSharpCode.AvalonEdit.Document
         public int Offset { get; private set; }
         /// <summary>Length without the line break.</summary>
         public int Length { get; private set; }
-        /// <summary>0 for the last line, 1 for "\n" or "\r", 2 for "\r\n".</summary>
-        public int DelimiterLength { get; private set; }
 
         public int EndOffset
         {
             get { return Offset + Length; }
-        }
-
-        public override string ToString()
-        {
-            return "[DocumentLine " + LineNumber + " Offset=" + Offset + " Length=" + Length + "]";
         }
     }
 
     /// <summary>Arguments of TextDocument.Changed.</summary>
     public class DocumentChangeEventArgs : EventArgs
     {
-        public DocumentChangeEventArgs(int offset, string removedText, string insertedText)
+        internal DocumentChangeEventArgs(int offset, int removalLength, string insertedText)
         {
             Offset = offset;
-            RemovedText = removedText ?? "";
-            InsertedText = insertedText ?? "";
+            RemovalLength = removalLength;
+            InsertedText = insertedText;
         }
 
         public int Offset { get; private set; }
-        public string RemovedText { get; private set; }
+        public int RemovalLength { get; private set; }
         public string InsertedText { get; private set; }
-
-        public int RemovalLength
-        {
-            get { return RemovedText.Length; }
-        }
 
         public int InsertionLength
         {
@@ -114,15 +94,6 @@ namespace ICSharpCode.AvalonEdit.Document
         private string m_Text = "";
         private List<DocumentLine> m_Lines;
 
-        public TextDocument()
-        {
-        }
-
-        public TextDocument(string initialText)
-        {
-            m_Text = initialText ?? "";
-        }
-
         /// <summary>Raised after every change, with where it happened.</summary>
         public event EventHandler<DocumentChangeEventArgs> Changed;
 
@@ -132,7 +103,7 @@ namespace ICSharpCode.AvalonEdit.Document
         public string Text
         {
             get { return m_Text; }
-            set { Replace(0, m_Text.Length, value ?? ""); }
+            set { Replace(0, m_Text.Length, value); }
         }
 
         public int TextLength
@@ -145,38 +116,20 @@ namespace ICSharpCode.AvalonEdit.Document
             get { return BuildLines().Count; }
         }
 
-        public IList<DocumentLine> Lines
-        {
-            get { return new ReadOnlyCollection<DocumentLine>(BuildLines()); }
-        }
-
         public string GetText(int offset, int length)
         {
-            CheckRange(offset, length);
             return m_Text.Substring(offset, length);
-        }
-
-        public string GetText(ISegment segment)
-        {
-            if (segment == null)
-                throw new ArgumentNullException("segment");
-            return GetText(segment.Offset, segment.Length);
         }
 
         /// <summary>1-based line number.</summary>
         public DocumentLine GetLineByNumber(int number)
         {
-            List<DocumentLine> lines = BuildLines();
-            if (number < 1 || number > lines.Count)
-                throw new ArgumentOutOfRangeException("number", number, "Value must be between 1 and " + lines.Count);
-            return lines[number - 1];
+            return BuildLines()[number - 1];
         }
 
         /// <summary>The line holding the offset; an offset on a line break belongs to the line it ends.</summary>
         public DocumentLine GetLineByOffset(int offset)
         {
-            if (offset < 0 || offset > m_Text.Length)
-                throw new ArgumentOutOfRangeException("offset", offset, "Value must be between 0 and " + m_Text.Length);
             List<DocumentLine> lines = BuildLines();
             int lo = 0, hi = lines.Count - 1;
             while (lo < hi)
@@ -195,15 +148,8 @@ namespace ICSharpCode.AvalonEdit.Document
             Replace(offset, 0, text);
         }
 
-        public void Remove(int offset, int length)
-        {
-            Replace(offset, length, "");
-        }
-
         public void Replace(ISegment segment, string text)
         {
-            if (segment == null)
-                throw new ArgumentNullException("segment");
             Replace(segment.Offset, segment.Length, text);
         }
 
@@ -214,25 +160,14 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public void Replace(int offset, int length, string text)
         {
-            CheckRange(offset, length);
-            text = text ?? "";
-            string removed = m_Text.Substring(offset, length);
-            if (removed.Length == 0 && text.Length == 0)
+            if (length == 0 && text.Length == 0)
                 return;
             m_Text = m_Text.Substring(0, offset) + text + m_Text.Substring(offset + length);
             m_Lines = null;
             if (Changed != null)
-                Changed(this, new DocumentChangeEventArgs(offset, removed, text));
+                Changed(this, new DocumentChangeEventArgs(offset, length, text));
             if (TextChanged != null)
                 TextChanged(this, EventArgs.Empty);
-        }
-
-        private void CheckRange(int offset, int length)
-        {
-            if (offset < 0 || offset > m_Text.Length)
-                throw new ArgumentOutOfRangeException("offset", offset, "Value must be between 0 and " + m_Text.Length);
-            if (length < 0 || offset + length > m_Text.Length)
-                throw new ArgumentOutOfRangeException("length", length, "Range goes past the end of the document");
         }
 
         private List<DocumentLine> BuildLines()
@@ -248,7 +183,7 @@ namespace ICSharpCode.AvalonEdit.Document
                 if (c == '\r' || c == '\n')
                 {
                     int delimiter = (c == '\r' && i + 1 < m_Text.Length && m_Text[i + 1] == '\n') ? 2 : 1;
-                    lines.Add(new DocumentLine(lines.Count + 1, start, i - start, delimiter));
+                    lines.Add(new DocumentLine(lines.Count + 1, start, i - start));
                     i += delimiter;
                     start = i;
                 }
@@ -257,7 +192,7 @@ namespace ICSharpCode.AvalonEdit.Document
                     i++;
                 }
             }
-            lines.Add(new DocumentLine(lines.Count + 1, start, m_Text.Length - start, 0));
+            lines.Add(new DocumentLine(lines.Count + 1, start, m_Text.Length - start));
             m_Lines = lines;
             return lines;
         }

@@ -21,8 +21,7 @@ namespace ICSharpCode.AvalonEdit.Editing
         private readonly TextView m_TextView;
         private readonly HighlightedTextLayer m_TextLayer;
         private readonly LineNumberMargin m_LineNumbers;
-        private TextDocument m_Document;
-        private IHighlightingDefinition m_Highlighting;
+        private readonly TextDocument m_Document = new TextDocument();
         private LineHighlighter m_Highlighter;
         // Set while the document is copied into the box, and while the box's edits are copied
         // into the document, so that neither copy echoes back.
@@ -73,8 +72,7 @@ namespace ICSharpCode.AvalonEdit.Editing
             m_Box.SelectionChanged += delegate { Caret.OnBoxSelectionChanged(); };
             m_Box.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(delegate { InvalidateLayers(); }));
             AddHandler(TextInputEvent, new TextCompositionEventHandler(OnTextInputDone), true);
-
-            Document = new TextDocument();
+            m_Document.Changed += OnDocumentChanged;
         }
 
         /// <summary>Raised before typed text goes into the document; handling it stops the text.</summary>
@@ -82,9 +80,6 @@ namespace ICSharpCode.AvalonEdit.Editing
 
         /// <summary>Raised after typed text went into the document.</summary>
         public event TextCompositionEventHandler TextEntered;
-
-        /// <summary>Raised when Document is replaced.</summary>
-        public event EventHandler DocumentChanged;
 
         public Caret Caret { get; private set; }
 
@@ -96,30 +91,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         public TextDocument Document
         {
             get { return m_Document; }
-            set
-            {
-                if (m_Document == value)
-                    return;
-                if (m_Document != null)
-                    m_Document.Changed -= OnDocumentChanged;
-                m_Document = value;
-                if (m_Document != null)
-                    m_Document.Changed += OnDocumentChanged;
-                ResetHighlighter();
-                m_UpdatingBox = true;
-                try
-                {
-                    m_Box.Text = m_Document != null ? m_Document.Text : "";
-                }
-                finally
-                {
-                    m_UpdatingBox = false;
-                }
-                InvalidateLayers();
-                m_LineNumbers.InvalidateMeasure();
-                if (DocumentChanged != null)
-                    DocumentChanged(this, EventArgs.Empty);
-            }
         }
 
         internal TextBox Box
@@ -132,29 +103,22 @@ namespace ICSharpCode.AvalonEdit.Editing
             get { return m_Highlighter; }
         }
 
-        /// <summary>Set by TextEditor.SyntaxHighlighting. While a definition is set the box's own
-        /// text is transparent and the text layer paints the text in the definition's colours.</summary>
+        /// <summary>Set once by TextEditor.SyntaxHighlighting: the box's own text turns transparent
+        /// and the text layer paints the text in the definition's colours.</summary>
         internal IHighlightingDefinition Highlighting
         {
-            get { return m_Highlighting; }
             set
             {
-                m_Highlighting = value;
-                ResetHighlighter();
-                if (value != null)
-                    m_Box.Foreground = Brushes.Transparent;
-                else
-                    m_Box.ClearValue(TextBox.ForegroundProperty);
+                m_Highlighter = new LineHighlighter(m_Document, (XmlHighlightingDefinition)value);
+                m_Box.Foreground = Brushes.Transparent;
                 InvalidateLayers();
             }
         }
 
         internal bool ShowLineNumbers
         {
-            set
-            {
-                m_LineNumbers.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
-            }
+            get { return m_LineNumbers.Visibility == Visibility.Visible; }
+            set { m_LineNumbers.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         internal void InvalidateLayers()
@@ -164,16 +128,9 @@ namespace ICSharpCode.AvalonEdit.Editing
             m_LineNumbers.InvalidateVisual();
         }
 
-        private void ResetHighlighter()
-        {
-            if (m_Highlighter != null)
-                m_Highlighter.Detach();
-            m_Highlighter = (m_Document != null && m_Highlighting != null) ? new LineHighlighter(m_Document, m_Highlighting) : null;
-        }
-
         private void OnBoxTextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!m_UpdatingBox && m_Document != null)
+            if (!m_UpdatingBox)
             {
                 // Copies the box's edit into the document as one replacement: the part between
                 // the common start and the common end of the old and new text.
@@ -300,28 +257,8 @@ namespace ICSharpCode.AvalonEdit.Editing
 
         public int Offset
         {
-            get
-            {
-                int length = m_Area.Document != null ? m_Area.Document.TextLength : 0;
-                return Math.Min(Math.Max(m_Area.Box.CaretIndex, 0), length);
-            }
-            set
-            {
-                int length = m_Area.Box.Text.Length;
-                m_Area.Box.CaretIndex = Math.Min(Math.Max(value, 0), length);
-            }
-        }
-
-        /// <summary>1-based.</summary>
-        public int Line
-        {
-            get { return m_Area.Document != null ? m_Area.Document.GetLineByOffset(Offset).LineNumber : 1; }
-        }
-
-        /// <summary>1-based.</summary>
-        public int Column
-        {
-            get { return m_Area.Document != null ? Offset - m_Area.Document.GetLineByOffset(Offset).Offset + 1 : 1; }
+            get { return m_Area.Box.CaretIndex; }
+            set { m_Area.Box.CaretIndex = value; }
         }
 
         internal void OnBoxSelectionChanged()
@@ -357,7 +294,7 @@ namespace ICSharpCode.AvalonEdit.Editing
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            int lines = m_Area.Document != null ? m_Area.Document.LineCount : 1;
+            int lines = m_Area.Document.LineCount;
             int digits = Math.Max(2, lines.ToString(CultureInfo.InvariantCulture).Length);
             return new Size(MakeText(new string('9', digits)).WidthIncludingTrailingWhitespace + 8, 0);
         }
@@ -365,8 +302,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         protected override void OnRender(DrawingContext drawingContext)
         {
             TextDocument document = m_Area.Document;
-            if (document == null)
-                return;
             TextBox box = m_Area.Box;
             int first = box.GetFirstVisibleLineIndex();
             int last = Math.Min(box.GetLastVisibleLineIndex(), document.LineCount - 1);

@@ -1,7 +1,7 @@
 // Stand-in for AvalonEdit (ICSharpCode.AvalonEdit), not served by the package registry.
-// A highlighting definition (named colours, rule sets of spans and regex rules), the registry of
-// definitions, and the line highlighter that turns a definition into coloured sections.
-using System;
+// A highlighting definition (named colours, one rule set of spans and regex rules), the registry
+// the program hands on when it loads one, and the line highlighter that turns a definition into
+// coloured sections.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -10,71 +10,18 @@ using ICSharpCode.AvalonEdit.Document;
 
 namespace ICSharpCode.AvalonEdit.Highlighting
 {
-    /// <summary>How text is shown: any of the parts may be unset.</summary>
-    public class HighlightingColor
-    {
-        public string Name { get; set; }
-        public Brush Foreground { get; set; }
-        public Brush Background { get; set; }
-        public FontWeight? FontWeight { get; set; }
-        public FontStyle? FontStyle { get; set; }
-
-        public override string ToString()
-        {
-            return "[HighlightingColor " + Name + "]";
-        }
-    }
-
-    /// <summary>Colours every match of a regular expression.</summary>
-    public class HighlightingRule
-    {
-        public Regex Regex { get; set; }
-        public HighlightingColor Color { get; set; }
-    }
-
-    /// <summary>A stretch of text from a start match to an end match (which may be on a later line),
-    /// coloured as a whole and highlighted inside by its own rule set (none when RuleSet is null).</summary>
-    public class HighlightingSpan
-    {
-        public Regex StartExpression { get; set; }
-        public Regex EndExpression { get; set; }
-        public HighlightingRuleSet RuleSet { get; set; }
-        public HighlightingColor StartColor { get; set; }
-        public HighlightingColor SpanColor { get; set; }
-        public HighlightingColor EndColor { get; set; }
-    }
-
-    public class HighlightingRuleSet
-    {
-        public HighlightingRuleSet()
-        {
-            Spans = new List<HighlightingSpan>();
-            Rules = new List<HighlightingRule>();
-        }
-
-        public string Name { get; set; }
-        public IList<HighlightingSpan> Spans { get; private set; }
-        public IList<HighlightingRule> Rules { get; private set; }
-    }
-
+    /// <summary>A highlighting definition, as HighlightingLoader builds it from an .xshd file.</summary>
     public interface IHighlightingDefinition
     {
-        string Name { get; }
-        /// <summary>The rule set that applies outside any span.</summary>
-        HighlightingRuleSet MainRuleSet { get; }
-        HighlightingRuleSet GetNamedRuleSet(string name);
-        HighlightingColor GetNamedColor(string name);
-        IEnumerable<HighlightingColor> NamedHighlightingColors { get; }
     }
 
-    /// <summary>Finds other definitions by name, for definitions that refer to another's colours or rule sets.</summary>
+    /// <summary>Finds other definitions by name; the program's .xshd files refer to none.</summary>
     public interface IHighlightingDefinitionReferenceResolver
     {
-        IHighlightingDefinition GetDefinition(string name);
     }
 
-    /// <summary>The registry of highlighting definitions, by name. The program registers none: it
-    /// only hands the manager on as the resolver when it loads its .xshd files.</summary>
+    /// <summary>The registry of highlighting definitions. The program registers none: it only hands
+    /// the manager on as the resolver when it loads its .xshd files.</summary>
     public class HighlightingManager : IHighlightingDefinitionReferenceResolver
     {
         private static readonly HighlightingManager s_Instance = new HighlightingManager();
@@ -83,51 +30,36 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         {
             get { return s_Instance; }
         }
-
-        /// <summary>The definition registered under this name: none is.</summary>
-        public IHighlightingDefinition GetDefinition(string name)
-        {
-            return null;
-        }
     }
 
-    /// <summary>The definition built from an .xshd file.</summary>
+    /// <summary>How text is shown: its brush, and its weight when the colour sets one.</summary>
+    internal sealed class HighlightingColor
+    {
+        public Brush Foreground;
+        public FontWeight? FontWeight;
+    }
+
+    /// <summary>Colours every match of a regular expression.</summary>
+    internal sealed class HighlightingRule
+    {
+        public Regex Regex;
+        public HighlightingColor Color;
+    }
+
+    /// <summary>A stretch of text from a start match to an end match (which may be on a later line),
+    /// coloured as a whole; nothing inside it is highlighted apart.</summary>
+    internal sealed class HighlightingSpan
+    {
+        public Regex StartExpression;
+        public Regex EndExpression;
+        public HighlightingColor Color;
+    }
+
+    /// <summary>The definition built from an .xshd file: the spans and rules of its rule set.</summary>
     internal sealed class XmlHighlightingDefinition : IHighlightingDefinition
     {
-        internal readonly Dictionary<string, HighlightingColor> Colors = new Dictionary<string, HighlightingColor>();
-        internal readonly Dictionary<string, HighlightingRuleSet> RuleSets = new Dictionary<string, HighlightingRuleSet>();
-
-        public XmlHighlightingDefinition(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
-        public HighlightingRuleSet MainRuleSet { get; internal set; }
-
-        public HighlightingRuleSet GetNamedRuleSet(string name)
-        {
-            HighlightingRuleSet ruleSet;
-            if (string.IsNullOrEmpty(name))
-                return MainRuleSet;
-            return RuleSets.TryGetValue(name, out ruleSet) ? ruleSet : null;
-        }
-
-        public HighlightingColor GetNamedColor(string name)
-        {
-            HighlightingColor color;
-            return name != null && Colors.TryGetValue(name, out color) ? color : null;
-        }
-
-        public IEnumerable<HighlightingColor> NamedHighlightingColors
-        {
-            get { return Colors.Values; }
-        }
-
-        public override string ToString()
-        {
-            return Name;
-        }
+        public readonly List<HighlightingSpan> Spans = new List<HighlightingSpan>();
+        public readonly List<HighlightingRule> Rules = new List<HighlightingRule>();
     }
 
     /// <summary>A coloured part of a line; the offset is from the line's start. A null colour is the
@@ -139,33 +71,26 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         public HighlightingColor Color;
     }
 
-    /// <summary>Highlights the lines of a document with a definition. Which spans are open at the
+    /// <summary>Highlights the lines of a document with a definition. Which span is open at the
     /// start of each line is remembered, and forgotten from the changed line on when the
     /// document changes.</summary>
     internal sealed class LineHighlighter
     {
-        private static readonly HighlightingSpan[] s_NoSpans = new HighlightingSpan[0];
-
         private readonly TextDocument m_Document;
-        private readonly IHighlightingDefinition m_Definition;
-        // m_StartStates[i]: the spans open at the start of line i + 1, innermost last.
-        private readonly List<HighlightingSpan[]> m_StartStates = new List<HighlightingSpan[]> { s_NoSpans };
+        private readonly XmlHighlightingDefinition m_Definition;
+        // m_StartStates[i]: the span open at the start of line i + 1, or null.
+        private readonly List<HighlightingSpan> m_StartStates = new List<HighlightingSpan> { null };
 
-        public LineHighlighter(TextDocument document, IHighlightingDefinition definition)
+        public LineHighlighter(TextDocument document, XmlHighlightingDefinition definition)
         {
             m_Document = document;
             m_Definition = definition;
             m_Document.Changed += OnDocumentChanged;
         }
 
-        public void Detach()
-        {
-            m_Document.Changed -= OnDocumentChanged;
-        }
-
         private void OnDocumentChanged(object sender, DocumentChangeEventArgs e)
         {
-            int line = m_Document.GetLineByOffset(Math.Min(e.Offset, m_Document.TextLength)).LineNumber;
+            int line = m_Document.GetLineByOffset(e.Offset).LineNumber;
             if (m_StartStates.Count > line)
                 m_StartStates.RemoveRange(line, m_StartStates.Count - line);
         }
@@ -183,91 +108,64 @@ namespace ICSharpCode.AvalonEdit.Highlighting
             return sections;
         }
 
-        /// <summary>Highlights one line, starting with the given open spans; fills sections (when not
-        /// null) so that they cover the whole line, and returns the spans still open at its end.</summary>
-        private HighlightingSpan[] Run(string text, HighlightingSpan[] startState, List<HighlightedSection> sections)
+        /// <summary>Highlights one line, starting inside the given span (or outside any); fills
+        /// sections (when not null) so that they cover the whole line, and returns the span still
+        /// open at its end.</summary>
+        private HighlightingSpan Run(string text, HighlightingSpan open, List<HighlightedSection> sections)
         {
-            List<HighlightingSpan> stack = new List<HighlightingSpan>(startState);
             int position = 0;
             while (true)
             {
-                HighlightingSpan top = stack.Count > 0 ? stack[stack.Count - 1] : null;
-                HighlightingRuleSet ruleSet = top != null ? top.RuleSet : m_Definition.MainRuleSet;
-
-                // The earliest match wins; on a tie the open span's end goes first, then span starts,
-                // then rules, each in the order the definition lists them.
-                Match best = null;
-                HighlightingSpan endOf = null, startOf = null;
-                HighlightingRule rule = null;
-                if (top != null && top.EndExpression != null)
+                if (open != null)
                 {
-                    Match m = top.EndExpression.Match(text, position);
-                    if (m.Success)
+                    // Inside a span only its end is looked for; it may match empty at the line's end.
+                    Match end = open.EndExpression.Match(text, position);
+                    if (!end.Success)
+                    {
+                        Add(sections, position, text.Length - position, open.Color);
+                        return open;
+                    }
+                    Add(sections, position, end.Index + end.Length - position, open.Color);
+                    position = end.Index + end.Length;
+                    open = null;
+                }
+
+                // The earliest match wins; on a tie spans go before rules, each in the order the
+                // definition lists them.
+                Match best = null;
+                HighlightingSpan startOf = null;
+                HighlightingColor color = null;
+                foreach (HighlightingSpan span in m_Definition.Spans)
+                {
+                    Match m = span.StartExpression.Match(text, position);
+                    if (m.Success && m.Length > 0 && (best == null || m.Index < best.Index))
                     {
                         best = m;
-                        endOf = top;
+                        startOf = span;
+                        color = span.Color;
                     }
                 }
-                if (ruleSet != null)
+                foreach (HighlightingRule rule in m_Definition.Rules)
                 {
-                    foreach (HighlightingSpan span in ruleSet.Spans)
+                    Match m = rule.Regex.Match(text, position);
+                    if (m.Success && m.Length > 0 && (best == null || m.Index < best.Index))
                     {
-                        Match m = span.StartExpression.Match(text, position);
-                        if (m.Success && m.Length > 0 && (best == null || m.Index < best.Index))
-                        {
-                            best = m;
-                            startOf = span;
-                            endOf = null;
-                        }
-                    }
-                    foreach (HighlightingRule r in ruleSet.Rules)
-                    {
-                        Match m = r.Regex.Match(text, position);
-                        if (m.Success && m.Length > 0 && (best == null || m.Index < best.Index))
-                        {
-                            best = m;
-                            rule = r;
-                            startOf = null;
-                            endOf = null;
-                        }
+                        best = m;
+                        startOf = null;
+                        color = rule.Color;
                     }
                 }
 
                 if (best == null)
                 {
-                    Add(sections, position, text.Length - position, CurrentColor(stack));
-                    break;
+                    Add(sections, position, text.Length - position, null);
+                    return null;
                 }
-                Add(sections, position, best.Index - position, CurrentColor(stack));
-                if (endOf != null)
-                {
-                    Add(sections, best.Index, best.Length, endOf.EndColor ?? CurrentColor(stack));
-                    stack.RemoveAt(stack.Count - 1);
-                }
-                else if (startOf != null)
-                {
-                    stack.Add(startOf);
-                    Add(sections, best.Index, best.Length, startOf.StartColor ?? CurrentColor(stack));
-                }
-                else
-                {
-                    Add(sections, best.Index, best.Length, rule.Color ?? CurrentColor(stack));
-                }
-                // Only a span's end can match empty (a span that ends at the line's end); it closes
-                // the span, so the loop still moves on.
+                Add(sections, position, best.Index - position, null);
+                Add(sections, best.Index, best.Length, color);
                 position = best.Index + best.Length;
+                open = startOf;
             }
-            return stack.Count == 0 ? s_NoSpans : stack.ToArray();
-        }
-
-        private static HighlightingColor CurrentColor(List<HighlightingSpan> stack)
-        {
-            for (int i = stack.Count - 1; i >= 0; i--)
-            {
-                if (stack[i].SpanColor != null)
-                    return stack[i].SpanColor;
-            }
-            return null;
         }
 
         private static void Add(List<HighlightedSection> sections, int offset, int length, HighlightingColor color)

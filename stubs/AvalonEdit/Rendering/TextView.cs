@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -18,26 +17,17 @@ using ICSharpCode.AvalonEdit.Highlighting;
 
 namespace ICSharpCode.AvalonEdit.Rendering
 {
-    /// <summary>The layers a background renderer can ask for. The stand-in draws every layer under
-    /// the text, in this order.</summary>
+    /// <summary>The layer a background renderer asks for. The stand-in draws every renderer under
+    /// the text.</summary>
     public enum KnownLayer
     {
-        Background,
-        Selection,
-        Text,
-        Caret
+        Selection
     }
 
     /// <summary>Which height within a row GetTextLineVisualYPosition answers.</summary>
     public enum VisualYPosition
     {
-        LineTop,
-        TextTop,
-        LineBottom,
-        LineMiddle,
-        TextBottom,
-        TextMiddle,
-        Baseline
+        LineTop
     }
 
     /// <summary>Draws behind the text of a TextView.</summary>
@@ -117,25 +107,20 @@ namespace ICSharpCode.AvalonEdit.Rendering
         /// document. A line given from before an edit is looked up again by its number.</summary>
         public VisualLine GetOrConstructVisualLine(DocumentLine documentLine)
         {
-            if (documentLine == null)
-                throw new ArgumentNullException("documentLine");
             TextDocument document = Document;
-            if (document == null || documentLine.LineNumber > document.LineCount)
+            if (documentLine.LineNumber > document.LineCount)
                 return null;
             DocumentLine line = document.GetLineByNumber(documentLine.LineNumber);
             Rect start = GetCharRect(line.Offset);
             double height = start.Height > 0 ? start.Height : DefaultLineHeight;
-            return new VisualLine(line, document.GetText(line.Offset, line.Length), start.Top + VerticalOffset, height,
-                m_Area.Box.FontFamily.Baseline * m_Area.Box.FontSize);
+            return new VisualLine(line.Offset, document.GetText(line.Offset, line.Length), start.Top + VerticalOffset, height);
         }
 
         /// <summary>The document offset nearest to a point given in document coordinates (view
-        /// coordinates plus the scroll offset); -1 without a document.</summary>
+        /// coordinates plus the scroll offset).</summary>
         public int GetDocumentPositionOffset(Point documentPosition)
         {
             TextDocument document = Document;
-            if (document == null)
-                return -1;
             Point viewPoint = new Point(documentPosition.X - HorizontalOffset, documentPosition.Y - VerticalOffset);
             int index = -1;
             try
@@ -172,10 +157,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             catch (InvalidOperationException)
             {
             }
-            TextDocument document = Document;
-            if (document == null || offset > document.TextLength)
-                return new Rect(OriginX - HorizontalOffset, -VerticalOffset, 0, DefaultLineHeight);
-            DocumentLine line = document.GetLineByOffset(offset);
+            DocumentLine line = Document.GetLineByOffset(offset);
             return new Rect(OriginX + (offset - line.Offset) * WideSpaceWidth - HorizontalOffset,
                 (line.LineNumber - 1) * DefaultLineHeight - VerticalOffset, 0, DefaultLineHeight);
         }
@@ -189,77 +171,45 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            IBackgroundRenderer[] renderers = m_BackgroundRenderers.ToArray();
-            foreach (KnownLayer layer in new[] { KnownLayer.Background, KnownLayer.Selection, KnownLayer.Text, KnownLayer.Caret })
-            {
-                foreach (IBackgroundRenderer renderer in renderers)
-                {
-                    if (renderer.Layer == layer)
-                        renderer.Draw(this, drawingContext);
-                }
-            }
+            foreach (IBackgroundRenderer renderer in m_BackgroundRenderers)
+                renderer.Draw(this, drawingContext);
         }
     }
 
     /// <summary>One row of a visual line. Lines do not wrap, so a visual line has exactly one.</summary>
     public sealed class VisualLineRow
     {
-        internal VisualLineRow(double height, double baseline)
+        internal VisualLineRow()
         {
-            Height = height;
-            Baseline = baseline;
         }
-
-        public double Height { get; private set; }
-        public double Baseline { get; private set; }
     }
 
     /// <summary>A document line as shown: where it starts in the document and where it sits on screen.</summary>
     public class VisualLine
     {
         private readonly string m_Text;
+        // Top of the line in document coordinates (view coordinates plus the scroll offset).
+        private readonly double m_VisualTop;
 
-        internal VisualLine(DocumentLine line, string text, double visualTop, double height, double baseline)
+        internal VisualLine(int startOffset, string text, double visualTop, double height)
         {
-            FirstDocumentLine = line;
+            StartOffset = startOffset;
             m_Text = text;
-            VisualTop = visualTop;
+            m_VisualTop = visualTop;
             Height = height;
-            TextLines = new ReadOnlyCollection<VisualLineRow>(new[] { new VisualLineRow(height, Math.Min(baseline, height)) });
+            TextLines = new ReadOnlyCollection<VisualLineRow>(new[] { new VisualLineRow() });
         }
 
-        public DocumentLine FirstDocumentLine { get; private set; }
-
-        public int StartOffset
-        {
-            get { return FirstDocumentLine.Offset; }
-        }
-
-        /// <summary>Top of the line in document coordinates (view coordinates plus the scroll offset).</summary>
-        public double VisualTop { get; private set; }
+        public int StartOffset { get; private set; }
 
         public double Height { get; private set; }
 
         public ReadOnlyCollection<VisualLineRow> TextLines { get; private set; }
 
-        /// <summary>A height within a row, in document coordinates.</summary>
+        /// <summary>The top of the row, in document coordinates.</summary>
         public double GetTextLineVisualYPosition(VisualLineRow textLine, VisualYPosition yPositionMode)
         {
-            if (textLine == null)
-                throw new ArgumentNullException("textLine");
-            switch (yPositionMode)
-            {
-                case VisualYPosition.LineBottom:
-                case VisualYPosition.TextBottom:
-                    return VisualTop + textLine.Height;
-                case VisualYPosition.LineMiddle:
-                case VisualYPosition.TextMiddle:
-                    return VisualTop + textLine.Height / 2;
-                case VisualYPosition.Baseline:
-                    return VisualTop + textLine.Baseline;
-                default:
-                    return VisualTop;
-            }
+            return m_VisualTop;
         }
 
         /// <summary>The next column from visualColumn in the given direction where the caret may stop
@@ -274,7 +224,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 position += step;
                 if (position < 0 || position > m_Text.Length)
                     return -1;
-                if (mode == CaretPositioningMode.Normal || position == 0 || position == m_Text.Length)
+                if (position == 0 || position == m_Text.Length)
                     return position;
                 CharKind before = KindOf(m_Text[position - 1]);
                 CharKind after = KindOf(m_Text[position]);
@@ -325,14 +275,8 @@ namespace ICSharpCode.AvalonEdit.Rendering
         /// also covers the line break, one character wide.</summary>
         public void AddSegment(TextView textView, ISegment segment)
         {
-            if (textView == null)
-                throw new ArgumentNullException("textView");
-            if (segment == null)
-                throw new ArgumentNullException("segment");
             m_TextView = textView;
             TextDocument document = textView.Document;
-            if (document == null)
-                return;
             int start = Math.Min(Math.Max(segment.Offset, 0), document.TextLength);
             int end = Math.Min(Math.Max(segment.EndOffset, start), document.TextLength);
             int firstLine = document.GetLineByOffset(start).LineNumber;
@@ -361,7 +305,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         {
             if (m_Rects.Count == 0)
                 return null;
-            Size pixel = m_TextView != null ? Utils.PixelSnapHelpers.GetPixelSize(m_TextView) : new Size(1, 1);
+            Size pixel = Utils.PixelSnapHelpers.GetPixelSize(m_TextView);
             GeometryGroup group = new GeometryGroup();
             foreach (Rect rect in m_Rects)
             {
@@ -406,7 +350,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             LineHighlighter highlighter = m_Area.Highlighter;
             TextDocument document = m_Area.Document;
             TextBox box = m_Area.Box;
-            if (highlighter == null || document == null)
+            if (highlighter == null)
                 return;
             int first = box.GetFirstVisibleLineIndex();
             int last = Math.Min(box.GetLastVisibleLineIndex(), document.LineCount - 1);
@@ -427,9 +371,8 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 foreach (HighlightedSection section in highlighter.HighlightLine(line.LineNumber))
                 {
                     HighlightingColor color = section.Color;
-                    Brush brush = (color != null && color.Foreground != null) ? color.Foreground : defaultBrush;
-                    Typeface typeface = new Typeface(box.FontFamily,
-                        (color != null && color.FontStyle.HasValue) ? color.FontStyle.Value : box.FontStyle,
+                    Brush brush = color != null ? color.Foreground : defaultBrush;
+                    Typeface typeface = new Typeface(box.FontFamily, box.FontStyle,
                         (color != null && color.FontWeight.HasValue) ? color.FontWeight.Value : box.FontWeight,
                         box.FontStretch);
                     int end = section.Offset + section.Length;
@@ -446,12 +389,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
                         while (q < end && text[q] != '\t')
                             q++;
                         Rect at = m_Area.TextView.GetCharRect(line.Offset + p);
-                        if (color != null && color.Background != null)
-                        {
-                            Rect after = m_Area.TextView.GetCharRect(line.Offset + q);
-                            if (after.Left > at.Left)
-                                drawingContext.DrawRectangle(color.Background, null, new Rect(at.Left, at.Top, after.Left - at.Left, at.Height));
-                        }
                         FormattedText run = new FormattedText(text.Substring(p, q - p), CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
                             typeface, box.FontSize, brush, null, formattingMode, pixelsPerDip);
                         drawingContext.DrawText(run, at.TopLeft);

@@ -12,24 +12,17 @@ namespace ICSharpCode.AvalonEdit.Utils
         /// the visual is not on screen).</summary>
         public static Size GetPixelSize(Visual visual)
         {
-            if (visual == null)
-                throw new ArgumentNullException("visual");
             PresentationSource source = PresentationSource.FromVisual(visual);
-            if (source != null && source.CompositionTarget != null)
-            {
-                Matrix toDevice = source.CompositionTarget.TransformToDevice;
-                if (toDevice.M11 > 0 && toDevice.M22 > 0)
-                    return new Size(1 / toDevice.M11, 1 / toDevice.M22);
-            }
-            return new Size(1, 1);
+            if (source == null)
+                return new Size(1, 1);
+            Matrix fromDevice = source.CompositionTarget.TransformFromDevice;
+            return new Size(fromDevice.M11, fromDevice.M22);
         }
 
         /// <summary>The middle of the pixel that holds the value, so that a one-pixel pen drawn
         /// there covers exactly one pixel row or column.</summary>
         public static double PixelAlign(double value, double pixelSize)
         {
-            if (pixelSize <= 0)
-                return value;
             return (Math.Floor(value / pixelSize) + 0.5) * pixelSize;
         }
     }
