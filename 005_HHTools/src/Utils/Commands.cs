@@ -6,34 +6,14 @@ namespace HHTools.Utils
     /// <summary>
     /// An ICommand that runs an action; the action takes the command parameter or nothing.
     /// </summary>
-    public class DelegateCommand : ICommand
+    public class DelegateCommand : DelegateCommand<object>
     {
-        private readonly Action<object> m_Execute;
-
-        public DelegateCommand(Action execute)
+        public DelegateCommand(Action execute) : base(o => execute())
         {
-            m_Execute = o => execute();
         }
 
-        public DelegateCommand(Action<object> execute)
+        public DelegateCommand(Action<object> execute) : base(execute)
         {
-            m_Execute = execute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            m_Execute(parameter);
         }
     }
 
