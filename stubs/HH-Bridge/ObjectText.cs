@@ -77,24 +77,11 @@ namespace HHBridge
         public static List<string> Items(string list)
         {
             List<string> items = new List<string>();
-            int depth = 0, start = 1;
-            bool quoted = false;
-            for (int i = 1; i < list.Length - 1; i++)
+            int start = 1, end;
+            while ((end = Find(list, start, list.Length - 1, ',')) >= 0)
             {
-                char c = list[i];
-                if (quoted)
-                {
-                    if (c == '\\') i++;
-                    else if (c == '"') quoted = false;
-                }
-                else if (c == '"') quoted = true;
-                else if (c == '{' || c == '(') depth++;
-                else if (c == '}' || c == ')') depth--;
-                else if (c == ',' && depth == 0)
-                {
-                    items.Add(list.Substring(start, i - start).Trim());
-                    start = i + 1;
-                }
+                items.Add(list.Substring(start, end - start).Trim());
+                start = end + 1;
             }
             string last = list.Substring(start, list.Length - 1 - start).Trim();
             if (last.Length > 0)
@@ -148,9 +135,21 @@ namespace HHBridge
         /// <summary>The text up to the ';' that ends the value, outside quotes and brackets.</summary>
         static string Value(string text, ref int i)
         {
-            int start = i, depth = 0;
+            int start = i;
+            i = Find(text, start, text.Length, ';');
+            if (i < 0)
+                throw new System.FormatException("';' expected after the value at " + start);
+            return text.Substring(start, i++ - start).Trim();
+        }
+
+        /// <summary>
+        /// The index of the first 'stop' in [from, end) that is outside quotes and brackets, or -1.
+        /// </summary>
+        static int Find(string text, int from, int end, char stop)
+        {
+            int depth = 0;
             bool quoted = false;
-            for (; i < text.Length; i++)
+            for (int i = from; i < end; i++)
             {
                 char c = text[i];
                 if (quoted)
@@ -161,10 +160,10 @@ namespace HHBridge
                 else if (c == '"') quoted = true;
                 else if (c == '{' || c == '(') depth++;
                 else if (c == '}' || c == ')') depth--;
-                else if (c == ';' && depth == 0)
-                    return text.Substring(start, i++ - start).Trim();
+                else if (c == stop && depth == 0)
+                    return i;
             }
-            throw new System.FormatException("';' expected after the value at " + start);
+            return -1;
         }
     }
 }
