@@ -10,7 +10,7 @@ namespace HHTools
     /// top to transparent at the bottom, a wide one from transparent at the left to opaque at the
     /// right. A click or a drag picks the alpha under the pointer.
     /// </summary>
-    public class AlphaChooser : FrameworkElement
+    public class AlphaChooser : StripChooser
     {
         public static readonly DependencyProperty AlphaProperty = DependencyProperty.Register("Alpha", typeof(float), typeof(AlphaChooser),
             new FrameworkPropertyMetadata(1.0f, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -23,27 +23,7 @@ namespace HHTools
 
         bool IsVertical { get { return ActualHeight > ActualWidth; } }
 
-        protected override void OnMouseDown(MouseButtonEventArgs e)
-        {
-            CaptureMouse();
-            Pick(e);
-            base.OnMouseDown(e);
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            if (e.LeftButton == MouseButtonState.Pressed)
-                Pick(e);
-            base.OnMouseMove(e);
-        }
-
-        protected override void OnMouseUp(MouseButtonEventArgs e)
-        {
-            ReleaseMouseCapture();
-            base.OnMouseUp(e);
-        }
-
-        void Pick(MouseEventArgs e)
+        protected override void Pick(MouseEventArgs e)
         {
             Point pos = e.GetPosition(this);
             double a = IsVertical ? 1.0 - pos.Y / ActualHeight : pos.X / ActualWidth;

@@ -24,7 +24,7 @@ namespace HHTools
     /// Horizontal hue strip, hue 0 (red) at the left to 1 (red again) at the right; a click or a
     /// drag picks the hue under the pointer.
     /// </summary>
-    public class HueChooser : FrameworkElement
+    public class HueChooser : StripChooser
     {
         public static readonly DependencyProperty HueProperty = DependencyProperty.Register("Hue", typeof(float), typeof(HueChooser),
             new FrameworkPropertyMetadata(0.0f, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -35,27 +35,7 @@ namespace HHTools
             set { SetValue(HueProperty, value); }
         }
 
-        protected override void OnMouseDown(MouseButtonEventArgs e)
-        {
-            CaptureMouse();
-            Pick(e);
-            base.OnMouseDown(e);
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            if (e.LeftButton == MouseButtonState.Pressed)
-                Pick(e);
-            base.OnMouseMove(e);
-        }
-
-        protected override void OnMouseUp(MouseButtonEventArgs e)
-        {
-            ReleaseMouseCapture();
-            base.OnMouseUp(e);
-        }
-
-        void Pick(MouseEventArgs e)
+        protected override void Pick(MouseEventArgs e)
         {
             Hue = (float)Math.Max(0.0, Math.Min(1.0, e.GetPosition(this).X / ActualWidth));
         }
