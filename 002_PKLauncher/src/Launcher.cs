@@ -460,7 +460,7 @@ namespace PKLauncher
 								possibleDirectory = possibleDirectory.Replace('\\', '/');
 								if (File.Exists(possibleDirectory))
 								{
-									revisionAvailable = System.Reflection.AssemblyName.GetAssemblyName(possibleDirectory).Version.ToString();
+									revisionAvailable = System.Reflection.AssemblyName.GetAssemblyName(Path.ChangeExtension(possibleDirectory, ".dll")).Version.ToString();
 									if (revisionAvailable == particleRevision)
 									{
 										executablePath = possibleDirectory;
