@@ -225,11 +225,10 @@ namespace AtlasBuilder
 
             string savingExtension = GetExtensionFromImageType(exportType);
             // Each rectangle is saved as "<folder>/<RectangleName><extension>"; equal names
-            // overwrite each other. Unclamped coordinates are used here, so a rectangle reaching
-            // past the image edge makes GetSubImage throw.
+            // overwrite each other. It is cut at its place in its own image, not in the atlas.
             foreach (EditableRect r in ProjectInfos.Instance.LoadedImages[selectedImageId].SonsRectangles)
             {
-                byte[] realImgBytes = GetSubImage(imgBytes, dataWidth, dataHeight, (int)r.AbsoluteTopLeft.X, (int)r.AbsoluteTopLeft.Y, (int)r.Size.X, (int)r.Size.Y);
+                byte[] realImgBytes = GetSubImage(imgBytes, dataWidth, dataHeight, (int)r.TopLeft.X, (int)r.TopLeft.Y, (int)r.Size.X, (int)r.Size.Y);
                 FIBITMAP cuttedImg = FreeImage.ConvertFromRawBits(realImgBytes, (int)r.Size.X, (int)r.Size.Y, (int)r.Size.X * 4, 32, 0, 0, 0, true);
                 FreeImage.SaveEx(cuttedImg, path + "/" + r.RectangleName + savingExtension, exportType);
                 FreeImage.UnloadEx(ref cuttedImg);
