@@ -413,6 +413,7 @@ namespace AtlasBuilder
 				}
 			}
 			SerializableBackgroundColor = oth.SerializableBackgroundColor;
+			PackerMargin = oth.PackerMargin;
 			TransparentBackground = oth.TransparentBackground;
 			AllowTransparency = oth.AllowTransparency;
 			PremultiplyAlpha = oth.PremultiplyAlpha;
