@@ -91,24 +91,22 @@ namespace AtlasBuilder
         }
 
         /// <summary>
-        /// Loads the pixels from ImagePath, as 32-bit BGRA.
+        /// Loads the pixels from ImagePath through FreeImage (so every format that the atlas is
+        /// saved in, TGA included), as 32-bit BGRA.
         /// </summary>
         public void Fill()
         {
-            BitmapImage image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.UriSource = new Uri(Path.GetFullPath(_ImagePath));
-            image.EndInit();
-            FormatConvertedBitmap bgra = new FormatConvertedBitmap(image, PixelFormats.Bgra32, null, 0);
-            int w = bgra.PixelWidth, h = bgra.PixelHeight;
+            FIBITMAP loaded = FreeImage.LoadEx(Path.GetFullPath(_ImagePath));
+            if (loaded.IsNull)
+                throw new IOException("Can't read the image \"" + _ImagePath + "\"");
+            int w = (int)FreeImage.GetWidth(loaded), h = (int)FreeImage.GetHeight(loaded);
             _Pixels = new byte[w * h * 4];
-            bgra.CopyPixels(_Pixels, w * 4, 0);
+            FreeImage.ConvertToRawBits(_Pixels, loaded, w * 4, 32, 0, 0, 0, true);
             Width = w;
             Height = h;
             if (!LoadedImage.IsNull)
                 FreeImage.UnloadEx(ref LoadedImage);
-            LoadedImage = FreeImage.ConvertFromRawBits(_Pixels, w, h, w * 4, 32, 0, 0, 0, true);
+            LoadedImage = loaded;
             ChangeChannels();
         }
 

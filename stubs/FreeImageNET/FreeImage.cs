@@ -3,7 +3,8 @@
 //
 // A bitmap is held as 32-bit pixels: width, height and the pixel bytes in B, G, R, A order
 // (FreeImage's 32-bit layout on little-endian machines), rows from top to bottom, 4 * width bytes
-// per row. PNG, JPEG and BMP are encoded through WPF's codecs; Targa is written by hand.
+// per row. PNG, JPEG and BMP are encoded through WPF's codecs; Targa is written and read by hand,
+// other formats are read through WPF's decoders.
 using System;
 using System.IO;
 using System.Windows.Media;
@@ -58,6 +59,81 @@ namespace FreeImageAPI
 			int stride = d.Width * 4;
 			for (int y = 0; y < d.Height; y++)
 				Buffer.BlockCopy(d.Pixels, y * stride, bits, (topdown ? y : d.Height - 1 - y) * pitch, stride);
+		}
+
+		/// <summary>Width of the bitmap in pixels, 0 for the null handle.</summary>
+		public static uint GetWidth(FIBITMAP dib)
+		{
+			return dib.IsNull ? 0 : (uint)dib.Dib.Width;
+		}
+
+		/// <summary>Height of the bitmap in pixels, 0 for the null handle.</summary>
+		public static uint GetHeight(FIBITMAP dib)
+		{
+			return dib.IsNull ? 0 : (uint)dib.Dib.Height;
+		}
+
+		// ---------------------------------------------------------------- load
+
+		/// <summary>
+		/// Loads an image file as a 32-bit bitmap: a .tga through <see cref="DecodeTarga"/>, any other
+		/// file through WPF's decoders. Returns the null handle when the file can't be read or decoded.
+		/// </summary>
+		public static FIBITMAP LoadEx(string filename)
+		{
+			try
+			{
+				byte[] file = File.ReadAllBytes(filename);
+				if (string.Equals(Path.GetExtension(filename), ".tga", StringComparison.OrdinalIgnoreCase))
+					return new FIBITMAP { Dib = DecodeTarga(file) };
+				BitmapSource bgra = new FormatConvertedBitmap(BitmapFrame.Create(new MemoryStream(file), BitmapCreateOptions.None, BitmapCacheOption.OnLoad), PixelFormats.Bgra32, null, 0);
+				Dib d = new Dib { Width = bgra.PixelWidth, Height = bgra.PixelHeight };
+				d.Pixels = new byte[d.Width * d.Height * 4];
+				bgra.CopyPixels(d.Pixels, d.Width * 4, 0);
+				return new FIBITMAP { Dib = d };
+			}
+			catch (Exception)
+			{
+				return new FIBITMAP();
+			}
+		}
+
+		/// <summary>
+		/// Reads a true-color Targa, uncompressed (image type 2) or run-length encoded (type 10), of
+		/// 24 or 32 bits (24 bits read as opaque), rows from the bottom up or, with bit 5 of the
+		/// descriptor, from the top down. Null for any other kind; a short file throws.
+		/// </summary>
+		private static Dib DecodeTarga(byte[] file)
+		{
+			int type = file[2], size = file[16] / 8;
+			if ((type != 2 && type != 10) || (size != 3 && size != 4))
+				return null;
+			int width = file[12] | file[13] << 8, height = file[14] | file[15] << 8;
+			Dib d = new Dib { Width = width, Height = height, Pixels = new byte[width * height * 4] };
+			bool topDown = (file[17] & 0x20) != 0;
+			// The pixels follow the header, the id field and the color map, when there is one
+			// (its length in bytes 5-6, its entry size in bits in byte 7).
+			int at = TargaHeaderSize + file[0] + (file[1] == 1 ? (file[5] | file[6] << 8) * ((file[7] + 7) / 8) : 0);
+			// A run-length packet starts with a byte: high bit set, one pixel repeated; clear, pixels
+			// stored one by one; the low 7 bits are the pixel count less one.
+			int left = 0;
+			bool repeat = false;
+			for (int i = 0; i < width * height; i++)
+			{
+				if (type == 10 && left-- == 0)
+				{
+					repeat = file[at] >= 0x80;
+					left = file[at++] & 0x7F;
+				}
+				int y = i / width, o = ((topDown ? y : height - 1 - y) * width + i % width) * 4;
+				d.Pixels[o] = file[at];
+				d.Pixels[o + 1] = file[at + 1];
+				d.Pixels[o + 2] = file[at + 2];
+				d.Pixels[o + 3] = size == 4 ? file[at + 3] : (byte)255;
+				if (!repeat || left == 0)
+					at += size;
+			}
+			return d;
 		}
 
 		// ---------------------------------------------------------------- formats
