@@ -195,7 +195,7 @@ namespace AtlasBuilder
     /// </summary>
     public class VisualizerDock : DockWindow
     {
-        public PanZoomViewer _ZoomViewer = new PanZoomViewer();
+        public PanZoomViewer _ZoomViewer = new PanZoomViewer { ClipToBounds = true };
         private Canvas _Atlas = new Canvas { ClipToBounds = true };
         private EditableRect _Dragged;
         private Vector2f _DragTopLeft, _DragBottomRight;
@@ -205,12 +205,14 @@ namespace AtlasBuilder
             Name = "_Visualizer";
             Header = "Atlas";
             _ZoomViewer.Content = _Atlas;
-            DockPanel panel = new DockPanel();
+            // The whole view takes the wheel (zoom) and the middle button (pan).
+            DockPanel panel = new DockPanel { Background = Brushes.Transparent };
             AtlasBuilderToolBar toolBar = new AtlasBuilderToolBar();
             DockPanel.SetDock(toolBar, Dock.Top);
             panel.Children.Add(toolBar);
             panel.Children.Add(_ZoomViewer);
             Content = panel;
+            _ZoomViewer.SetControl(this);
             SoftwareSettings.Instance.VisualizerPannel = this;
             ProjectInfos.Instance.PropertyChanged += (s, e) => RefreshControls();
             ProjectInfos.Instance.GlobalRectangleList.CollectionChanged += (s, e) => RefreshControls();
