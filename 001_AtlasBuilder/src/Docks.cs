@@ -168,7 +168,7 @@ namespace AtlasBuilder
     }
 
     /// <summary>
-    /// The atlas properties, with the packing and overlay switches.
+    /// The atlas properties, with the packing and overlay switches and the export options.
     /// </summary>
     public class SettingsDock : DockWindow
     {
@@ -178,10 +178,12 @@ namespace AtlasBuilder
             Header = "Settings";
             StackPanel panel = new StackPanel { DataContext = SoftwareSettings.Instance };
             panel.Children.Add(new AtlasProperties());
-            foreach (string name in new[] { "AutoResize", "ShowOverlay" })
+            string[] names = { "AutoResize", "ShowOverlay", "TransparentBackground", "AllowTransparency", "PremultiplyAlpha" };
+            for (int i = 0; i < names.Length; i++)
             {
-                CheckBox box = new CheckBox { Content = name };
-                box.SetBinding(CheckBox.IsCheckedProperty, new Binding(name));
+                // The first two are the tool's switches; the others, the project's export options.
+                CheckBox box = new CheckBox { Content = names[i] };
+                box.SetBinding(CheckBox.IsCheckedProperty, new Binding(names[i]) { Source = i < 2 ? (object)SoftwareSettings.Instance : ProjectInfos.Instance });
                 panel.Children.Add(box);
             }
             Content = panel;

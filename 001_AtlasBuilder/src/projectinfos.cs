@@ -333,15 +333,19 @@ namespace AtlasBuilder
 				OnPropertyChanged("TransparentBackground");
 			}
 		}
+		// These two tell of their changes too, so the Settings dock's check boxes follow a loaded
+		// or new project.
+		[XmlIgnore]
+		private bool _AllowTransparency, _PremultiplyAlpha;
 		public bool					AllowTransparency
 		{
-			get;
-			set;
+			get { return _AllowTransparency; }
+			set { _AllowTransparency = value; OnPropertyChanged("AllowTransparency"); }
 		}
 		public bool					PremultiplyAlpha
 		{
-			get;
-			set;
+			get { return _PremultiplyAlpha; }
+			set { _PremultiplyAlpha = value; OnPropertyChanged("PremultiplyAlpha"); }
 		}
 
 		[XmlIgnore]
