@@ -828,7 +828,7 @@ namespace HHTools
 		{
 			try
 			{ 
-				string srcMetaDirectory = Path.GetDirectoryName(srcPhysicalPath);
+				string dstMetaDirectory = Path.GetDirectoryName(dstPhysicalPath);
 				string dstMetaFileNameWithoutExt = Path.GetFileNameWithoutExtension(dstPhysicalPath);
 
 				string srcVirtualPath = EditorBackend.PhysicalToVirtual.Invoke(srcPhysicalPath);
@@ -869,7 +869,7 @@ namespace HHTools
 				if (System.IO.File.Exists(srcMetaPckPath))
 				{
 					// MOVE META
-					string dstMetaPckPath = srcMetaDirectory + "/" + dstMetaFileNameWithoutExt + ".pkcf";
+					string dstMetaPckPath = dstMetaDirectory + "/" + dstMetaFileNameWithoutExt + ".pkcf";
 
 					if (System.IO.File.Exists(dstMetaPckPath) && srcMetaPckPath.ToLower() != dstMetaPckPath.ToLower())
 					{
