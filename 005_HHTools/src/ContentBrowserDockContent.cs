@@ -25,6 +25,12 @@ namespace HHTools
         {
             this.m_IsDragging = false;
             this.InitializeComponent();
+
+            // One column per resource-info category, headed by its name: the header menu shows or
+            // hides it by that name, and a header click sorts by it.
+            GridView gridView = _DetailsView.View as GridView;
+            foreach (CategoryInfo category in AbstractResourceType.GlobalResourceInfosCategories)
+                gridView.Columns.Add(new GridViewColumn { Header = category.CategoryName, DisplayMemberBinding = new Binding("ResourceInfosCollection[" + category.CategoryName + "].StringValue") });
         }   
 
         #region MAIN CONTENT FCT
@@ -64,6 +70,11 @@ namespace HHTools
             FrameworkElement _ele = sender as FrameworkElement;
             ContentBrowserItem _item = _ele.Tag as ContentBrowserItem;
             ContentBrowserItemCollection.RemoveContentItemInCacheIFN(_item);
+        }
+
+        private void OnItemPreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            ((sender as FrameworkElement).DataContext as ContentBrowserItem).PreviewMouseMoveCommand.Execute(sender);
         }
 
         private void OnMouseEnter(object sender, MouseEventArgs e)
