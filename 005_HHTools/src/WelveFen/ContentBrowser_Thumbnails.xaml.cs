@@ -58,6 +58,11 @@ namespace HHTools
             ContentBrowserItemCollection.RemoveContentItemInCacheIFN(lContentBrowserItem);
         }
         #region Event Handlers
+        private void OnItemPreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            ((sender as FrameworkElement).Tag as ContentBrowserItem).PreviewMouseMoveCommand.Execute(sender);
+        }
+
         private void OnMouseEnter(object sender, MouseEventArgs e)
         {
             FrameworkElement lFrameworkElement = sender as FrameworkElement;
