@@ -102,5 +102,14 @@ namespace HHTools.Utils
         {
             return false;
         }
+
+        /// <summary>
+        /// The keys as the shortcut list shows them, e.g. "Ctrl+Shift+S".
+        /// </summary>
+        public override string ToString()
+        {
+            string key = new KeyConverter().ConvertToString(Key);
+            return Modifier == ModifierKeys.None ? key : new ModifierKeysConverter().ConvertToString(Modifier) + "+" + key;
+        }
     }
 }
