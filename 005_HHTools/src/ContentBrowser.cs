@@ -883,7 +883,10 @@ namespace HHTools
 			string thumblnailDest = EditorBackend.VirtualToPhysical(thumblnailRelativePath + "/" + fileName + ".png");
 
 			if (System.IO.File.Exists(thumblnailFromProject))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(thumblnailDest));
 				System.IO.File.Copy(thumblnailFromProject, thumblnailDest, true);
+			}
 		}
 
 		public	void OnImport(string[] droppedFilePaths)
