@@ -134,9 +134,15 @@ namespace HHTools.Resources
             GlobalSettings.FillResourceTypesIFN();
         }
 
-        /// <summary>Reads the project file again, after an upgrade rewrote it.</summary>
+        /// <summary>
+        /// Reads the project file's path back from the settings file and the project file again,
+        /// after an upgrade rewrote or renamed them.
+        /// </summary>
         public void Refresh()
         {
+            ProjectLocalSettings saved = LoadFromXml(FilePath());
+            if (saved != null)
+                ProjectPath = saved.ProjectPath;
             LoadGlobalSettingsIFP();
         }
 
