@@ -227,6 +227,9 @@ namespace HHTools.Resources
 
         public override int OnCompareTo(ResourceInfo other)
         {
+            // Items of another type hold no count in this column ("N/A"): compared as text.
+            if (!(other is ResourceInfo_Int))
+                return base.OnCompareTo(other);
             if (this.NumericValue > (other as ResourceInfo_Int).NumericValue)
                 return 1;
             else
