@@ -857,6 +857,7 @@ namespace HHTools
 
 					try
 					{
+						Directory.CreateDirectory(Path.GetDirectoryName(dstPhysicalThumbPath));
 						process.Invoke(srcPhysicalThumbPath, dstPhysicalThumbPath, false);
 					}
 					catch
