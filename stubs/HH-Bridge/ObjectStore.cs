@@ -37,7 +37,8 @@ namespace HHBridge
             m.UnloadFile = Unload;
             m.FindFilePackPath = path => EditorBackend.GetOwnerPackFromFullPath(path);
             m.ListFiles = () => { lock (s_Lock) return HHBaseObjectManager.BaseObjectFiles.Values.ToList(); };
-            m.GetInternalConnectedObjects = o => Connected(o, true);
+            // Without the object itself, which callers add (a node's copy) or delete last.
+            m.GetInternalConnectedObjects = o => Connected(o, true).Skip(1).ToList();
             m.GetConnectedObjects = o => Connected(o, false);
             m.ConvertToString = ToText;
             m.ConvertObjectToHumanReadableTemplate = ToText;

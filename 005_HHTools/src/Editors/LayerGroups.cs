@@ -221,17 +221,25 @@ namespace HHTools.Editors
 
 		public override void OnPaste(int index)
 		{
-			HHBaseObjectFile file = BaseObject.File;
-			HHBaseObject node = BaseObject;
+			PasteLayers(this, "LayerGroups", index);
+		}
 
-			string layerGroup = "LayerGroups";
+		/// <summary>
+		/// Pastes the clipboard's layer or folder into the target's list field: the effect's
+		/// "LayerGroups" or a folder's "ChildList".
+		/// </summary>
+		public static void PasteLayers(AbstractNode target, string layerGroup, int index)
+		{
+			HHBaseObjectFile file = target.BaseObject.File;
+			HHBaseObject node = target.BaseObject;
+
 			HHBaseObjectField layerGroupField = node[layerGroup];
 
 			int countBefore = layerGroupField.Value.Count;
 
 			// The transaction opened here is closed after the scope, so the merge, the renames and
 			// the insertion are undone as one step.
-			BaseObject.File.ActionManager.CreateAndRegisterGlobalTransaction("Paste", "Pasted layerGroup from clipboard content");
+			file.ActionManager.CreateAndRegisterGlobalTransaction("Paste", "Pasted layerGroup from clipboard content");
 
 			using (var s = new Scope())
 			{
@@ -241,7 +249,7 @@ namespace HHTools.Editors
                 List<HHBaseObject> createdElementWaitingListCopy = AsyncBaseObjectMergeFileResult.WaitingMergeFiles(file, xml);
 
 				//try to find name for child paste
-				string newName = AbstractNode.FindNextPasteName(file, PasteName, this);
+				string newName = AbstractNode.FindNextPasteName(file, PasteName, target);
 
 
 				HHBaseObject targetObject = null;
@@ -276,10 +284,10 @@ namespace HHTools.Editors
                             // keep their incoming names.
                             if (p.IsAutoBuiltName)
                             {
-                                string nameProposal = AbstractNode.FindNextPasteName(BaseObject.File, "Folder_1", this);
+                                string nameProposal = AbstractNode.FindNextPasteName(file, "Folder_1", target);
                                 // Automated name generator would come up with same name - we have to use something else based on input name
                                 if (nameProposal == newName)
-                                    nameProposal = AbstractNode.FindNextPasteName(BaseObject.File, newName, this);
+                                    nameProposal = AbstractNode.FindNextPasteName(file, newName, target);
                             }
 						}
 						else
@@ -292,7 +300,7 @@ namespace HHTools.Editors
 						    // name so they do not take over generated names already in use.
 						    if (p.IsAutoBuiltName)
 						    {
-						        string nameProposal = AbstractNode.FindNextPasteName(BaseObject.File, "Layer_1", this);
+						        string nameProposal = AbstractNode.FindNextPasteName(file, "Layer_1", target);
 						        p.Name = nameProposal;
 						    }
 
@@ -370,7 +378,7 @@ namespace HHTools.Editors
 					AbstractNode.InsertParticleNode(node, targetObject, layerGroup, index);
 			}
 
-			BaseObject.File.ActionManager.InvokeEndLastTransaction();
+			file.ActionManager.InvokeEndLastTransaction();
 		}
 
 

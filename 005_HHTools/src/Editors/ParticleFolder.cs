@@ -18,7 +18,7 @@ namespace HHTools.Editors
         public ParticleFolder(ParticleEditor ed, ParticleNode parent, ParticleEffect ps, HHBaseObject folder) : base(ed, parent, folder)
         {
             ParticleEffect = ps;
-            // The effect's own root folder (OnSpawn) stays in place.
+            // The effect's own root folder (OnSpawn) stays in place: it is neither dragged nor deleted.
             IsDraggable = !(parent is ParticleEffect);
             NewLayerCommand = new DelegateCommand(() => CreateLayerAction.Execute(BaseObject, "ChildList"));
             NewFolderCommand = new DelegateCommand(() => CreateFolderAction.Execute(BaseObject));
@@ -106,6 +106,17 @@ namespace HHTools.Editors
             BaseObject["ChildList"].Value = new HHBaseObjectArrayLink(childs);
             draggedObject.File.ActionManager.InvokeEndLastTransaction();
             return true;
+        }
+
+        public override void OnPaste(int index)
+        {
+            LayerGroups.PasteLayers(this, "ChildList", index);
+        }
+
+        public override void OnDelete()
+        {
+            if (IsDraggable)
+                DeleteAction.Execute(this);
         }
     }
 }

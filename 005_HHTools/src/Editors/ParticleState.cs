@@ -102,5 +102,21 @@ namespace HHTools.Editors
             draggedObject.File.ActionManager.InvokeEndLastTransaction();
             return true;
         }
+
+        /// <summary>
+        /// Inserts the clipboard's evolvers that nothing links to, as ParticleEvolverLocalSpace
+        /// does into its ChildList; merged objects are deleted when there is none.
+        /// </summary>
+        public override void OnPaste(int index)
+        {
+            HHBaseObjectFile file = BaseObject.File;
+            file.ActionManager.CreateAndRegisterGlobalTransaction("Paste", "Pasted a ParticleEvolver from clipboard content");
+            List<HHBaseObject> objs = AsyncBaseObjectMergeFileResult.WaitingMergeFiles(file, System.Windows.Clipboard.GetText());
+            List<HHBaseObject> evolvers = objs.FindAll(o => o.HandlerName.StartsWith("CParticleEvolver") && o.ReferencingObjects.Count == 0);
+            evolvers.ForEach(o => InsertParticleNode(BaseObject, o, "Evolvers", index));
+            if (evolvers.Count == 0)
+                objs.ForEach(o => o.Delete());
+            file.ActionManager.InvokeEndLastTransaction();
+        }
     }
 }
