@@ -128,10 +128,11 @@ namespace HHTools.Editors
             {
                 var b = e.Data.GetData(typeof(ContentBrowserItem)) as ContentBrowserItem;
                 // Only particle effect resources may be linked. Every other drag shows no drop
-                // effect.
+                // effect. The content browser's drags allow Copy or Move, and an effect outside
+                // those refuses the drop.
                 if (b.ResourceTypeID == HHTools.Resources.EResourceType.ParticleEffect)
                 {
-                    e.Effects = DragDropEffects.Link;
+                    e.Effects = DragDropEffects.Copy;
                     return;
                 }
             }
