@@ -40,6 +40,9 @@ namespace HHTools
             XmlDocument doc = new XmlDocument();
             doc.Load(path);
             HHBaseObjectFile file = AsyncBaseObjectFileResult.BaseObjectFileAndCreateIFN(doc.DocumentElement.GetAttribute("File"), true);
+            // A file that no editor has open records into the shared placeholder, which holds no file.
+            if (!file.ActionManager.RegisteredFiles.Contains(file))
+                file.ActionManager = new HHActions.ActionManager();
             file.ActionManager.LoadHistoryFromXml(path);
         }
 
