@@ -19,6 +19,8 @@ namespace HHBridge
     public static class ObjectStore
     {
         const string Local = "$LOCAL$/";
+        // The field that holds a block's place in the nodal editor, "int2(x, y)": it is the object's Position.
+        const string PositionField = "EditorInfosPosition";
         static readonly object s_Lock = new object();
         static readonly HashSet<HHBaseObjectFile> s_Modified = new HashSet<HHBaseObjectFile>();
         static readonly Dictionary<HHBaseObjectFile, string> s_Versions = new Dictionary<HHBaseObjectFile, string>();
@@ -235,6 +237,12 @@ namespace HHBridge
                 HHBaseObject template = Handler(b.Type).DummyBaseObject;
                 foreach (var f in b.Fields)
                 {
+                    if (f.Key == PositionField)
+                    {
+                        IList xy = (IList)Parse(f.Value, null, file.Path);
+                        o.UpdatePositionAndNotify(new Point(Convert.ToDouble(xy[0]), Convert.ToDouble(xy[1])));
+                        continue;
+                    }
                     object value = Parse(f.Value, template.ContainsField(f.Key) ? (object)template[f.Key]["Value"] : null, file.Path);
                     if (!template.ContainsField(f.Key))
                         AddField(template, f.Key, Clone(value));
@@ -281,7 +289,14 @@ namespace HHBridge
             o.GetRawNativePointer = x => x.NativeBaseObject;
             o.Rename = (x, newName) => RenameObject(x, x.File.Path + "/" + newName);
             o.RenameFullName = RenameObject;
-            o.AsyncSetBaseObjectPosition = (x, pt) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject, Point, Point>(Moved), x, x.Position, pt);
+            o.AsyncSetBaseObjectPosition = (x, pt) =>
+            {
+                // As Set does: on the UI thread the move is done in the caller's scope (an undo or redo registers nothing).
+                if (DispatcherHelper.UIThread.CheckAccess())
+                    Moved(x, x.Position, pt);
+                else
+                    DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject, Point, Point>(Moved), x, x.Position, pt);
+            };
             o.AsyncDeleteObject = Delete;
             o.AsyncUnlink = Unlink;
             o.AsyncSetMinificationMode = (x, mode) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject.EMinificationMode>(x.UpdateMinificationModeFromSource), mode);
@@ -335,6 +350,7 @@ namespace HHBridge
         {
             ActionSetBaseObjectPosition.Register(o, from, to);
             o.UpdatePositionAndNotify(to);
+            lock (s_Lock) s_Modified.Add(o.File);
         }
 
         static void RenameObject(HHBaseObject o, string fullName)
@@ -528,6 +544,8 @@ namespace HHBridge
         static ObjectText.Block ToBlock(HHBaseObject o, string filePath)
         {
             ObjectText.Block b = new ObjectText.Block { Type = o.HandlerName, Name = Local + o.Name };
+            if (o.Position != new Point())
+                b.Fields.Add(new KeyValuePair<string, string>(PositionField, Format(new HHBaseObjectVector<int>(new List<int> { (int)Math.Round(o.Position.X), (int)Math.Round(o.Position.Y) }), filePath)));
             foreach (HHBaseObjectField f in o.Fields)
             {
                 string text = Format((object)f["Value"], filePath);
