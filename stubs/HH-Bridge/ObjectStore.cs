@@ -498,6 +498,8 @@ namespace HHBridge
         /// </summary>
         static void Set(HHBaseObjectField f, object value)
         {
+            if (value is HHBaseObjectLink && IsEmpty((HHBaseObjectLink)value))
+                value = new HHBaseObjectLink();
             lock (s_Incoming) s_Incoming[f] = value;
             if (DispatcherHelper.UIThread.CheckAccess())
                 f.UpdateFromSource(true);
@@ -519,6 +521,15 @@ namespace HHBridge
             lock (s_Lock) s_Modified.Add(f.ParentObject.File);
             f.NotifyAndUpdateVisibility(true);
             return true;
+        }
+
+        /// <summary>
+        /// No target: no path, or the path "null", the text of an empty link (HHBaseObjectLink.ToString)
+        /// that an undone or redone field change parses back into a link.
+        /// </summary>
+        static bool IsEmpty(HHBaseObjectLink l)
+        {
+            return string.IsNullOrEmpty(l.TargetPath) || l.TargetPath == "null";
         }
 
         static object Clone(object v)
@@ -570,11 +581,15 @@ namespace HHBridge
                 return Convert.ToString(v, CultureInfo.InvariantCulture);
             if (v is HHBaseObjectLink)
             {
+                // An empty link is written unquoted, as the program names it, to read back as a link.
                 HHBaseObjectLink l = (HHBaseObjectLink)v;
-                return ObjectText.Quote(string.IsNullOrEmpty(l.TargetPath) ? "" : l.ShortPath(filePath));
+                return IsEmpty(l) ? "null" : ObjectText.Quote(l.ShortPath(filePath));
             }
             if (v is HHBaseObjectArrayLink)
                 return ObjectText.List(((HHBaseObjectArrayLink)v).Select(l => Format(l, filePath)));
+            // "{ }" reads back as links: an empty string list takes the typed form of the number vectors.
+            if (v is HHBaseObjectVector<string> && ((IList)v).Count == 0)
+                return "string0()";
             if (v is HHBaseObjectVector<float> || v is HHBaseObjectVector<int> || v is HHBaseObjectVector<uint>)
             {
                 IList l = (IList)v;
@@ -596,7 +611,7 @@ namespace HHBridge
             {
                 string s = ObjectText.Unquote(text);
                 if (known is HHBaseObjectLink || s.StartsWith(Local))
-                    return s.Length == 0 ? new HHBaseObjectLink() : new HHBaseObjectLink(s.StartsWith(Local) ? filePath + "/" + s.Substring(Local.Length) : s);
+                    return s.Length == 0 || s == "null" ? new HHBaseObjectLink() : new HHBaseObjectLink(s.StartsWith(Local) ? filePath + "/" + s.Substring(Local.Length) : s);
                 return s;
             }
             if (text == "true" || text == "false")
@@ -627,8 +642,12 @@ namespace HHBridge
             if (open > 0 && text.EndsWith(")"))
             {
                 string type = text.Substring(0, open);
+                if (type.StartsWith("string"))
+                    return new HHBaseObjectVector<string>(ObjectText.Items(text.Substring(open)).Select(ObjectText.Unquote).ToList());
                 return Numbers(ObjectText.Items(text.Substring(open)), type.StartsWith("uint") ? (object)new HHBaseObjectVector<uint>() : type.StartsWith("int") ? (object)new HHBaseObjectVector<int>() : new HHBaseObjectVector<float>());
             }
+            if (text == "null")
+                return new HHBaseObjectLink();
             return Number(text, known) ?? text;
         }
 
