@@ -1,8 +1,8 @@
 // Stand-in for the native engine bridge (HH-Bridge_r, namespace HHBridge): the engine and its
 // renderer are not rebuilt. Hook() plugs plain managed versions into EditorBackend: virtual paths
 // are relative to the open project's root folder (its one pack), listings come from that folder on
-// disk, images are decoded with WPF's decoders and cached; baking, building, rendering and native
-// upgrades answer through the log that the engine is not present.
+// disk, images are decoded with WPF's decoders and cached; baking, building and native upgrades
+// answer through the log that the engine is not present; rendering waits a frame.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -70,7 +70,8 @@ namespace HHBridge
             EditorBackend.Startup = (root, projectPath, developer) => { s_CurrentPack = null; return Directory.Exists(root); };
             EditorBackend.EndStartup = () => Log("The engine is not present: the viewports stay blank and nothing is built or baked.");
             EditorBackend.Update = () => { };
-            EditorBackend.Render = () => { };
+            // A renderer's present waits for the next frame (60 a second): the engine thread renders when idle.
+            EditorBackend.Render = () => System.Threading.Thread.Sleep(1000 / 60);
             EditorBackend.Shutdown = () => { s_Images.Clear(); Viewport.DestroyAll(); };
             EditorBackend.GetNativeUpgradeList = () => new List<UpgradeDesc>();
 
