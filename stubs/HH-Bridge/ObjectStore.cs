@@ -610,7 +610,7 @@ namespace HHBridge
             if (text.StartsWith("\""))
             {
                 string s = ObjectText.Unquote(text);
-                if (known is HHBaseObjectLink || s.StartsWith(Local))
+                if (known is HHBaseObjectLink || s.StartsWith(Local) || (known == null && NamesObject(s)))
                     return s.Length == 0 || s == "null" ? new HHBaseObjectLink() : new HHBaseObjectLink(s.StartsWith(Local) ? filePath + "/" + s.Substring(Local.Length) : s);
                 return s;
             }
@@ -619,7 +619,7 @@ namespace HHBridge
             if (text.StartsWith("{"))
             {
                 List<string> items = ObjectText.Items(text);
-                if (known is HHBaseObjectArrayLink || (items.Count == 0 && !(known is IList)) || (items.Count > 0 && items.All(i => i.StartsWith("\"" + Local))))
+                if (known is HHBaseObjectArrayLink || (items.Count == 0 && !(known is IList)) || (items.Count > 0 && items.All(i => i.StartsWith("\"") && (i.StartsWith("\"" + Local) || NamesObject(ObjectText.Unquote(i))))))
                 {
                     HHBaseObjectArrayLink links = new HHBaseObjectArrayLink();
                     links.AddRange(items.Select(i => (HHBaseObjectLink)Parse(i, new HHBaseObjectLink(), filePath)));
@@ -649,6 +649,18 @@ namespace HHBridge
             if (text == "null")
                 return new HHBaseObjectLink();
             return Number(text, known) ?? text;
+        }
+
+        /// <summary>A path "file/object" into an object file, loaded or on disk: a link into another file.</summary>
+        static bool NamesObject(string s)
+        {
+            string file = HHBaseObjectLink.FilePathFromFullName(s);
+            if (string.IsNullOrEmpty(file))
+                return false;
+            lock (s_Lock)
+                if (HHBaseObjectManager.BaseObjectFiles.ContainsKey(file))
+                    return true;
+            return System.IO.File.Exists(EditorBackend.VirtualToPhysical(file));
         }
 
         static object Numbers(List<string> items, object known)
