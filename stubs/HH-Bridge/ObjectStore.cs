@@ -19,6 +19,8 @@ namespace HHBridge
     public static class ObjectStore
     {
         const string Local = "$LOCAL$/";
+        // The field that holds a block's place in the nodal editor, "int2(x, y)": it is the object's Position.
+        const string PositionField = "EditorInfosPosition";
         static readonly object s_Lock = new object();
         static readonly HashSet<HHBaseObjectFile> s_Modified = new HashSet<HHBaseObjectFile>();
         static readonly Dictionary<HHBaseObjectFile, string> s_Versions = new Dictionary<HHBaseObjectFile, string>();
@@ -236,6 +238,12 @@ namespace HHBridge
                 HHBaseObject template = Handler(b.Type).DummyBaseObject;
                 foreach (var f in b.Fields)
                 {
+                    if (f.Key == PositionField)
+                    {
+                        IList xy = (IList)Parse(f.Value, null, file.Path);
+                        o.UpdatePositionAndNotify(new Point(Convert.ToDouble(xy[0]), Convert.ToDouble(xy[1])));
+                        continue;
+                    }
                     object value = Parse(f.Value, template.ContainsField(f.Key) ? (object)template[f.Key]["Value"] : null, file.Path);
                     if (!template.ContainsField(f.Key))
                         AddField(template, f.Key, Clone(value));
@@ -282,7 +290,14 @@ namespace HHBridge
             o.GetRawNativePointer = x => x.NativeBaseObject;
             o.Rename = (x, newName) => RenameObject(x, x.File.Path + "/" + newName);
             o.RenameFullName = RenameObject;
-            o.AsyncSetBaseObjectPosition = (x, pt) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject, Point, Point>(Moved), x, x.Position, pt);
+            o.AsyncSetBaseObjectPosition = (x, pt) =>
+            {
+                // As Set does: on the UI thread the move is done in the caller's scope (an undo or redo registers nothing).
+                if (DispatcherHelper.UIThread.CheckAccess())
+                    Moved(x, x.Position, pt);
+                else
+                    DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject, Point, Point>(Moved), x, x.Position, pt);
+            };
             o.AsyncDeleteObject = Delete;
             o.AsyncUnlink = Unlink;
             o.AsyncSetMinificationMode = (x, mode) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject.EMinificationMode>(x.UpdateMinificationModeFromSource), mode);
@@ -336,6 +351,7 @@ namespace HHBridge
         {
             ActionSetBaseObjectPosition.Register(o, from, to);
             o.UpdatePositionAndNotify(to);
+            lock (s_Lock) s_Modified.Add(o.File);
         }
 
         static void RenameObject(HHBaseObject o, string fullName)
@@ -483,6 +499,8 @@ namespace HHBridge
         /// </summary>
         static void Set(HHBaseObjectField f, object value)
         {
+            if (value is HHBaseObjectLink && IsEmpty((HHBaseObjectLink)value))
+                value = new HHBaseObjectLink();
             lock (s_Incoming) s_Incoming[f] = value;
             if (DispatcherHelper.UIThread.CheckAccess())
                 f.UpdateFromSource(true);
@@ -504,6 +522,15 @@ namespace HHBridge
             lock (s_Lock) s_Modified.Add(f.ParentObject.File);
             f.NotifyAndUpdateVisibility(true);
             return true;
+        }
+
+        /// <summary>
+        /// No target: no path, or the path "null", the text of an empty link (HHBaseObjectLink.ToString)
+        /// that an undone or redone field change parses back into a link.
+        /// </summary>
+        static bool IsEmpty(HHBaseObjectLink l)
+        {
+            return string.IsNullOrEmpty(l.TargetPath) || l.TargetPath == "null";
         }
 
         static object Clone(object v)
@@ -529,6 +556,8 @@ namespace HHBridge
         static ObjectText.Block ToBlock(HHBaseObject o, string filePath)
         {
             ObjectText.Block b = new ObjectText.Block { Type = o.HandlerName, Name = Local + o.Name };
+            if (o.Position != new Point())
+                b.Fields.Add(new KeyValuePair<string, string>(PositionField, Format(new HHBaseObjectVector<int>(new List<int> { (int)Math.Round(o.Position.X), (int)Math.Round(o.Position.Y) }), filePath)));
             foreach (HHBaseObjectField f in o.Fields)
             {
                 string text = Format((object)f["Value"], filePath);
@@ -553,11 +582,15 @@ namespace HHBridge
                 return Convert.ToString(v, CultureInfo.InvariantCulture);
             if (v is HHBaseObjectLink)
             {
+                // An empty link is written unquoted, as the program names it, to read back as a link.
                 HHBaseObjectLink l = (HHBaseObjectLink)v;
-                return ObjectText.Quote(string.IsNullOrEmpty(l.TargetPath) ? "" : l.ShortPath(filePath));
+                return IsEmpty(l) ? "null" : ObjectText.Quote(l.ShortPath(filePath));
             }
             if (v is HHBaseObjectArrayLink)
                 return ObjectText.List(((HHBaseObjectArrayLink)v).Select(l => Format(l, filePath)));
+            // "{ }" reads back as links: an empty string list takes the typed form of the number vectors.
+            if (v is HHBaseObjectVector<string> && ((IList)v).Count == 0)
+                return "string0()";
             if (v is HHBaseObjectVector<float> || v is HHBaseObjectVector<int> || v is HHBaseObjectVector<uint>)
             {
                 IList l = (IList)v;
@@ -578,8 +611,8 @@ namespace HHBridge
             if (text.StartsWith("\""))
             {
                 string s = ObjectText.Unquote(text);
-                if (known is HHBaseObjectLink || s.StartsWith(Local))
-                    return s.Length == 0 ? new HHBaseObjectLink() : new HHBaseObjectLink(s.StartsWith(Local) ? filePath + "/" + s.Substring(Local.Length) : s);
+                if (known is HHBaseObjectLink || s.StartsWith(Local) || (known == null && NamesObject(s)))
+                    return s.Length == 0 || s == "null" ? new HHBaseObjectLink() : new HHBaseObjectLink(s.StartsWith(Local) ? filePath + "/" + s.Substring(Local.Length) : s);
                 return s;
             }
             if (text == "true" || text == "false")
@@ -587,7 +620,7 @@ namespace HHBridge
             if (text.StartsWith("{"))
             {
                 List<string> items = ObjectText.Items(text);
-                if (known is HHBaseObjectArrayLink || (items.Count == 0 && !(known is IList)) || (items.Count > 0 && items.All(i => i.StartsWith("\"" + Local))))
+                if (known is HHBaseObjectArrayLink || (items.Count == 0 && !(known is IList)) || (items.Count > 0 && items.All(i => i.StartsWith("\"") && (i.StartsWith("\"" + Local) || NamesObject(ObjectText.Unquote(i))))))
                 {
                     HHBaseObjectArrayLink links = new HHBaseObjectArrayLink();
                     links.AddRange(items.Select(i => (HHBaseObjectLink)Parse(i, new HHBaseObjectLink(), filePath)));
@@ -610,9 +643,25 @@ namespace HHBridge
             if (open > 0 && text.EndsWith(")"))
             {
                 string type = text.Substring(0, open);
+                if (type.StartsWith("string"))
+                    return new HHBaseObjectVector<string>(ObjectText.Items(text.Substring(open)).Select(ObjectText.Unquote).ToList());
                 return Numbers(ObjectText.Items(text.Substring(open)), type.StartsWith("uint") ? (object)new HHBaseObjectVector<uint>() : type.StartsWith("int") ? (object)new HHBaseObjectVector<int>() : new HHBaseObjectVector<float>());
             }
+            if (text == "null")
+                return new HHBaseObjectLink();
             return Number(text, known) ?? text;
+        }
+
+        /// <summary>A path "file/object" into an object file, loaded or on disk: a link into another file.</summary>
+        static bool NamesObject(string s)
+        {
+            string file = HHBaseObjectLink.FilePathFromFullName(s);
+            if (string.IsNullOrEmpty(file))
+                return false;
+            lock (s_Lock)
+                if (HHBaseObjectManager.BaseObjectFiles.ContainsKey(file))
+                    return true;
+            return System.IO.File.Exists(EditorBackend.VirtualToPhysical(file));
         }
 
         static object Numbers(List<string> items, object known)
