@@ -29,7 +29,7 @@ namespace HHBridge
 
         public static void Hook()
         {
-            foreach (string c in Types.TestedClasses)
+            foreach (string c in Types.Classes)
                 Handler(c);
             HHBaseObjectManager m = HHBaseObjectManager.Instance;
             m.BaseObjectFileAndCreateIFN = (path, serialize, result) => { result.File = Try(() => FileAndCreateIFN(path)); result.OnComplete(); };
@@ -274,7 +274,7 @@ namespace HHBridge
             HHBaseObjectHandler h = Handler(handler);
             o.BaseClassHandlers.Add(h);
             o.ChildClassHandlers.Add(h);
-            foreach (string baseClass in Types.TestedClasses.Where(c => Types.Derives(handler, c)))
+            foreach (string baseClass in Types.Bases(handler))
                 o.BaseClassHandlers.Add(Handler(baseClass));
             o.GUID = (ulong)System.Threading.Interlocked.Increment(ref s_LastID);
             o.NativeBaseObject = new IntPtr((long)o.GUID);
@@ -323,9 +323,9 @@ namespace HHBridge
                 h = new HHBaseObjectHandler(name, false, new HHBaseObject { HandlerName = name });
                 foreach (var k in Types.Fields(name))
                     AddField(h.DummyBaseObject, k.Item1, Clone(k.Item2), k.Item3);
-                // A class met in a file joins the child lists of the tested classes it derives from
-                // (the "New ..." and "Convert to" menus list them).
-                foreach (string baseClass in Types.TestedClasses.Where(c => Types.Derives(name, c)))
+                // A class joins the child lists of the classes it derives from (the "New ..." and
+                // "Convert to" menus list them).
+                foreach (string baseClass in Types.Bases(name))
                     Handler(baseClass).DummyBaseObject.ChildClassHandlers.Add(h);
                 return h;
             }
@@ -454,7 +454,8 @@ namespace HHBridge
         /// <summary>values: the value list of an enumerated (GTT) field, whose value is an index into it.</summary>
         static void AddField(HHBaseObject o, string name, object value, List<string> values = null)
         {
-            HHBaseObjectField f = new HHBaseObjectField { Name = name, ParentObject = o, FieldID = (uint)o.Fields.Count, Category = "", Description = "", IsGTT = values != null };
+            HHBaseObjectField f = new HHBaseObjectField { Name = name, ParentObject = o, FieldID = (uint)o.Fields.Count, Category = Types.Category(o.HandlerName, name), Description = "", IsGTT = values != null };
+            value = Index(values, value);
             // A file may hold a mode past those the stand-in names: it is named by its index.
             while (values != null && value is int && (int)value >= values.Count)
                 values.Add(values.Count.ToString(CultureInfo.InvariantCulture));
@@ -471,6 +472,17 @@ namespace HHBridge
             o.AddField(name, f);
         }
 
+        /// <summary>An enumerated field's value named in text or by the code ("rotate") is its index in the value list.</summary>
+        static object Index(List<string> values, object value)
+        {
+            if (values == null || !(value is string))
+                return value;
+            int i = values.FindIndex(v => string.Equals(v, (string)value, StringComparison.OrdinalIgnoreCase));
+            if (i < 0)
+                values.Add((string)value);
+            return i < 0 ? values.Count - 1 : i;
+        }
+
         static List<string> Values(HHBaseObjectField f)
         {
             return f.IsGTT ? (List<string>)f["GTTValues"] : null;
@@ -482,7 +494,7 @@ namespace HHBridge
         /// </summary>
         static void Set(HHBaseObjectField f, object value)
         {
-            lock (s_Incoming) s_Incoming[f] = value;
+            lock (s_Incoming) s_Incoming[f] = Index(Values(f), value);
             if (DispatcherHelper.UIThread.CheckAccess())
                 f.UpdateFromSource(true);
             else
