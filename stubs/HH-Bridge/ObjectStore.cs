@@ -274,6 +274,7 @@ namespace HHBridge
             HHBaseObjectHandler h = Handler(handler);
             o.BaseClassHandlers.Add(h);
             o.ChildClassHandlers.Add(h);
+            o.ChildClassHandlers.AddRange(h.DummyBaseObject.ChildClassHandlers);
             foreach (string baseClass in Types.Bases(handler))
                 o.BaseClassHandlers.Add(Handler(baseClass));
             o.GUID = (ulong)System.Threading.Interlocked.Increment(ref s_LastID);

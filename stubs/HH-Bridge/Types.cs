@@ -32,6 +32,7 @@ namespace HHBridge
         };
 
         static readonly object L = new HHBaseObjectLink(), A = new HHBaseObjectArrayLink(), S = new HHBaseObjectVector<string>();
+        const string F = "Factory properties/";
         static readonly string[] AttributeTypes = { "float", "float2", "float3", "float4", "int", "int2", "int3", "int4" };
 
         // ParticleSampler, ParticleFluxFunction, ParticleEvolverSpline (the properties they list),
@@ -133,7 +134,8 @@ namespace HHBridge
             // Backdrops. BackdropFolder and SceneLayers3D make a layer's node from the class name
             // ("CNEdEditorBackdrop_Image" is an ImageNode): the nodes under BackdropLayers2DList are
             // 2D layers, the others 3D layers. BackdropNode, SceneLayers3D, SocketSelector, the *Node.cs
-            // files; LightNode, CameraNode and BackdropEnvironmentTools filter by category.
+            // files; LightNode, CameraNode and BackdropEnvironmentTools filter by category (the latter
+            // shows a light factory's "Factory properties").
             { "CNEdEditorBackdrop_Layer2D", s_Layer },
             { "CNEdEditorBackdrop_Layer3D", s_Layer.Concat(new object[] { "Internal/Sockets", S }).ToArray() },
             { "CNEdEditorBackdrop_Image : CNEdEditorBackdrop_Layer2D", new object[] { "ImagePath", "" } },
@@ -154,9 +156,9 @@ namespace HHBridge
             { "CNEdEditorBackdrop_VectorField : CNEdEditorBackdrop_Layer3D", new object[0] },
             { "CNEdEditorBackdrop_Light : CNEdEditorBackdrop_Layer3D", new object[] { "Internal/LightFactory", L, "Light Properties/LightDistance", 0f, "Light Properties/IsCentered", false } },
             { "CNEdEditorBackdrop_Camera : CNEdEditorBackdrop_Layer3D", new object[] { "Internal/CameraFactory", L, "Camera Properties/AttachToSocket", "" } },
-            { "CNEdEditorLightFactory", new object[] { "NearClipPlane", 0f, "FarClipPlane", 0f, "Fov", 0f, "AspectRatio", 0f, "Exposure", 0f, "RenderTarget", "",
-                "Magnitude", 0f, "CastsShadows", false, "SpotFalloff", 0f, "Color", Vector(1, 1, 1), "LinearAttenuationCoeff", 0f, "QuadraticAttenuationCoeff", 0f,
-                "HideShadowLimits", false, "DrawSphericalAreaLight", false, "SphericalAreaLightIntensityDrawCoeff", 0f, "LightSize", 0f, "LightType", 0, "ShadowMapSize", 0 } },
+            { "CNEdEditorLightFactory", new object[] { F + "NearClipPlane", 0f, F + "FarClipPlane", 0f, F + "Fov", 0f, F + "AspectRatio", 0f, F + "Exposure", 0f, F + "RenderTarget", "",
+                F + "Magnitude", 0f, F + "CastsShadows", false, F + "SpotFalloff", 0f, F + "Color", Vector(1, 1, 1), F + "LinearAttenuationCoeff", 0f, F + "QuadraticAttenuationCoeff", 0f,
+                F + "HideShadowLimits", false, F + "DrawSphericalAreaLight", false, F + "SphericalAreaLightIntensityDrawCoeff", 0f, F + "LightSize", 0f, F + "LightType", 0, F + "ShadowMapSize", 0 } },
             { "CNEdEditorCameraFactory", new object[] { "NearClipPlane", 0f, "FarClipPlane", 0f, "Fov", 0f, "AspectRatio", 0f, "Exposure", 0f, "RenderTarget", "",
                 "ImageKey", "", "MinExposure", 0f, "MaxExposure", 0f, "ExposureAdjustSpeed", 0f, "FocusAdjustSpeed", 0f, "LensAperture", 0f, "LensFocal", 0f,
                 "MaxCoCRadius", 0f, "LuminanceHistogramFilterWindow", Vector(0, 0), "LightType", 0 } },
