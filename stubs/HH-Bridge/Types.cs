@@ -72,7 +72,8 @@ namespace HHBridge
                 "Delay", 0f, "Infinite", false, "Internal/FluxFunction", L, "Internal/Evaluator", L } },
             { "CActionFactorySound : CActionFactory", new object[] { "VisibleInEditor", true, "Delay", 0f } },
             { "CActionFactoryDecalSpawner : CActionFactory", new object[] { "Delay", 0f } },
-            // ParticleEffect, Attributes, ParticleEditor_Attributes, AttributeDeclaration, SpatialLayers, CreateSpatialLayerAction.
+            // ParticleEffect, Attributes, ParticleEditor_Attributes, AttributeDeclaration, SpatialLayers, CreateSpatialLayerAction,
+            // ParticleEditor_SpatialLayerFields.
             { "CParticleEffect", new object[] { "OnSpawn", L, "LayerGroups", A, "SpatialLayers", L, "CustomAttributes", L } },
             { "CParticleAttributeList", new object[] { "AttributeList", A, "SamplerList", A } },
             { "CParticleAttributeDeclaration", new object[] { "AttributeName", "", "AttributeType", AttributeTypes, "AttributeDescription", "", "HasMin", false, "HasMax", false,
@@ -83,7 +84,7 @@ namespace HHBridge
                 "MinValueI1", 0, "MinValueI2", Ints(0, 0), "MinValueI3", Ints(0, 0, 0), "MinValueI4", Ints(0, 0, 0, 0),
                 "MaxValueI1", 0, "MaxValueI2", Ints(0, 0), "MaxValueI3", Ints(0, 0, 0), "MaxValueI4", Ints(0, 0, 0, 0) } },
             { "CParticleSpatialLayerList", new object[] { "LayerList", A } },
-            { "CParticleSpatialDescriptor", new object[] { "LayerName", "" } },
+            { "CParticleSpatialDescriptor", new object[] { "LayerName", "", "CustomFields", A } },
             // ParticleDescriptor, ParticleLayer, ParticleFields, ParticleField, LayerFieldsHelper, ParticleEventsList,
             // ParticleEditor_Event, CreateEventAction, ScriptEditorInstance (compile writes Expression).
             { "CParticleDescriptor", new object[] { "Visible", true, "MergeMediumIFP", false, "Internal/SpawnEvaluator", L, "Internal/Renderer", L,
