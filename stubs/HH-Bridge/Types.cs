@@ -248,7 +248,7 @@ namespace HHBridge
         /// <summary>The engine's classes, each after its base: the engine registers them all at start.</summary>
         public static IEnumerable<string> Classes
         {
-            get { return s_Own.Keys; }
+            get { return s_Own.Keys.Where(c => !c.StartsWith("Config_")); }
         }
 
         /// <summary>
