@@ -227,14 +227,27 @@ namespace HHBridge
             return o;
         }
 
-        /// <summary>Adds the blocks to the file as objects (renamed when the name is taken).</summary>
+        /// <summary>
+        /// Adds the blocks to the file as objects (renamed when the name is taken: the blocks' links
+        /// to that name then reach the renamed copy).
+        /// </summary>
         static List<HHBaseObject> Merge(HHBaseObjectFile file, ObjectText text)
         {
             List<HHBaseObject> added = new List<HHBaseObject>();
+            Dictionary<string, string> renamed = new Dictionary<string, string>();
             foreach (ObjectText.Block b in text.Blocks)
             {
                 string name = b.Name.StartsWith(Local) ? b.Name.Substring(Local.Length) : System.IO.Path.GetFileName(b.Name);
-                HHBaseObject o = Create(file, b.Type, name);
+                added.Add(Create(file, b.Type, name));
+                if (added.Last().CachedKey != file.Path + "/" + name)
+                    renamed[file.Path + "/" + name] = added.Last().CachedKey;
+            }
+            Func<HHBaseObjectLink, HHBaseObjectLink> relink = l => l.BasebjectPath() == null || !renamed.ContainsKey(l.BasebjectPath()) ? l
+                : new HHBaseObjectLink(renamed[l.BasebjectPath()] + (l.LinkToBaseClass ? "" : "." + l.TargetField_Name));
+            for (int i = 0; i < added.Count; i++)
+            {
+                ObjectText.Block b = text.Blocks[i];
+                HHBaseObject o = added[i];
                 HHBaseObject template = Handler(b.Type).DummyBaseObject;
                 foreach (var f in b.Fields)
                 {
@@ -245,6 +258,14 @@ namespace HHBridge
                         continue;
                     }
                     object value = Parse(f.Value, template.ContainsField(f.Key) ? (object)template[f.Key]["Value"] : null, file.Path);
+                    if (value is HHBaseObjectLink)
+                        value = relink((HHBaseObjectLink)value);
+                    else if (value is HHBaseObjectArrayLink)
+                    {
+                        HHBaseObjectArrayLink links = new HHBaseObjectArrayLink();
+                        links.AddRange(((HHBaseObjectArrayLink)value).Select(relink));
+                        value = links;
+                    }
                     if (!template.ContainsField(f.Key))
                         AddField(template, f.Key, Clone(value));
                     AddField(o, f.Key, value, Values(template[f.Key]));
@@ -253,7 +274,6 @@ namespace HHBridge
                 foreach (var k in Types.Fields(Types.ConfigHandler(o.CachedKey) ?? b.Type))
                     if (!o.ContainsField(k.Item1))
                         AddField(o, k.Item1, Clone(k.Item2), k.Item3);
-                added.Add(o);
             }
             return added;
         }
