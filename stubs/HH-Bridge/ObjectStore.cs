@@ -243,7 +243,7 @@ namespace HHBridge
                     renamed[file.Path + "/" + name] = added.Last().CachedKey;
             }
             Func<HHBaseObjectLink, HHBaseObjectLink> relink = l => l.BasebjectPath() == null || !renamed.ContainsKey(l.BasebjectPath()) ? l
-                : new HHBaseObjectLink(renamed[l.BasebjectPath()] + (l.LinkToBaseClass ? "" : "." + l.TargetField_Name));
+                : Retargeted(l, renamed[l.BasebjectPath()]);
             for (int i = 0; i < added.Count; i++)
             {
                 ObjectText.Block b = text.Blocks[i];
@@ -439,7 +439,7 @@ namespace HHBridge
                     if (!Links(v).Any(l => l.BasebjectPath() == from))
                         continue;
                     Func<HHBaseObjectLink, HHBaseObjectLink> moved = l => l.BasebjectPath() != from ? l
-                        : to == null ? new HHBaseObjectLink() : new HHBaseObjectLink(to + (l.LinkToBaseClass ? "" : "." + l.TargetField_Name));
+                        : to == null ? new HHBaseObjectLink() : Retargeted(l, to);
                     object value = v is HHBaseObjectLink ? (object)moved((HHBaseObjectLink)v) : null;
                     if (value == null)
                     {
@@ -455,6 +455,12 @@ namespace HHBridge
                         f.NotifyAndUpdateVisibility(true);
                     }
                 }
+        }
+
+        /// <summary>The link pointed at another object's full name, keeping the field it names.</summary>
+        static HHBaseObjectLink Retargeted(HHBaseObjectLink l, string to)
+        {
+            return new HHBaseObjectLink(to + (l.LinkToBaseClass ? "" : "." + l.TargetField_Name));
         }
 
         static IEnumerable<HHBaseObjectLink> Links(object v)
