@@ -22,8 +22,6 @@ namespace HHTools.Editors
 
             m_Content.Header = System.IO.Path.GetFileNameWithoutExtension(file.Path);
 
-            AddMenu(AppSettings.ApplicationDirectory + @"/Editor/WPF/NodalEditor/Menu.xaml");
-
             ObjectProperties properties = new ObjectProperties(Editor);
             Editor.ObjectProperties = properties;
             m_FloatingEditor.RegisterDockWindow(properties, HHDock.eDockSide.Right);
@@ -49,6 +47,9 @@ namespace HHTools.Editors
             }
             else
                 RegisterCommands(Container);
+
+            // The menu binds RegisteredCommands when loaded, so it comes after the commands.
+            AddMenu(AppSettings.ApplicationDirectory + @"/Editor/WPF/NodalEditor/Menu.xaml");
 
             Editor.Docker = zDocker;
 
@@ -83,6 +84,9 @@ namespace HHTools.Editors
 
         public void OnReloadFile(object s, ExecutedRoutedEventArgs e)
         {
+            Editor.m_File.Reload();
+            // Reloading does not report a change of the file's objects, so the graph is rebuilt here.
+            Editor.Rebuild();
         }
 
         public void OnSaveLayout(object s, ExecutedRoutedEventArgs e)
@@ -109,11 +113,18 @@ namespace HHTools.Editors
 
         public void OnSave(object s, ExecutedRoutedEventArgs e)
         {
-
+            Editor.m_File.SaveFile("", false, false);
         }
 
+        /// <summary>
+        /// Writes the file under the name picked in its folder; the editor keeps the original file.
+        /// </summary>
         public void OnSaveAs(object s, ExecutedRoutedEventArgs e)
         {
+            HHBaseObjectFile file = Editor.m_File;
+            SaveAs dialog = new SaveAs(EditorBackend.VirtualToPhysical(file.Path), System.IO.Path.GetFileNameWithoutExtension(file.Path));
+            if (dialog.ShowDialog() == true)
+                file.SaveFile(file.Path.Substring(0, file.Path.LastIndexOf('/') + 1) + dialog.FileName + dialog.Extension);
         }
 
         /// <summary>
