@@ -117,7 +117,7 @@ namespace HHTools.Editors
         {
             if (item.ResourceTypeID == EResourceType.ParticleEffect)
             {
-                AddNewEvent(item.VirtualPath + "/Spawner");
+                AddNewEvent(item.VirtualPath);
                 treeView.ClearAndSelectNode(this);
                 return true;
             }
