@@ -114,8 +114,11 @@ namespace HHTools.Editors
             List<HHBaseObject> objs = AsyncBaseObjectMergeFileResult.WaitingMergeFiles(file, System.Windows.Clipboard.GetText());
             List<HHBaseObject> evolvers = objs.FindAll(o => o.HandlerName.StartsWith("CParticleEvolver") && o.ReferencingObjects.Count == 0);
             evolvers.ForEach(o => InsertParticleNode(BaseObject, o, "Evolvers", index));
+            // The merge is kept out of the history, and so is its clean-up.
+            HHActions.ActionManager.BeginDiscardActions();
             if (evolvers.Count == 0)
                 objs.ForEach(o => o.Delete());
+            HHActions.ActionManager.EndDiscardActions();
             file.ActionManager.InvokeEndLastTransaction();
         }
     }
