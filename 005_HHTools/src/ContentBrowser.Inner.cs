@@ -2083,6 +2083,7 @@ namespace HHTools
 			// Raised explicitly so bindings on the TextureSource CLR property read it again; its
 			// getter is not a plain dependency property wrapper.
 			OnPropertyChanged("TextureSource");
+			OnPropertyChanged("ThumbnailDescription");
 
 			if (UpdateThumbnailNotifier != null)
 			{
@@ -2140,6 +2141,7 @@ namespace HHTools
 			if (!IsDirectory)
 			{
 				ThumbnailDescription = VirtualPath + "\nLoading...";
+				OnPropertyChanged("ThumbnailDescription");
 
 				// IS A GRAPHIC RESOURCE
 				if (ResourceTypeID == EResourceType.Texture)
