@@ -157,6 +157,8 @@ namespace AtlasBuilder
                 return;
             Vector2f topLeft = new Vector2f(rect.TopLeft), bottomRightNew = new Vector2f(rect.BottomRight);
             Vector2f corner = bottomRight ? bottomRightNew : topLeft;
+            // Kept inside the image, as a dragged corner is.
+            value = System.Math.Max(0, System.Math.Min(y ? rect.FatherImage.Height : rect.FatherImage.Width, value));
             if (y) corner.Y = value; else corner.X = value;
             DockParts.Record(new ActionTransformRectangle(new Vector2f(rect.TopLeft), topLeft, new Vector2f(rect.BottomRight), bottomRightNew, rect));
         }
