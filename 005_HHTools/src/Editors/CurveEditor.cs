@@ -41,7 +41,7 @@ namespace HHTools.Editors
             if (ParentEditor != null)
                 ParentEditor.OnSave(s, e);
             else
-                base.OnSave(s, e);
+                EditableResource.File.SaveFile("", false, false);
         }
 
         /// <summary>
@@ -89,6 +89,9 @@ namespace HHTools.Editors
                         edData[curve.HandlerName.Substring(1)].Value = new HHBaseObjectLink(curve.FullName);
                     edData.AsyncInvokeDelegate("Load");
                     result = new CurveEditor(edData, curve, false, parentEditor, isEditable);
+                    // The engine applies the fields later: wait for them so their changes are discarded too.
+                    foreach (HHBaseObjectField field in edData.Fields)
+                        field.Wait();
                 }
             }
             HHActions.ActionManager.EndDiscardActions();
