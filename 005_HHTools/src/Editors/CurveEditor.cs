@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using HHTools.Utils;
 
 namespace HHTools.Editors
 {
@@ -19,6 +20,25 @@ namespace HHTools.Editors
             ParentEditor = parentEditor;
             EditableResource = curve;
             NativeEditor["IsEditable"].Value = editable;
+        }
+
+        /// <summary>
+        /// Read by the toolbar, which is loaded by the base constructor, before this one runs.
+        /// </summary>
+        public DelegateCommand ShowPresets
+        {
+            get { return new DelegateCommand(OnShowPresets); }
+        }
+
+        public override void RegisterTools()
+        {
+            AddToolbar(AppSettings.ApplicationDirectory + "/Editor/WPF/CurveEditor/ToolBar.xaml");
+            base.RegisterTools();
+        }
+
+        public void OnShowPresets()
+        {
+            new CurvePresets(this).ShowDialog();
         }
 
         public override string EditorTitle()

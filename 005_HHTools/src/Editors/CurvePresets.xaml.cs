@@ -78,9 +78,9 @@ namespace HHTools.Editors
         private void LoadConfig()
         {
             string mtRoot = AppSettings.ApplicationDirectory;
-            // Reads from a path relative to the working directory, while Save and delete build
-            // their paths differently. Files that fail to load are skipped.
-            List<string> list = Directory.EnumerateFiles("./Editor/WPF/CurveEditor/Presets/").ToList();
+            // Reads from the application's presets folder, where Save and delete write. Files that
+            // fail to load are skipped.
+            List<string> list = Directory.EnumerateFiles(mtRoot + "/Editor/WPF/CurveEditor/Presets/").ToList();
             List<CurvePreset> nPresets = new List<CurvePreset>();
             foreach (string curvePresetPath in list)
             {
@@ -196,7 +196,7 @@ namespace HHTools.Editors
             if (e.Key == Key.Delete && CurrentCurvePreset != null)
             {
                 // The file name comes from PresetName, the same name Save uses.
-                HHTools.Utils.FileOperations.DeleteFileOrFolder("Editor\\WPF\\CurveEditor\\Presets\\" + CurrentCurvePreset.PresetName + ".xml", true);
+                HHTools.Utils.FileOperations.DeleteFileOrFolder(AppSettings.ApplicationDirectory + "\\Editor\\WPF\\CurveEditor\\Presets\\" + CurrentCurvePreset.PresetName + ".xml", true);
                 Presets.Remove(CurrentCurvePreset);
                 _ListPresets.Items.Refresh();
             }
