@@ -372,8 +372,9 @@ namespace HHTools.Editors
                     }
 
                     // Dividing by the maximum puts the last key at one. For example, 0, 0.5, 2
-                    // becomes 0, 0.25, 1, and 0.2, 0.6 (unshifted) becomes about 0.333, 1.
-                    if (maxTime != 1)
+                    // becomes 0, 0.25, 1, and 0.2, 0.6 (unshifted) becomes about 0.333, 1; an
+                    // all-zero range is left as is so there is no division by zero.
+                    if (maxTime != 1 && maxTime != 0)
                     {
                         for (int i = 0; i < num; i++)
                         {
