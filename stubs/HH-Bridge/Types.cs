@@ -36,10 +36,11 @@ namespace HHBridge
         static readonly string[] AttributeTypes = { "float", "float2", "float3", "float4", "int", "int2", "int3", "int4" };
 
         // ParticleSampler, ParticleFluxFunction, ParticleEvolverSpline (the properties they list),
-        // ParticleLayer and CurveEditor (the values they write): every curve.
+        // ParticleLayer and CurveEditor (the values they write): every curve. A new curve has two
+        // keys, at times 0 and 1 (CreateFluxFunctionAction and ParticleLayer write their values).
         static readonly object[] s_Curve =
         {
-            "ValueType", 0, "Times", Vector(), "FloatValues", Vector(), "FloatTangents", Vector(),
+            "ValueType", 0, "Times", Vector(0, 1), "FloatValues", Vector(0, 0), "FloatTangents", Vector(0, 0, 0, 0),
             "MinLimits", Vector(0, 0, 0, 0), "MaxLimits", Vector(0, 0, 0, 0), "IsProbabilityCurve", false, "Quality", 0,
         };
 
@@ -201,7 +202,7 @@ namespace HHBridge
                 "ParticleSamplerCurve", L, "ParticleSamplerDoubleCurve", L } },
             // CurveEditor.CreateCurveEditor (its link field is named after the curve's handler), CurveNode, ParticleSampler.
             { "CNEdEditorCurve_Data", new object[] { "ShowColorBars", true, "IsEditable", true, "CursorCoordX", 0f,
-                "ParticleSamplerCurve", L, "ParticleSamplerDoubleCurve", L } },
+                "ParticleSamplerCurve", L, "ParticleSamplerDoubleCurve", L, "SamplerCurve", L } },
             // NodeEditor_Backdrop, BackdropLayers2DList, SceneLayers3DList.
             { "CNEdEditorBackdrop_List", new object[] { "BackgroundLayers2D", A, "ForegroundLayers2D", A, "SceneLayers3D", A, "Backdrops3DToSpawn", A,
                 "IsBackgroundLayers2DExpanded", false, "IsForegroundLayers2DExpanded", false, "IsSceneLayers3DExpanded", false, "IsBackdrops3DToSpawnExpanded", false } },
