@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using HHTools.Utils;
 
 namespace HHTools.Editors
 {
@@ -19,6 +20,25 @@ namespace HHTools.Editors
             ParentEditor = parentEditor;
             EditableResource = curve;
             NativeEditor["IsEditable"].Value = editable;
+        }
+
+        /// <summary>
+        /// Read by the toolbar, which is loaded by the base constructor, before this one runs.
+        /// </summary>
+        public DelegateCommand ShowPresets
+        {
+            get { return new DelegateCommand(OnShowPresets); }
+        }
+
+        public override void RegisterTools()
+        {
+            AddToolbar(AppSettings.ApplicationDirectory + "/Editor/WPF/CurveEditor/ToolBar.xaml");
+            base.RegisterTools();
+        }
+
+        public void OnShowPresets()
+        {
+            new CurvePresets(this).ShowDialog();
         }
 
         public override string EditorTitle()
@@ -41,7 +61,7 @@ namespace HHTools.Editors
             if (ParentEditor != null)
                 ParentEditor.OnSave(s, e);
             else
-                base.OnSave(s, e);
+                EditableResource.File.SaveFile("", false, false);
         }
 
         /// <summary>
@@ -89,6 +109,9 @@ namespace HHTools.Editors
                         edData[curve.HandlerName.Substring(1)].Value = new HHBaseObjectLink(curve.FullName);
                     edData.AsyncInvokeDelegate("Load");
                     result = new CurveEditor(edData, curve, false, parentEditor, isEditable);
+                    // The engine applies the fields later: wait for them so their changes are discarded too.
+                    foreach (HHBaseObjectField field in edData.Fields)
+                        field.Wait();
                 }
             }
             HHActions.ActionManager.EndDiscardActions();
