@@ -16,7 +16,7 @@ using HHTools.BaseObjects.Actions;
 
 namespace HHBridge
 {
-    public static class ObjectStore
+    public static partial class ObjectStore
     {
         const string Local = "$LOCAL$/";
         // The field that holds a block's place in the nodal editor, "int2(x, y)": it is the object's Position.
@@ -322,6 +322,8 @@ namespace HHBridge
             o.AsyncDeleteObject = Delete;
             o.AsyncUnlink = Unlink;
             o.AsyncSetMinificationMode = (x, mode) => DispatcherHelper.UIThread.BeginInvoke(new Action<HHBaseObject.EMinificationMode>(x.UpdateMinificationModeFromSource), mode);
+            if (handler == "CNEdEditorParticle_Data")
+                AddFieldCalls(o);
             if (Types.IsEditorData(handler))
                 Viewport.Attach(o);
             // The engine's compiler is not present: a script has no error messages to hook.

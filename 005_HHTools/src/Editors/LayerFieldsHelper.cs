@@ -466,6 +466,8 @@ namespace HHTools.Editors
                 }
             }
 
+            // As removing a field does, the list is asked for again while the transaction is open.
+            SetCurrentDescriptor(m_CurrentDescriptor);
             _file.ActionManager.InvokeEndLastTransaction();
         }
         #endregion
