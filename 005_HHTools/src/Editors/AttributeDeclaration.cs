@@ -428,8 +428,9 @@ namespace HHTools.Editors
                             bool isOldTypeI, bool isNewTypeI, 
                             int oldDimensions, int newDimensions)
         {
-            // Skipped during construction and during a conversion already running.
-            if (_UpdatingValue)
+            // Skipped during construction, during a conversion already running, and while an
+            // undo or redo puts the type back: it puts the values back too.
+            if (_UpdatingValue || HHActions.ActionManager.IsOneActionIsExectuting())
             {
                 return;
             }
