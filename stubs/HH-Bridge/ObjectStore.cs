@@ -541,6 +541,8 @@ namespace HHBridge
             if (value is HHBaseObjectLink && IsEmpty((HHBaseObjectLink)value))
                 value = new HHBaseObjectLink();
             lock (s_Incoming) s_Incoming[f] = Index(Values(f), value);
+            // Counted as taken; UpdateFromSource lowers it (DecrementNBFieldValueModificationsIFP).
+            f.IncrementNBFieldValueModifications();
             if (DispatcherHelper.UIThread.CheckAccess())
                 f.UpdateFromSource(true);
             else
