@@ -405,8 +405,10 @@ namespace HHBridge
             if (o.IsDestroyed || o.IsDestroying)
                 return;
             o.IsDestroying = true;
-            ActionDeleteObject.Register(o.File, ToText(new List<HHBaseObject> { o }), o.Name);
+            // Registered after the links are taken out, so that undo gives the object back before them.
+            string text = ToText(new List<HHBaseObject> { o });
             Unlink(o);
+            ActionDeleteObject.Register(o.File, text, o.Name);
             Remove(o);
             Changed(o.File);
         }
