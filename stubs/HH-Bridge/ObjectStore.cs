@@ -475,20 +475,32 @@ namespace HHBridge
             return o.Fields.Where(f => f.IsLink).SelectMany(f => Links((object)f["Value"])).Select(l => l.BasebjectPath()).Where(p => p != null);
         }
 
-        /// <summary>The object, then the objects its links reach (depth first), within its own file if internalOnly.</summary>
+        /// <summary>
+        /// The object, then the objects its links reach (depth first). If internalOnly, within its own
+        /// file and without the shared ones (nor what only they reach): those that an object outside
+        /// the walk links to, an editor's view object aside.
+        /// </summary>
         static List<HHBaseObject> Connected(HHBaseObject o, bool internalOnly)
         {
-            List<HHBaseObject> found = new List<HHBaseObject>();
-            Stack<HHBaseObject> todo = new Stack<HHBaseObject>();
-            todo.Push(o);
-            while (todo.Count > 0)
+            List<HHBaseObject> found = new List<HHBaseObject>(), shared = new List<HHBaseObject>();
+            for (int walked = -1; walked < shared.Count; )
             {
-                HHBaseObject c = todo.Pop();
-                if (c == null || found.Contains(c) || (internalOnly && c.File != o.File))
-                    continue;
-                found.Add(c);
-                foreach (string t in Targets(c).Reverse())
-                    todo.Push(Find(t));
+                walked = shared.Count;
+                found.Clear();
+                Stack<HHBaseObject> todo = new Stack<HHBaseObject>();
+                todo.Push(o);
+                while (todo.Count > 0)
+                {
+                    HHBaseObject c = todo.Pop();
+                    if (c == null || found.Contains(c) || shared.Contains(c) || (internalOnly && c.File != o.File))
+                        continue;
+                    found.Add(c);
+                    foreach (string t in Targets(c).Reverse())
+                        todo.Push(Find(t));
+                }
+                if (internalOnly)
+                    shared.AddRange(Objects().Where(r => !found.Contains(r) && !Types.IsEditorData(r.HandlerName)).SelectMany(Targets)
+                        .Select(Find).Where(c => c != o && found.Contains(c)).Distinct());
             }
             return found;
         }
