@@ -149,7 +149,7 @@ namespace HHBridge
             { "CNEdEditorBackdrop_Effect : CNEdEditorBackdrop_Layer3D", new object[] { "ResourceEffect", "" } },
             { "CNEdEditorBackdrop_Alembic : CNEdEditorBackdrop_Layer3D", new object[] { "ResourceAlembic", "", "BuildNormals", false } },
             { "CNEdEditorBackdrop_Curve : CNEdEditorBackdrop_Layer3D", new object[] { "SamplerCurve", L } },
-            { "CNEdEditorBackdrop_Video : CNEdEditorBackdrop_Layer3D", new object[] { "Video", "" } },
+            { "CNEdEditorBackdrop_Video : CNEdEditorBackdrop_Layer2D", new object[] { "Video", "" } },
             { "CNEdEditorBackdrop_Sound3D : CNEdEditorBackdrop_Layer3D", s_Sound },
             { "CNEdEditorBackdrop_Grid : CNEdEditorBackdrop_Layer3D", new object[0] },
             { "CNEdEditorBackdrop_Text : CNEdEditorBackdrop_Layer3D", new object[0] },
