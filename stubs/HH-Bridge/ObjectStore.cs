@@ -1,9 +1,10 @@
 // Stand-in for the native engine bridge: the object model, held in memory. Object files are read
 // from and written to their text (ObjectText); objects and files are kept in HHBaseObjectManager's
 // maps, keyed "file path/object name". Each handler (object type) keeps in its placeholder object
-// the fields Types knows of that type and those seen on objects of that type: they type ambiguous
-// text ("" for an empty link) and give new objects their fields; an object read from a file has the
-// fields its text holds and those Types knows. Editors' view objects get the viewport's delegates.
+// the fields Types knows of that type and those seen on objects of that type (empty, of the kind
+// seen): they type ambiguous text ("" for an empty link) and give new objects their fields; an
+// object read from a file has the fields its text holds and those Types knows. Editors' view
+// objects get the viewport's delegates.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -267,7 +268,7 @@ namespace HHBridge
                         value = links;
                     }
                     if (!template.ContainsField(f.Key))
-                        AddField(template, f.Key, Clone(value));
+                        AddField(template, f.Key, value is string ? "" : Activator.CreateInstance(value.GetType()));
                     AddField(o, f.Key, value, Values(template[f.Key]));
                 }
                 // The engine's object has every field of its type; the text may hold only some.
