@@ -1,9 +1,10 @@
 // Stand-in for the native engine bridge: the object model, held in memory. Object files are read
 // from and written to their text (ObjectText); objects and files are kept in HHBaseObjectManager's
 // maps, keyed "file path/object name". Each handler (object type) keeps in its placeholder object
-// the fields Types knows of that type and those seen on objects of that type: they type ambiguous
-// text ("" for an empty link) and give new objects their fields; an object read from a file has the
-// fields its text holds and those Types knows. Editors' view objects get the viewport's delegates.
+// the fields Types knows of that type and those seen on objects of that type (empty, of the kind
+// seen): they type ambiguous text ("" for an empty link) and give new objects their fields; an
+// object read from a file has the fields its text holds and those Types knows. Editors' view
+// objects get the viewport's delegates.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -267,7 +268,7 @@ namespace HHBridge
                         value = links;
                     }
                     if (!template.ContainsField(f.Key))
-                        AddField(template, f.Key, Clone(value));
+                        AddField(template, f.Key, value is string ? "" : Activator.CreateInstance(value.GetType()));
                     AddField(o, f.Key, value, Values(template[f.Key]));
                 }
                 // The engine's object has every field of its type; the text may hold only some.
@@ -407,8 +408,10 @@ namespace HHBridge
             if (o.IsDestroyed || o.IsDestroying)
                 return;
             o.IsDestroying = true;
-            ActionDeleteObject.Register(o.File, ToText(new List<HHBaseObject> { o }), o.Name);
+            // Registered after the links are taken out, so that undo gives the object back before them.
+            string text = ToText(new List<HHBaseObject> { o });
             Unlink(o);
+            ActionDeleteObject.Register(o.File, text, o.Name);
             Remove(o);
             Changed(o.File);
         }
@@ -475,20 +478,32 @@ namespace HHBridge
             return o.Fields.Where(f => f.IsLink).SelectMany(f => Links((object)f["Value"])).Select(l => l.BasebjectPath()).Where(p => p != null);
         }
 
-        /// <summary>The object, then the objects its links reach (depth first), within its own file if internalOnly.</summary>
+        /// <summary>
+        /// The object, then the objects its links reach (depth first). If internalOnly, within its own
+        /// file and without the shared ones (nor what only they reach): those that an object outside
+        /// the walk links to, an editor's view object aside.
+        /// </summary>
         static List<HHBaseObject> Connected(HHBaseObject o, bool internalOnly)
         {
-            List<HHBaseObject> found = new List<HHBaseObject>();
-            Stack<HHBaseObject> todo = new Stack<HHBaseObject>();
-            todo.Push(o);
-            while (todo.Count > 0)
+            List<HHBaseObject> found = new List<HHBaseObject>(), shared = new List<HHBaseObject>();
+            for (int walked = -1; walked < shared.Count; )
             {
-                HHBaseObject c = todo.Pop();
-                if (c == null || found.Contains(c) || (internalOnly && c.File != o.File))
-                    continue;
-                found.Add(c);
-                foreach (string t in Targets(c).Reverse())
-                    todo.Push(Find(t));
+                walked = shared.Count;
+                found.Clear();
+                Stack<HHBaseObject> todo = new Stack<HHBaseObject>();
+                todo.Push(o);
+                while (todo.Count > 0)
+                {
+                    HHBaseObject c = todo.Pop();
+                    if (c == null || found.Contains(c) || shared.Contains(c) || (internalOnly && c.File != o.File))
+                        continue;
+                    found.Add(c);
+                    foreach (string t in Targets(c).Reverse())
+                        todo.Push(Find(t));
+                }
+                if (internalOnly)
+                    shared.AddRange(Objects().Where(r => !found.Contains(r) && !Types.IsEditorData(r.HandlerName)).SelectMany(Targets)
+                        .Select(Find).Where(c => c != o && found.Contains(c)).Distinct());
             }
             return found;
         }
@@ -543,6 +558,8 @@ namespace HHBridge
             if (value is HHBaseObjectLink && IsEmpty((HHBaseObjectLink)value))
                 value = new HHBaseObjectLink();
             lock (s_Incoming) s_Incoming[f] = Index(Values(f), value);
+            // Counted as taken; UpdateFromSource lowers it (DecrementNBFieldValueModificationsIFP).
+            f.IncrementNBFieldValueModifications();
             if (DispatcherHelper.UIThread.CheckAccess())
                 f.UpdateFromSource(true);
             else
