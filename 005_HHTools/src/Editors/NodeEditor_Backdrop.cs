@@ -43,9 +43,12 @@ public SceneLayers3DList Backdrops3DToSpawn;
                 m_NativeEditor["Backdrops"].Value = new HHBaseObjectLink(def.FullName);
                 // Flags the Backdrops property as changed so the new link is picked up.
                 m_NativeEditor["Backdrops"].NeedToUpdate = true;
-                // Re-read the link so the code below works on the newly created list, not the
-                // empty link read above.
+                // Re-read the link so the node and the code below work on the newly created list,
+                // not the empty link read above; OnLoaded follows the list's expanded state, as the
+                // base constructor does for a list that already exists.
                 BackdropsLink = m_NativeEditor["Backdrops"].Value as HHBaseObjectLink;
+                BaseObject = BackdropsLink.BaseObject;
+                OnLoaded();
 
             }
             // If the link still resolves to no object, the node gets no child lists.
