@@ -4,7 +4,7 @@ namespace HHTools.Editors
 {
     internal class AlembicNode : SceneLayers3D
     {
-        public AlembicNode(HHBaseObject o, ComEditor cEd, SceneLayers3DList parent)
+        public AlembicNode(HHBaseObject o, ComEditor cEd, BackdropNode parent)
             : base(o, cEd, parent)
         {
             // The geometry cache field is the resource target, checked as an Alembic resource.
