@@ -61,6 +61,11 @@ namespace HHTools.Editors
 
         public string LayerInfo { get; set; }
 
+        public override string NodeName()
+        {
+            return "2D Backdrops" + LayerInfo;
+        }
+
         public string FolderIcon { get { return IsExpanded ? "FolderOpen" : "FolderClosed"; } }
 
 

@@ -65,6 +65,11 @@ namespace HHTools.Editors
             return false;
         }
 
+        public override string NodeName()
+        {
+            return BaseObject["LayerName"].Value;
+        }
+
         public override List<PropertyItem> GetProperties()
         {
             if (BaseObject != null)

@@ -923,6 +923,11 @@ namespace HHTools.Editors
 			return "GeneratedContent";
 		}
 
+		public override string NodeName()
+		{
+			return "Generated Content";
+		}
+
         public override void OnDispose()
         {
 			HHBaseObjectField ffield = m_Editor.NativeEditor["HmlFactory"];

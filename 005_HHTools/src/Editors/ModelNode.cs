@@ -24,7 +24,7 @@ namespace HHTools.Editors
 
         public override string NodeName()
         {
-            return "Resource";
+            return "General";
         }
 
         protected override System.Windows.Media.Brush GetDefaultBackgroundColor()
@@ -91,7 +91,7 @@ namespace HHTools.Editors
 
         public override string NodeName()
         {
-            return "Resource";
+            return "Animation";
         }
 
         protected override System.Windows.Media.Brush GetDefaultBackgroundColor()
@@ -136,7 +136,7 @@ namespace HHTools.Editors
 
         public override string NodeName()
         {
-            return "Resource";
+            return "Geometry";
         }
 
         protected override System.Windows.Media.Brush GetDefaultBackgroundColor()
@@ -181,7 +181,7 @@ namespace HHTools.Editors
 
         public override string NodeName()
         {
-            return "Resource";
+            return "Bake";
         }
 
         protected override System.Windows.Media.Brush GetDefaultBackgroundColor()
@@ -227,7 +227,7 @@ namespace HHTools.Editors
 
         public override string NodeName()
         {
-            return "Resource";
+            return "Kd-Tree";
         }
 
         protected override System.Windows.Media.Brush GetDefaultBackgroundColor()
@@ -272,7 +272,7 @@ namespace HHTools.Editors
 
         public override string NodeName()
         {
-            return "Resource";
+            return "Sampling";
         }
 
         protected override System.Windows.Media.Brush GetDefaultBackgroundColor()
@@ -317,7 +317,7 @@ namespace HHTools.Editors
 
         public override string NodeName()
         {
-            return "Resource";
+            return "UVToPCoords";
         }
 
         protected override System.Windows.Media.Brush GetDefaultBackgroundColor()

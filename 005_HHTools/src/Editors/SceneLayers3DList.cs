@@ -33,6 +33,11 @@ namespace HHTools.Editors
 
         public string LayerType { get; set; }
 
+        public override string NodeName()
+        {
+            return "3D Backdrops (" + LayerType + ")";
+        }
+
         public SceneLayers3DList(HHBaseObject o, ComEditor cEd, AbstractNode parent, string childListFieldName)
             : base(parent, cEd)
         {
