@@ -21,8 +21,8 @@ namespace HHTools.Editors
         {
             Parent = parent;
             BaseObject = o;
-            // A change to this layer's visibility makes the parent recompute its tri-state
-            // checkbox.
+            // A change to this layer's visibility refreshes its own checkbox and makes the parent
+            // recompute its tri-state one.
             BaseObject["IsVisible"].Notifiers += OnVisibilityChanged;
 
             // Expansion follows the object's minification mode instead of a stored field.
@@ -55,6 +55,7 @@ namespace HHTools.Editors
 
         bool OnVisibilityChanged(Object v)
         {
+            OnPropertyChanged("IsVisible");
             Parent.OnPropertyChanged("IsVisible");
             return true;
         }

@@ -70,6 +70,26 @@ namespace HHTools.Editors
             return BaseObject["LayerName"].Value;
         }
 
+        public override bool HasVisibility { get { return true; } }
+
+        protected override bool? OnGetVisibility()
+        {
+            return BaseObject["IsVisible"].Value;
+        }
+
+        /// <summary>
+        /// The tree's three-state box also offers the indeterminate state, which hides the layer.
+        /// </summary>
+        protected override void OnSetVisibility(bool? visibility)
+        {
+            using (new Scope())
+            {
+                BaseObject.File.ActionManager.CreateAndRegisterGlobalTransaction("SetVisibility", "SetVisibility Node", null);
+                BaseObject["IsVisible"].Value = visibility == true;
+                BaseObject.File.ActionManager.InvokeEndLastTransaction();
+            }
+        }
+
         public override List<PropertyItem> GetProperties()
         {
             if (BaseObject != null)

@@ -213,6 +213,11 @@ namespace HHTools.Editors
             set { OnSetVisibility(value); }
         }
 
+        /// <summary>
+        /// Whether the node has a visibility of its own; only then does the tree show its check box.
+        /// </summary>
+        public virtual bool HasVisibility { get { return false; } }
+
         public virtual bool UpdateVisibility(object o)
         {
             OnPropertyChanged("IsVisible");

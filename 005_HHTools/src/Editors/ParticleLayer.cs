@@ -48,6 +48,8 @@ namespace HHTools.Editors
             if (Descriptor.Descriptor != null)
                 Descriptor.Descriptor["Visible"].Notifiers += UpdateVisibility;
         }
+        public override bool HasVisibility { get { return true; } }
+
         public override bool UpdateVisibility(object o)
         {
             // The parent is refreshed first because its tri-state depends on this layer's

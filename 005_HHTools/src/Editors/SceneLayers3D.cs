@@ -245,11 +245,12 @@ namespace HHTools.Editors
         }
 
         /// <summary>
-        /// Visibility is reported on the parent, so a parent that summarises its children's
-        /// visibility can refresh.
+        /// Visibility is reported on this row and on the parent, so a parent that summarises its
+        /// children's visibility can refresh.
         /// </summary>
         private bool OnVisibilityChanged(object v)
         {
+            OnPropertyChanged("IsVisible");
             Parent.OnPropertyChanged("IsVisible");
             return true;
         }

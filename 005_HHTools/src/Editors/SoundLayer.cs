@@ -44,6 +44,8 @@ namespace HHTools.Editors
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://wiki.example/index.php/CActionFactorySound") { UseShellExecute = true });
         }
       
+        public override bool HasVisibility { get { return true; } }
+
         public override bool UpdateVisibility(object o)
         {
             // The parent refreshes first, so a folder's state reflects this layer's change.
