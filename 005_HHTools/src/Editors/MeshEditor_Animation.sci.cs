@@ -40,11 +40,12 @@ namespace HHTools.Editors
             {
                 ContentBrowserItem data = (ContentBrowserItem)e.Data.GetData(typeof(ContentBrowserItem));
                 HHBaseObjectArrayLink publishedArray = this.m_Editor.EditableResource["PublishedAnims"].Value;
-                // The duplicate check runs before the type check. An item whose VirtualPath equals
-                // any published entry's String1 is refused, whatever its type.
+                // The duplicate check runs before the type check. An item whose VirtualPath plus
+                // "/Resource", as the drop stores it, equals any published entry's String1 is
+                // refused, whatever its type.
                 foreach (HHBaseObjectLink link in publishedArray)
                 {
-                    if (link.BaseObject["String1"].Value == data.VirtualPath)
+                    if (link.BaseObject["String1"].Value == data.VirtualPath + "/Resource")
                     {
                         e.Effects = DragDropEffects.None;
                         return;
