@@ -206,11 +206,12 @@ namespace HHBridge
             { "CNEdEditorBackdrop_List", new object[] { "BackgroundLayers2D", A, "ForegroundLayers2D", A, "SceneLayers3D", A, "Backdrops3DToSpawn", A,
                 "IsBackgroundLayers2DExpanded", false, "IsForegroundLayers2DExpanded", false, "IsSceneLayers3DExpanded", false, "IsBackdrops3DToSpawnExpanded", false } },
             // MeshEditorManager.SetupObjects, MeshEditor_Animation, MeshBuilder (which fills the project's
-            // folders in before each build); ModelNode shows the import settings by category.
+            // folders in before each build); ModelNode shows the import settings by category and saves
+            // the materials' state in MaterialUpgrader.
             { "COvenBakeConfig_Mesh", new object[] { "Animation/ImportAnimation", false, "Animation/ImportSkeleton", false, "Geometry/ImportGeometry", false,
                 "Animation/PublishedAnims", A, "General/OutputHmmPath", "", "General/ResourcePath", "", "Internal/SourceMeshPath", "",
                 "Internal/TexturesFolderPaths", S, "Internal/AnimationPath", "", "Internal/MeshPath", "", "Internal/ModelPath", "",
-                "Internal/LevelPath", "", "Internal/EntityPath", "", "Internal/MaterialProxyPath", "", "Internal/TexturePath", "" } },
+                "Internal/LevelPath", "", "Internal/EntityPath", "", "Internal/MaterialProxyPath", "", "Internal/TexturePath", "", "Internal/MaterialUpgrader", "" } },
             // The module configs (Editor.Startup): BaseEditor (frame limiter, volume, resolutions),
             // ResolutionMenuItem, PhysicEnvironmentTools; NodeEditor_Debug shows "Particles" whole.
             // MaxFPS 0 is no limit.

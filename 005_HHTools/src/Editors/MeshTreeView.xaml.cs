@@ -933,6 +933,14 @@ namespace HHTools.Editors
 			return "Generated Content";
 		}
 
+		/// <summary>
+		/// The model node is not a row of the tree, so its "Save state" is offered here.
+		/// </summary>
+		public HHTools.Utils.DelegateCommand SaveStateCommand
+		{
+			get { return m_ModelNode != null ? m_ModelNode.SaveStateCommand : null; }
+		}
+
         public override void OnDispose()
         {
 			HHBaseObjectField ffield = m_Editor.NativeEditor["HmlFactory"];
@@ -984,6 +992,7 @@ namespace HHTools.Editors
                         Childs.Add(node);
                 }
             }
+            OnPropertyChanged("SaveStateCommand");
 
             _Updating = false;
             m_ComEditor.IsDirty = true;
