@@ -213,6 +213,11 @@ namespace HHTools.Editors
             set { OnSetVisibility(value); }
         }
 
+        /// <summary>
+        /// Whether the node has a visibility of its own; only then does the tree show its check box.
+        /// </summary>
+        public virtual bool HasVisibility { get { return false; } }
+
         public virtual bool UpdateVisibility(object o)
         {
             OnPropertyChanged("IsVisible");
@@ -923,6 +928,19 @@ namespace HHTools.Editors
 			return "GeneratedContent";
 		}
 
+		public override string NodeName()
+		{
+			return "Generated Content";
+		}
+
+		/// <summary>
+		/// The model node is not a row of the tree, so its "Save state" is offered here.
+		/// </summary>
+		public HHTools.Utils.DelegateCommand SaveStateCommand
+		{
+			get { return m_ModelNode != null ? m_ModelNode.SaveStateCommand : null; }
+		}
+
         public override void OnDispose()
         {
 			HHBaseObjectField ffield = m_Editor.NativeEditor["HmlFactory"];
@@ -974,6 +992,7 @@ namespace HHTools.Editors
                         Childs.Add(node);
                 }
             }
+            OnPropertyChanged("SaveStateCommand");
 
             _Updating = false;
             m_ComEditor.IsDirty = true;
