@@ -2,9 +2,9 @@
 // from and written to their text (ObjectText); objects and files are kept in HHBaseObjectManager's
 // maps, keyed "file path/object name". Each handler (object type) keeps in its placeholder object
 // the fields Types knows of that type and those seen on objects of that type (empty, of the kind
-// seen): they type ambiguous text ("" for an empty link) and give new objects their fields; an
-// object read from a file has the fields its text holds and those Types knows. Editors' view
-// objects get the viewport's delegates.
+// seen; a number vector keeps the count seen, with zeros): they type ambiguous text ("" for an
+// empty link) and give new objects their fields; an object read from a file has the fields its
+// text holds and those Types knows. Editors' view objects get the viewport's delegates.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -268,7 +268,8 @@ namespace HHBridge
                         value = links;
                     }
                     if (!template.ContainsField(f.Key))
-                        AddField(template, f.Key, value is string ? "" : Activator.CreateInstance(value.GetType()));
+                        AddField(template, f.Key, value is string ? "" : Activator.CreateInstance(value.GetType(), value is HHBaseObjectVector<float>
+                            || value is HHBaseObjectVector<int> || value is HHBaseObjectVector<uint> ? new object[] { ((IList)value).Count } : new object[0]));
                     AddField(o, f.Key, value, Values(template[f.Key]));
                 }
                 // The engine's object has every field of its type; the text may hold only some.
@@ -473,15 +474,18 @@ namespace HHBridge
             return (v is HHBaseObjectArrayLink ? (HHBaseObjectArrayLink)v : new[] { v as HHBaseObjectLink }.AsEnumerable()).Where(l => l != null);
         }
 
-        static IEnumerable<string> Targets(HHBaseObject o)
+        /// <summary>users: without an event's action (see Connected).</summary>
+        static IEnumerable<string> Targets(HHBaseObject o, bool users = false)
         {
-            return o.Fields.Where(f => f.IsLink).SelectMany(f => Links((object)f["Value"])).Select(l => l.BasebjectPath()).Where(p => p != null);
+            return o.Fields.Where(f => f.IsLink && !(users && f.Name == "EventAction" && o.HandlerName == "CParticleEventDeclaration"))
+                .SelectMany(f => Links((object)f["Value"])).Select(l => l.BasebjectPath()).Where(p => p != null);
         }
 
         /// <summary>
         /// The object, then the objects its links reach (depth first). If internalOnly, within its own
         /// file and without the shared ones (nor what only they reach): those that an object outside
-        /// the walk links to, an editor's view object aside.
+        /// the walk links to, an editor's view object aside. An event's action names the layer that
+        /// the event uses: it is no other user of that layer.
         /// </summary>
         static List<HHBaseObject> Connected(HHBaseObject o, bool internalOnly)
         {
@@ -502,7 +506,7 @@ namespace HHBridge
                         todo.Push(Find(t));
                 }
                 if (internalOnly)
-                    shared.AddRange(Objects().Where(r => !found.Contains(r) && !Types.IsEditorData(r.HandlerName)).SelectMany(Targets)
+                    shared.AddRange(Objects().Where(r => !found.Contains(r) && !Types.IsEditorData(r.HandlerName)).SelectMany(r => Targets(r, true))
                         .Select(Find).Where(c => c != o && found.Contains(c)).Distinct());
             }
             return found;
