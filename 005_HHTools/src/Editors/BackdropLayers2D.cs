@@ -24,6 +24,7 @@ namespace HHTools.Editors
             // A change to this layer's visibility refreshes its own checkbox and makes the parent
             // recompute its tri-state one.
             BaseObject["IsVisible"].Notifiers += OnVisibilityChanged;
+            BaseObject["LayerName"].Notifiers += OnLayerNameChanged;
 
             // Expansion follows the object's minification mode instead of a stored field.
             HookExpandedStateOnBaseObjectMinificationMode = true;

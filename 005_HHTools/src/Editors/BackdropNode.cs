@@ -70,6 +70,15 @@ namespace HHTools.Editors
             return BaseObject["LayerName"].Value;
         }
 
+        /// <summary>
+        /// Hooked on LayerName by the layer rows, so that a rename refreshes the row's label.
+        /// </summary>
+        protected bool OnLayerNameChanged(object newValue)
+        {
+            OnPropertyChanged("Name");
+            return true;
+        }
+
         public override bool HasVisibility { get { return true; } }
 
         protected override bool? OnGetVisibility()

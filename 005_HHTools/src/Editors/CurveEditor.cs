@@ -36,9 +36,13 @@ namespace HHTools.Editors
             base.RegisterTools();
         }
 
+        /// <summary>
+        /// A read-only curve (IsEditable false, as for an external curve) offers no presets.
+        /// </summary>
         public void OnShowPresets()
         {
-            new CurvePresets(this).ShowDialog();
+            if (NativeEditor["IsEditable"].Value)
+                new CurvePresets(this).ShowDialog();
         }
 
         public override string EditorTitle()

@@ -32,21 +32,21 @@ public SceneLayers3DList Backdrops3DToSpawn;
             if (BackdropsLink.BaseObject == null)
             {
                 // No backdrop list yet, so build one whose SceneLayers3D array holds a single 3D
-                // model layer. Links are made from FullName, so both objects must exist first.
+                // model layer, named as New 3D backdrop names it. None of it is the user's edit, so
+                // nothing is recorded until the matching EndDiscardActions call.
+                HHActions.ActionManager.BeginDiscardActions();
                 HHBaseObject def = AsyncBaseObjectResult.WaitingNewBaseObject(m_NativeEditor.File, "CNEdEditorBackdrop_List", null, new Point(0, 0));
-                HHBaseObject def2 = AsyncBaseObjectResult.WaitingNewBaseObject(m_NativeEditor.File, "CNEdEditorBackdrop_Model3D", null, new Point(0, 0));
-
-                HHBaseObjectArrayLink def3 = new HHBaseObjectArrayLink();
-                def3.Add(new HHBaseObjectLink(def2.FullName));
-                def["SceneLayers3D"].Value = def3;
+                CreateBackdropAction.Execute("CNEdEditorBackdrop_Model3D", def, "SceneLayers3D");
 
                 m_NativeEditor["Backdrops"].Value = new HHBaseObjectLink(def.FullName);
                 // Flags the Backdrops property as changed so the new link is picked up.
                 m_NativeEditor["Backdrops"].NeedToUpdate = true;
                 // Re-read the link so the node and the code below work on the newly created list,
-                // not the empty link read above; OnLoaded follows the list's expanded state, as the
-                // base constructor does for a list that already exists.
+                // not the empty link read above. Reading waits until the engine has applied it (and,
+                // in order, the fields set before it), so all these changes are discarded. OnLoaded
+                // follows the list's expanded state, as the base constructor does for an existing list.
                 BackdropsLink = m_NativeEditor["Backdrops"].Value as HHBaseObjectLink;
+                HHActions.ActionManager.EndDiscardActions();
                 BaseObject = BackdropsLink.BaseObject;
                 OnLoaded();
 

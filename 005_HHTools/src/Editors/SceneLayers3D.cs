@@ -66,6 +66,7 @@ namespace HHTools.Editors
             SnapObjectToViewCommand = new DelegateCommand(OnSnapObjectToViewCommand);
 
             BaseObject["IsVisible"].Notifiers += OnVisibilityChanged;
+            BaseObject["LayerName"].Notifiers += OnLayerNameChanged;
             // Any change to the child list rebuilds this node's children through UpdateLayout.
             BaseObject[ChildListFieldName].Notifiers += UpdateLayout;
 
