@@ -268,8 +268,8 @@ namespace HHBridge
                         value = links;
                     }
                     if (!template.ContainsField(f.Key))
-                        AddField(template, f.Key, value is string ? "" : Activator.CreateInstance(value.GetType(), value is HHBaseObjectVector<float>
-                            || value is HHBaseObjectVector<int> || value is HHBaseObjectVector<uint> ? new object[] { ((IList)value).Count } : new object[0]));
+                        AddField(template, f.Key, value is string ? "" : IsNumbers(value) ? Activator.CreateInstance(value.GetType(), ((IList)value).Count)
+                            : Activator.CreateInstance(value.GetType()));
                     AddField(o, f.Key, value, Values(template[f.Key]));
                 }
                 // The engine's object has every field of its type; the text may hold only some.
@@ -595,6 +595,11 @@ namespace HHBridge
             return string.IsNullOrEmpty(l.TargetPath) || l.TargetPath == "null";
         }
 
+        static bool IsNumbers(object v)
+        {
+            return v is HHBaseObjectVector<float> || v is HHBaseObjectVector<int> || v is HHBaseObjectVector<uint>;
+        }
+
         static object Clone(object v)
         {
             if (v is HHBaseObjectLink)
@@ -653,7 +658,7 @@ namespace HHBridge
             // "{ }" reads back as links: an empty string list takes the typed form of the number vectors.
             if (v is HHBaseObjectVector<string> && ((IList)v).Count == 0)
                 return "string0()";
-            if (v is HHBaseObjectVector<float> || v is HHBaseObjectVector<int> || v is HHBaseObjectVector<uint>)
+            if (IsNumbers(v))
             {
                 IList l = (IList)v;
                 string type = v is HHBaseObjectVector<float> ? "float" : v is HHBaseObjectVector<int> ? "int" : "uint";
