@@ -79,7 +79,7 @@ namespace AtlasBuilder
 				}
 
 				// The format comes from the filter the user picked, not from the typed extension.
-				// Index 5, the atlas filter, matches no branch, so nothing is saved.
+				// Index 5, the atlas filter, saves the atlas coordinate file.
 				if (saveFileDialog1.FilterIndex == 1)
 				{
 					ExportImagesHelper.SaveImageInFile(fileName, FreeImageAPI.FREE_IMAGE_FORMAT.FIF_JPEG, saveCoordinate);
@@ -95,6 +95,10 @@ namespace AtlasBuilder
 				else if (saveFileDialog1.FilterIndex == 4)
 				{
 					ExportImagesHelper.SaveImageInFile(fileName, FreeImageAPI.FREE_IMAGE_FORMAT.FIF_TARGA, saveCoordinate);
+				}
+				else if (saveFileDialog1.FilterIndex == 5)
+				{
+					ExportImagesHelper.SaveHHCoordinateFile(saveFileDialog1.FileName);
 				}
 			}
 		}
