@@ -185,7 +185,7 @@ namespace PKLauncher
 			
 			for (int i = 0; i < e.Args.Length; ++i)
 			{
-				rawArgs += e.Args[i];
+				rawArgs += e.Args[i].Contains(" ") ? "\"" + e.Args[i] + "\"" : e.Args[i];
 				if (i + 1 < e.Args.Length)
 					rawArgs += ' ';
 			}
@@ -380,7 +380,7 @@ namespace PKLauncher
 						String	particleDirectory = HHTools.Utils.UTPath.NormalizePath(Path.GetDirectoryName(particlePath), false);
 						
 						String	projectLocalDirectory = projectDataFolder + "/Editor/Local/Projects";
-						String[]	projLocalFiles = Directory.GetFiles(projectLocalDirectory);
+						String[]	projLocalFiles = Directory.Exists(projectLocalDirectory) ? Directory.GetFiles(projectLocalDirectory) : new String[0];
 
 						XmlDocument	xmldoc = new XmlDocument();
 						// A null resolver keeps Load from fetching external DTDs or entities.
