@@ -69,6 +69,12 @@ namespace HHTools.AutoUpdate
 			_DlRateTimer.Stop();
 			_DlRateTimer.Dispose();
 			_Pg.Visibility = Visibility.Hidden;
+			if (e.Cancelled || e.Error != null)
+			{
+				_sparkle.ReportDiagnosticMessage("Download failed: " + (e.Error != null ? e.Error.Message : "cancelled"));
+				_PgText.Text = "Download failed.";
+				return;
+			}
 			_PgText.Text = "Download complete.";
 			_sparkle.ReportDiagnosticMessage("Finished downloading file to: " + _tempName);
 			if (_item.DSASignature == null || _item.DSASignature.Length == 0)
