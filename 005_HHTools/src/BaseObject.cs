@@ -128,7 +128,7 @@ namespace HHTools
 		{
 			TargetPath = targetPath;
 			_BaseObjectAsync.ObjectNotifier += OnObjectLoaded;
-			_IsGettingBaseObject = false;
+			_IsGettingBaseObject = true;
 			HHBaseObjectManager.Instance.BaseObjectAndCreateIFN(BasebjectPath(), _BaseObjectAsync);
 		}
 
