@@ -47,6 +47,7 @@ namespace HHTools.BaseObjects.Actions {
         /// the post, not around the later record.
         /// </summary>
         public static void Register(HHBaseObjectFile file) {
+            if(file.ActionManager == null) { return; }
             file.ActionManager.BeginAction();
             DispatcherHelper.UIThread.BeginInvoke((Action<HHBaseObjectFile>)_Register, file);
             file.ActionManager.EndAction();
