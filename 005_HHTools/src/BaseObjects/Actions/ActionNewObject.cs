@@ -1,6 +1,7 @@
 using HHActions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Xml;
 
@@ -93,7 +94,7 @@ namespace HHTools.BaseObjects.Actions {
             AddXmlAttribute("Type", ActionName);
             AddXmlAttribute("Name", System.IO.Path.GetFileName(Name));
             AddXmlAttribute("HandlerName", HandlerName);
-            AddXmlAttribute("Position", Position.ToString());
+            AddXmlAttribute("Position", Position.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
