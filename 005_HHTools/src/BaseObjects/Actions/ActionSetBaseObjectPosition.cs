@@ -71,31 +71,34 @@ namespace HHTools.BaseObjects.Actions {
         }
 
         /// <summary>
-        /// Only the two positions are written, with no object name.
+        /// The object name and the two positions are written.
         /// </summary>
         public override void ProtectedSerialize() {
             AddXmlAttribute("Type", ActionName);
+            AddXmlAttribute("Name", Name);
             AddXmlAttribute("OldPos", OldPos.ToString());
             AddXmlAttribute("NewPos", NewPos.ToString());
         }
 
         /// <summary>
-        /// The object is looked up by filePath alone. The new action is built but neither recorded
-        /// nor applied.
+        /// The object is looked up by filePath and its saved name, then moved to the new position,
+        /// which records the move as a user's move would be.
         /// </summary>
         static public void GetActionFromXmlNodeSpecialized(XmlNode node, string filePath) {
             if(node.Attributes["Type"].Value != StaticActionName) { return; }
 
-            string name = filePath;
+            XmlAttribute nameAttr = node.Attributes["Name"];
+            if(nameAttr == null) { return; }
+            string name = filePath + "/" + nameAttr.Value;
 
             AsyncBaseObjectResult res = new AsyncBaseObjectResult();
             HHBaseObjectManager.Instance.BaseObjectAndCreateIFN(name, res);
             HHBaseObject obj = res.GetObject();
+            if(obj == null) { return; }
 
-            Point oldPos = Point.Parse(node.Attributes["OldPos"].Value);
             Point newPos = Point.Parse(node.Attributes["NewPos"].Value);
 
-            new ActionSetBaseObjectPosition(obj, oldPos, newPos);
+            obj.Position = newPos;
         }
     }
 }
