@@ -192,6 +192,10 @@ namespace HHTools
 							newValue[i] = (float)Convert.ChangeType(v.Trim(), Values[i].GetType());
 						}
 					}
+					else
+					{
+						return;
+					}
 
 					if (newValue != Property.Value)
 					{
