@@ -38,9 +38,11 @@ namespace HHTools
 			this.SetResourceReference(ColorPreset14Property, "ColorBrushPreset14");
 			this.SetResourceReference(ColorPreset15Property, "ColorBrushPreset15");
 			this.SetResourceReference(ColorPreset16Property, "ColorBrushPreset16");
-			// The static Instances list holds every palette built so far. The middle-click
-			// handlers walk it to push a changed swatch to all of them.
+			// The static Instances list holds every palette built and not yet unloaded. The
+			// middle-click handlers walk it to push a changed swatch to all of them.
 			Instances.Add(this);
+			this.Loaded += (s, e) => { if (!Instances.Contains(this)) Instances.Add(this); };
+			this.Unloaded += (s, e) => Instances.Remove(this);
 		}
 
 		/// <summary>
@@ -54,8 +56,8 @@ namespace HHTools
 		}
 
 		/// <summary>
-		/// Membership in this list is shared by every palette and changes only in the constructor
-		/// and the finalizer. It is a plain List with no locking; all the shown reads and writes
+		/// Membership in this list is shared by every palette and changes only in the constructor,
+		/// the Loaded and Unloaded handlers and the finalizer. It is a plain List with no locking; all the shown reads and writes
 		/// run from UI code.
 		/// </summary>
 		public static List<ColorPickerPalette> Instances = new List<ColorPickerPalette>();
