@@ -41,9 +41,8 @@ namespace HHTools
 		{
 			public FileEventScope()
 			{
-				while (_FileSystemEventProcessing > 0)
+				while (Interlocked.CompareExchange(ref _FileSystemEventProcessing, 1, 0) != 0)
 					Thread.Sleep(0);
-				Interlocked.Increment(ref _FileSystemEventProcessing);
 			}
 
 			~FileEventScope()
@@ -1354,7 +1353,7 @@ namespace HHTools
 			InsertFiles(packPath, newVirtualPath, dir);
 
 			DispatcherHelper.PKThread.BeginInvoke(new Action<ContentBrowserViewModel, bool>(_OnSyncContentBrowserItemsFinished), ContentBrowserViewModel.ViewModel, true);
-			DispatcherHelper.UIThread.Invoke((Action<ContentBrowserItem>)ForceSelection, oldItem);
+			DispatcherHelper.UIThread.BeginInvoke((Action<ContentBrowserItem>)ForceSelection, oldItem);
 			}
 		}
 	}
