@@ -258,13 +258,15 @@ namespace HHTools.Controls
             set {
                 // Accepted only when 0 <= start < count and start <= end. Other text is not stored
                 // and raises no change.
-                if (Int32.TryParse(value, out this.StartFrame))
+                int start;
+                if (Int32.TryParse(value, out start))
                 {
-                    if (this.StartFrame < 0 || this.StartFrame >= countFile || this.StartFrame > this.EndFrame)
+                    if (start < 0 || start >= countFile || start > this.EndFrame)
                     {
                     }
                     else
                     {
+                        this.StartFrame = start;
                         _startFrameString = value;
                         RefreshTotalSize();
                         RefreshFrameRange();
@@ -279,13 +281,15 @@ namespace HHTools.Controls
             get { return _endFrameString; }
             set {
                 // Accepted only when 0 <= end < count and start <= end.
-                if (Int32.TryParse(value, out this.EndFrame))
+                int end;
+                if (Int32.TryParse(value, out end))
                 {
-                    if (this.EndFrame < 0 || this.EndFrame >= countFile || this.StartFrame > this.EndFrame)
+                    if (end < 0 || end >= countFile || this.StartFrame > end)
                     {
                     }
                     else
                     {
+                        this.EndFrame = end;
                         _endFrameString = value;
                         RefreshTotalSize();
                         RefreshFrameRange();
@@ -585,7 +589,7 @@ namespace HHTools.Controls
             }
         }
 
-        int m_AbsolutePointCount;
+        long m_AbsolutePointCount;
 
         /// <summary>
         /// Estimate = sum of the checked items' byte sizes × total points in the range. For
