@@ -96,7 +96,7 @@ namespace HHTools.Controls
                 _InfoText = value;
                 // Assigning this before InitializeComponent would throw, because _Ok is still null
                 // then.
-                _Ok.IsEnabled = !string.IsNullOrEmpty(_InfoText);
+                _Ok.IsEnabled = !string.IsNullOrEmpty(_NewName);
                 OnPropertyChanged("InfoText");
             }
         }
