@@ -100,15 +100,7 @@ namespace HHTools.Controls.Timeline
             AnimationTracks a = d as AnimationTracks;
 
 
-            double oldOffset = (double)(e.NewValue);
-            // Any offset below 0.0001, including every negative offset, is reverted, so the ruler
-            // cannot be scrolled left of zero this way.
-            if (oldOffset < 0.0001)
-            {
-                a.ScrollingOffset = (double)e.OldValue;
-            }
-
-
+            // Every offset is kept; a negative one scrolls the ruler to later seconds.
             a.InvalidateVisual();
             
         }
@@ -168,7 +160,7 @@ namespace HHTools.Controls.Timeline
 
             double factor = ScalingFactor;
 
-            if (m_Timeline != null)
+            if (m_Timeline != null && m_Timeline.Duration.HasTimeSpan)
             {
                 // Shaded header band for the media timeline's span; BeginTime.Value throws if the
                 // timeline has no begin time.
@@ -186,9 +178,11 @@ namespace HHTools.Controls.Timeline
 
             double second=60;
             double x2 = 0;
-            // Starts at -1 and runs one past the visible count so partially visible seconds at
-            // both edges still get a tick.
-            for (int i=-1; i < ActualWidth / factor + 1; ++i)
+            // Starts at -1, or at the second just left of the edge once scrolled to later seconds,
+            // and runs one past the visible count so partially visible seconds at both edges still
+            // get a tick.
+            int firstSecond = (int)Math.Max(-1, Math.Floor(-ScrollingOffset / factor));
+            for (int i=firstSecond; i < firstSecond + ActualWidth / factor + 2; ++i)
             {
                 // Time + Label Pos
                 double x = PixelSnapHelpers.PixelAlign(i * factor + ScrollingOffset, pixelSize.Width);
@@ -251,9 +245,8 @@ namespace HHTools.Controls.Timeline
 
             }
 
-            // Subtracts the offset while track and tick positions add it, so the cursor line only
-            // matches the ruler when the offset is zero.
-            double posCursor = PixelSnapHelpers.PixelAlign(m_CurrentPosition.TotalSeconds * factor - ScrollingOffset, pixelSize.Width);
+            // Adds the offset like track and tick positions, so the cursor line matches the ruler.
+            double posCursor = PixelSnapHelpers.PixelAlign(m_CurrentPosition.TotalSeconds * factor + ScrollingOffset, pixelSize.Width);
             if (posCursor >= 0 && posCursor <= ActualWidth)
             {
                 dc.DrawLine(penCursorLine, new Point(posCursor, HeaderHeight), new Point(posCursor, 0));
@@ -381,12 +374,14 @@ namespace HHTools.Controls.Timeline
                 if (Tracks != null)
                 {
                     Size pixelSize = PixelSnapHelpers.GetPixelSize(this);
-                    // Unlike rendering, this index counts every item, so rows match drawn rows
-                    // only when all items are tracks.
+                    // Like rendering, this index counts only items where IsTrack() is true, so
+                    // rows match drawn rows.
                     int idx = 1;
 
                     foreach (ITrack t in Tracks)
                     {
+                        if (!t.IsTrack())
+                            continue;
                         double y1 = PixelSnapHelpers.PixelAlign(idx * 26 - 5, pixelSize.Width);
                         double y2 = y1 + PixelSnapHelpers.PixelAlign(23, pixelSize.Width);
 
@@ -528,15 +523,14 @@ namespace HHTools.Controls.Timeline
             Size pixelSize = PixelSnapHelpers.GetPixelSize(this);
 
             double posCursor = PixelSnapHelpers.PixelAlign(m_CurrentPosition.TotalSeconds * ScalingFactor, pixelSize.Width);
-            // Sets the offset to put the cursor mid-width, though the ruler adds the offset, so
-            // this matches only the cursor formula.
-            ScrollingOffset = posCursor - ActualWidth / 2;
+            // Sets the offset to put the cursor mid-width; the ruler adds the offset.
+            ScrollingOffset = ActualWidth / 2 - posCursor;
         }
 
         private void RaiseCurrentPositionChanged()
         {
             Size pixelSize = PixelSnapHelpers.GetPixelSize(this);
-            double posCursor = PixelSnapHelpers.PixelAlign(m_CurrentPosition.TotalSeconds * ScalingFactor - ScrollingOffset, pixelSize.Width);
+            double posCursor = PixelSnapHelpers.PixelAlign(m_CurrentPosition.TotalSeconds * ScalingFactor + ScrollingOffset, pixelSize.Width);
 
             const double cursorOffset = 10;
             // Recenters once the cursor comes within 10 px of either edge.
