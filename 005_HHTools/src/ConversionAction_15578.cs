@@ -138,6 +138,7 @@ namespace HHTools
                         {
                             NotifyException(e, logger);
                             bRet = false;
+                            continue;
                         }
 
                         try
@@ -154,9 +155,9 @@ namespace HHTools
 
                 #region HBO Tags
 
-                // This checks the source folder, which still exists once emptied, and then
-                // rewrites every file in the destination, including files that were already there.
-                if (Directory.Exists(folder))
+                // This checks the source folder, which still exists once emptied, and the destination
+                // folder, then rewrites every file in the destination, including files that were already there.
+                if (Directory.Exists(folder) && Directory.Exists(dstFolder))
                 {
                     List<String> listFiles = Directory.EnumerateFiles(dstFolder).ToList<String>();
 
