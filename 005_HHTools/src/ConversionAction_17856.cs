@@ -51,7 +51,7 @@ namespace HHTools
             ReplacementTags[] replacements = new ReplacementTags[]
             {
                 new ReplacementTags("BackdropPath = \"Models/", "BackdropPath = \"Cache/Meshes/"),
-                new ReplacementTags("AnimResource = \"Animations/", "AnimResource = \"Meshes/"),
+                new ReplacementTags("AnimResource = \"Animations/", "AnimResource = \"Cache/Meshes/"),
                 new ReplacementTags("AnimClip = \"Animations/", "AnimClip = \"Cache/Meshes/"),
                 new ReplacementTags("String1 = \"Animations/", "String1 = \"Cache/Meshes/"),
             };
@@ -143,6 +143,7 @@ namespace HHTools
                 foreach (String file in listFiles)
                 {
                     String dstFile = Path.GetFileName(file);
+                    bool bFileOk = true;
 
                     try
                     {
@@ -168,6 +169,7 @@ namespace HHTools
                             {
                                 NotifyException(e, logger);
                                 bRet = false;
+                                bFileOk = false;
                             }
                         }
                         else
@@ -179,12 +181,14 @@ namespace HHTools
                     {
                         NotifyException(e, logger);
                         bRet = false;
+                        bFileOk = false;
                     }
 
                     try
                     {
-                        // The source is deleted even when writing the destination failed.
-                        DeleteFile(file, logger);
+                        // The source is deleted only when writing the destination succeeded.
+                        if (bFileOk)
+                            DeleteFile(file, logger);
                     }
                     catch (Exception e)
                     {
