@@ -56,8 +56,8 @@ public class ConversionAction_19840 : ConversionAction
 
 					var layers3Dmatch = m_SceneLayers3DRegex.Match(content);
 				
-					// Without an existing SceneLayers3D block, the light objects are still
-					// appended but no layer references them.
+					// Without an existing SceneLayers3D block, a new block referencing the
+					// light is added to the backdrop list.
 					if (layers3Dmatch.Success && !string.IsNullOrEmpty(layers3Dmatch.Value))
 					{
 						content = content.Remove(layers3Dmatch.Groups["layers"].Index, layers3Dmatch.Groups["layers"].Length);
@@ -66,6 +66,10 @@ public class ConversionAction_19840 : ConversionAction
 						// keeps the closing "};" indented.
 						lightLayerStr += "\t\"$LOCAL$/_Backdrop_Light\",\n	";
 						content = content.Insert(layers3Dmatch.Groups["layers"].Index, lightLayerStr);
+					}
+					else
+					{
+						content += "\tSceneLayers3D = {\n\t\t\"$LOCAL$/_Backdrop_Light\",\n\t};\n";
 					}
 
 					// Insert new backdrop infos
