@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
 
@@ -80,8 +81,10 @@ namespace HHTools
                     sLine = sLine.Substring(iEqual + 1, sLine.Length - iEqual - 1);
                 }
 
-                // Versions are compared as strings, so ordering is lexical rather than numeric.
-                if (sVersion.CompareTo(sKeywordVersion) != 0 || sLine.CompareTo(VersionString()) < 0) // the file is not up to date
+                // Versions are compared numerically when both parse, otherwise as strings.
+                Version vFile, vTool;
+                bool bOlder = (Version.TryParse(sLine, out vFile) && Version.TryParse(VersionString(), out vTool)) ? vFile < vTool : sLine.CompareTo(VersionString()) < 0;
+                if (sVersion.CompareTo(sKeywordVersion) != 0 || bOlder) // the file is not up to date
                 {
                     fileTxt = _Upgrade(filePath, fileTxt, logger);
 
@@ -112,9 +115,7 @@ namespace HHTools
             {
                 string value = m.Groups["value"].ToString();
                 // Each match overwrites the value, so the last assignment in the block wins.
-                // float.Parse uses the current culture, so a comma-decimal locale can misread
-                // "0.5".
-                defaultValue = float.Parse(value);
+                defaultValue = float.Parse(value, CultureInfo.InvariantCulture);
             }
             return defaultValue;
         }
@@ -271,14 +272,14 @@ namespace HHTools
 
 				// Add the new parameters
 				convertedTxt +=
-                    "\tWavelength = " + WavelengthNew.ToString("e7") + ";\n"
-                    + "\tStrength = " + StrengthNew.ToString("e7") + ";\n"
-                    + "\tLacunarity = " + LacunarityNew.ToString("e7") + ";\n"
-                    + "\tGain = " + GainNew.ToString("e7") + ";\n";
+                    "\tWavelength = " + WavelengthNew.ToString("e7", CultureInfo.InvariantCulture) + ";\n"
+                    + "\tStrength = " + StrengthNew.ToString("e7", CultureInfo.InvariantCulture) + ";\n"
+                    + "\tLacunarity = " + LacunarityNew.ToString("e7", CultureInfo.InvariantCulture) + ";\n"
+                    + "\tGain = " + GainNew.ToString("e7", CultureInfo.InvariantCulture) + ";\n";
 
                 if (GainMultiplierNew != 1.0f)
                     convertedTxt +=
-                        "\tGainMultiplier = " + GainMultiplierNew.ToString("e7") + ";\n";
+                        "\tGainMultiplier = " + GainMultiplierNew.ToString("e7", CultureInfo.InvariantCulture) + ";\n";
 
                 if (iTimeScale != 0.0f && iSpinVariation == 0.0f)
                 {
@@ -286,7 +287,7 @@ namespace HHTools
                     float NewRotationSpeed = iTimeScale / (2.0f * (float)Math.PI);
 
                     convertedTxt +=
-                        "\tTimeScale = " + NewRotationSpeed.ToString("e7") + ";\n";
+                        "\tTimeScale = " + NewRotationSpeed.ToString("e7", CultureInfo.InvariantCulture) + ";\n";
                 }
 
                 convertedTxt += "}";
