@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Windows;
 using HHTools.Utils;
 using HHTools.Resources;
@@ -183,14 +184,14 @@ namespace HHTools
                 {
                 case EAxisSystem.Axis_LeftHand_Y_Up:
                     // Left-handed Y-up negates Z, e.g. (1, 2, 3) becomes (1, 2, -3).
-                    positionValues[2] = (-float.Parse(positionValues[2])).ToString();
+                    positionValues[2] = (-float.Parse(positionValues[2], CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
                     break;
                 case EAxisSystem.Axis_RightHand_Z_Up:
                     {
                         // Right-handed Z-up moves Z into Y and negated Y into Z, e.g. (1, 2, 3)
                         // becomes (1, 3, -2).
-                        string oldZ = (-float.Parse(positionValues[1])).ToString();
-                        positionValues[1] = float.Parse(positionValues[2]).ToString();
+                        string oldZ = (-float.Parse(positionValues[1], CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
+                        positionValues[1] = float.Parse(positionValues[2], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                         positionValues[2] = oldZ;
                         break;
                     }
@@ -198,8 +199,8 @@ namespace HHTools
                     {
                         // Left-handed Z-up swaps Y and Z without negation, e.g. (1, 2, 3) becomes
                         // (1, 3, 2).
-                        string oldZ = (float.Parse(positionValues[1])).ToString();
-                        positionValues[1] = float.Parse(positionValues[2]).ToString();
+                        string oldZ = (float.Parse(positionValues[1], CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture);
+                        positionValues[1] = float.Parse(positionValues[2], CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                         positionValues[2] = oldZ;
                         break;
                     }
