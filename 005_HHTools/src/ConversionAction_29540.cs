@@ -57,9 +57,9 @@ namespace HHTools
             // Scripts
             if (_RxScript == null)
             {
-                // A script node runs from its header up to the next $LOCAL$ or end of text, so
+                // A script node runs from its header up to the next script node header, $LOCAL$ or end of text, so
                 // every blackbody( in that span is renamed.
-                Regex rx = new Regex(@"^CCompilerSyntaxNodeExpression\s?\S+\s*{.*?(\$LOCAL\$|\Z)",
+                Regex rx = new Regex(@"^CCompilerSyntaxNodeExpression\s?\S+\s*{.*?(?=^CCompilerSyntaxNodeExpression|\$LOCAL\$|\Z)",
                     RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.Singleline);
                 _RxScript = rx;
             }
