@@ -47,7 +47,7 @@ namespace HHTools
 
         /// <summary>
         /// Returns the value of the last match's "value" group, or defaultValue when nothing
-        /// matches. float.Parse uses the current culture and throws on text it cannot parse.
+        /// matches. float.Parse uses the invariant culture and throws on text it cannot parse.
         /// </summary>
         float _GetLastMatchFloat(System.Text.RegularExpressions.Regex rx, string str, float defaultValue)
         {
@@ -55,7 +55,7 @@ namespace HHTools
             foreach (System.Text.RegularExpressions.Match match in matchesBegin)
             {
                 string mStr = match.Groups["value"].ToString();
-                defaultValue = float.Parse(mStr);
+                defaultValue = float.Parse(mStr, System.Globalization.CultureInfo.InvariantCulture);
             }
             return defaultValue;
         }
