@@ -264,7 +264,7 @@ namespace HHTools
                     return true;
             }
 
-            System.IO.FileStream fileStream = System.IO.File.Open(path, System.IO.FileMode.Open);
+            System.IO.FileStream fileStream = System.IO.File.Open(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BinaryReader reader = new System.IO.BinaryReader(fileStream);
 
             bool    bSuccess = true;
