@@ -238,7 +238,11 @@ namespace HHTools
                     }
                     else
                     {
-                        EventsToProcess[Idx] = new SEventDeclaration(fullPathEditor, msgOrderID);
+                        while (EventsToProcess.Count < Idx)
+                        {
+                            EventsToProcess.Add(new SEventDeclaration(string.Empty, _CurrentProcessMSGID + (uint)EventsToProcess.Count) { Executed = true });
+                        }
+                        EventsToProcess.Add(new SEventDeclaration(fullPathEditor, msgOrderID));
                     }
                 }
                 else
@@ -246,7 +250,7 @@ namespace HHTools
                     // A message for order id 13 with base 10 goes to index 2, and only if that
                     // slot holds declaration 12.
                     int Idx = (int)msgOrderID - ((int)_CurrentProcessMSGID + 1);
-                    if(Idx >= 0 && EventsToProcess[Idx].MsgOrderID == (msgOrderID - 1))
+                    if(Idx >= 0 && Idx < EventsToProcess.Count && EventsToProcess[Idx].MsgOrderID == (msgOrderID - 1))
                     {
                         EventsToProcess[Idx].Messages.Add(new SEventMessage(msgID, objName, msg));
                     }
@@ -426,6 +430,8 @@ namespace HHTools
         public bool Run(bool processEvents)
         {
             Interlocked.Increment(ref _UpdateDeps);
+            try
+            {
 
             // Only the outermost Run delivers events and updates modules. A nested Run only
             // executes tasks.
@@ -491,7 +497,11 @@ namespace HHTools
                 }
             }
 
-            Interlocked.Decrement(ref _UpdateDeps);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref _UpdateDeps);
+            }
             return true;
         }
     }
