@@ -108,7 +108,7 @@ namespace HHTools.Editors
             // resource finds the same editor data instead of creating another.
             String name = curve != null ? "__EDITOR_ATLASVIEWER_" + curve.Name : null;
 
-            // When the path resolves to no object, no transaction is closed and null is returned.
+            // When the path resolves to no object, the transaction is closed and null is returned.
             if (curve != null)
             {
                 HHBaseObject edData;
@@ -156,6 +156,10 @@ namespace HHTools.Editors
                     // not left open; the method then returns null.
                     parentEditor.NativeEditor.File.ActionManager.InvokeEndLastTransaction();
                 }
+            }
+            else
+            {
+                parentEditor.NativeEditor.File.ActionManager.InvokeEndLastTransaction();
             }
 
             HHActions.ActionManager.EndDiscardActions();
