@@ -131,6 +131,7 @@ namespace HHTools.Editors
         public override void OnDispose()
         {
             BaseObject["AttributeType"].PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(ParticleEditor_Attributes_PropertyChanged);
+            BaseObject["AttributeType"].Notifiers -= OnTypeChanges;
             BaseObject["AttributeName"].PreNotifiers -= OnNameChanging;
             BaseObject["AttributeName"].Notifiers -= OnNameChanged;
 
@@ -328,8 +329,8 @@ namespace HHTools.Editors
         /// <summary>
         /// Copies one stored value from the old field to the new one. Vector components wrap modulo
         /// the old size: [a, b] becoming 4-wide yields [a, b, a, b], and a scalar is repeated in
-        /// every slot. Values read from a float source always pass through GetRoundedValue,
-        /// whatever the new type.
+        /// every slot. Values read from a float source pass through GetRoundedValue only when the
+        /// new type is int.
         /// </summary>
         void ConvertValues<_Type>(string oldFieldName, string newFieldName,
                                   int oldDimensions, int newDimensions,
@@ -342,7 +343,7 @@ namespace HHTools.Editors
 
                 for (int dimCpnt = 0; dimCpnt < newDimensions; ++dimCpnt)
                 {
-                    if (isOldTypeI)
+                    if (isOldTypeI || typeof(_Type) == typeof(float))
                     {
                         if (oldDimensions > 1)
                         {
@@ -374,7 +375,7 @@ namespace HHTools.Editors
                 // same value.
                 for (int dimCpnt = 0; dimCpnt < newDimensions; ++dimCpnt)
                 {
-                    if (isOldTypeI)
+                    if (isOldTypeI || typeof(_Type) == typeof(float))
                     {
                         if (oldDimensions > 1)
                         {
