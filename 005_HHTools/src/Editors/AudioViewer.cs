@@ -134,7 +134,7 @@ namespace HHTools.Editors
             // reuses the cached editor data.
             String name = curve != null ? "__EDITOR_AUDIOVIEWER_" + curve.Name : null;
 
-            // A path that resolves to nothing skips the transaction close and returns null.
+            // A path that resolves to nothing closes the transaction and returns null.
             if (curve != null)
             {
                 HHBaseObject edData;
@@ -175,6 +175,10 @@ namespace HHTools.Editors
                     // method then returns null.
                     parentEditor.NativeEditor.File.ActionManager.InvokeEndLastTransaction();
                 }
+            }
+            else
+            {
+                parentEditor.NativeEditor.File.ActionManager.InvokeEndLastTransaction();
             }
 
             HHActions.ActionManager.EndDiscardActions();
