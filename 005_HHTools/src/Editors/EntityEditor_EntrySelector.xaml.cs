@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -75,10 +76,13 @@ namespace HHTools.Editors
 
         ~EntityEditor_EntrySelector()
         {
-            foreach (ContentBrowserItem contBrItem in BackdropsLibrary)
+            Dispatcher.BeginInvoke(new Action(() =>
             {
-                contBrItem.ForceInCache--;
-            }
+                foreach (ContentBrowserItem contBrItem in BackdropsLibrary)
+                {
+                    contBrItem.ForceInCache--;
+                }
+            }));
         }
 
         /// <summary>
