@@ -112,7 +112,7 @@ namespace HHTools.Editors
             HHBaseObject _editor = m_Editor.NativeEditor;
             if (_editor != null)
             {
-                IntPtr pDesc_NativeBaseObject = pDesc.NativeBaseObject;
+                IntPtr pDesc_NativeBaseObject = pDesc == null ? IntPtr.Zero : pDesc.NativeBaseObject;
                 // Enqueue before invoking, so the result is already queued if the native side
                 // calls back synchronously during AsyncInvokeDelegate.
                 _GatherFieldResult.Enqueue(asyncFieldResult);
@@ -207,12 +207,13 @@ namespace HHTools.Editors
             AsyncFieldResult asyncFieldResult = _GatherFieldResult.Dequeue() as AsyncFieldResult;
 
             asyncFieldResult.Fields = _FieldsArrayToList(asyncFieldResult, count, _HboFieldName_Fields);
-            // The newest gather for a descriptor replaces any earlier cached list.
-            if (!m_AllFieldLists.ContainsKey(asyncFieldResult.Desc))
+            // The newest gather for a descriptor replaces any earlier cached list. A gather made
+            // with no descriptor is not cached.
+            if (asyncFieldResult.Desc != null && !m_AllFieldLists.ContainsKey(asyncFieldResult.Desc))
 			{
                 m_AllFieldLists.Add(asyncFieldResult.Desc, asyncFieldResult.Fields);
             }
-            else
+            else if (asyncFieldResult.Desc != null)
             {
                 m_AllFieldLists[asyncFieldResult.Desc] = asyncFieldResult.Fields;
             }
@@ -332,7 +333,7 @@ namespace HHTools.Editors
                 RefreshCurrentSuggestions();
                 // Listeners of the edited field list are told the list changed, passing its
                 // current value.
-                if (m_CurrentDescriptor[_HboFieldName_Fields].Notifiers != null)
+                if (m_CurrentDescriptor != null && m_CurrentDescriptor[_HboFieldName_Fields].Notifiers != null)
                 {
                     dynamic x = m_CurrentDescriptor[_HboFieldName_Fields].Notifiers;
                     x.Invoke(m_CurrentDescriptor[_HboFieldName_Fields].Value);
