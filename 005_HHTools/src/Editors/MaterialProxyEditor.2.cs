@@ -111,9 +111,10 @@ namespace HHTools.Editors
 					m = m + "/";
 				}
 			}
-			// Throws if no material lives under "Materials/Library", because FindItem returns null
+			// Shows an empty list if no material lives under "Materials/Library", because FindItem returns null
 			// for an unknown key.
-			m_MaterialCollection = MaterialEntries.FindItem("Materials/Library").Items;
+			MaterialItem libraryItem = MaterialEntries.FindItem("Materials/Library");
+			m_MaterialCollection = libraryItem != null ? libraryItem.Items : new ObservableCollection<MaterialItem>();
 			DataContext = this;
 			InitializeComponent();
 		}
