@@ -130,18 +130,20 @@ namespace HHTools.Editors
 
             // Up and Down move between leaves through Node_Utils rather than TreeView's own
             // navigation. The event is marked handled so the two do not both move. When there is
-            // no leaf in that direction, the current node becomes null and nothing is selected.
+            // no leaf in that direction, the current selection stays as it is.
             if (e.Key == Key.Up || e.Key == Key.Down)
             {
                 if (m_CurrentNode != null)
                 {
-                    if (e.Key == Key.Up) m_CurrentNode = Node_Utils.GetLeaveAbove(m_CurrentNode);
-                    else if (e.Key == Key.Down) m_CurrentNode = Node_Utils.GetLeaveBelow(m_CurrentNode);
+                    AbstractNode next = null;
+                    if (e.Key == Key.Up) next = Node_Utils.GetLeaveAbove(m_CurrentNode);
+                    else if (e.Key == Key.Down) next = Node_Utils.GetLeaveBelow(m_CurrentNode);
 
-                    if (m_CurrentNode != null)
+                    // Selecting the node raises the tree's selection change, whose handler
+                    // unselects the old node, updates the current node and selects the new one.
+                    if (next != null)
                     {
-                        m_CurrentNode.IsSelected = true;
-                        m_CurrentNode.OnSelect();
+                        next.IsSelected = true;
                     }
 
                     e.Handled = true;
