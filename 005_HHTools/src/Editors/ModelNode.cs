@@ -418,9 +418,11 @@ namespace HHTools.Editors
                             if (skinHbo != null)
                             {
                                 var materialsArray = skinHbo["Materials"].Value as HHBaseObjectArrayLink;
+                                if (materialsArray == null) continue;
                                 foreach (HHBaseObjectLink materialObject in materialsArray)
                                 {
                                     var materialHbo = materialObject.BaseObject;
+                                    if (materialHbo == null) continue;
                                     var materialProxyLink = materialHbo["MaterialProxy"].Value as HHBaseObjectLink;
                                     // A material whose proxy link holds no object adds nothing, so
                                     // the text joins only the proxies that resolve.
