@@ -253,7 +253,7 @@ namespace HHTools.Editors
         public void CenterView()
         {
             // Zooms by the last wheel factor around the viewer's middle.
-            Point pos = new Point((this.Width / 2), (this.Height / 2));
+            Point pos = new Point((this.ActualWidth / 2), (this.ActualHeight / 2));
             DoZoom(ZoomFactor, transformGroup.Inverse.Transform(pos), pos);
         }
 
