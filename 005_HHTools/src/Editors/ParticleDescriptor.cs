@@ -10,6 +10,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Ookii.Dialogs.Wpf;
 using System.IO;
+using System.Globalization;
 using ICSharpCode.AvalonEdit.Highlighting;
 
 namespace HHTools.Editors
@@ -37,8 +38,8 @@ namespace HHTools.Editors
             // With the defaults, the script reads "Life = 1.0;" and "Size = 1.00;".
             fieldSnippet.Value = "function void\tEval()\n"
                 + "{\n"
-                + "\tLife = " + initialLife.ToString("0.0") + ";\n"
-                + "\tSize = " + initialSize.ToString("0.00") + ";\n"
+                + "\tLife = " + initialLife.ToString("0.0", CultureInfo.InvariantCulture) + ";\n"
+                + "\tSize = " + initialSize.ToString("0.00", CultureInfo.InvariantCulture) + ";\n"
                 + "\tVelocity = scene.axisUp();\n"
                 + "\tColor = float4(1.0);\n"
                 + "}\n";
