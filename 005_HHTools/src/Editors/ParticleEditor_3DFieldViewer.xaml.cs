@@ -84,11 +84,12 @@ namespace HHTools.Editors
             SetViewModeCurl = new DelegateCommand(OnSetViewModeCurl);
 
             this.DataContext = this;
+            this.Unloaded += OnUnloaded;
             InitializeComponent();
         }
 
         /// <summary>
-        /// These handlers are removed only by the finalizer. While they stay attached, the source
+        /// These handlers are removed when the viewer is unloaded and by the finalizer. While they stay attached, the source
         /// object's fields keep this viewer reachable.
         /// </summary>
         ~ParticleEditor_3DFieldViewer()
@@ -180,8 +181,28 @@ namespace HHTools.Editors
         {
             this.m_Loaded = true;
 
+            if (FieldSourceObject != null)
+            {
+                foreach (HHBaseObjectField fld in FieldSourceObject.Fields)
+                {
+                    fld.Notifiers -= OnSrcFieldChanged;
+                    fld.Notifiers += OnSrcFieldChanged;
+                }
+            }
+
             // The first redraw happens here, at the default 256x256 size.
             OnPreview256x256();
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (FieldSourceObject != null)
+            {
+                foreach (HHBaseObjectField fld in FieldSourceObject.Fields)
+                {
+                    fld.Notifiers -= OnSrcFieldChanged;
+                }
+            }
         }
 
         public string ViewModeIcon { get; set; }
