@@ -195,7 +195,33 @@ namespace HHTools.Editors
 
             ContentBrowser.Instance.RegisterResourceNotifier += OnRegisterResourceNotfier;
 
+            this.Loaded += OnEditorLoaded;
+            this.Unloaded += OnEditorUnloaded;
+
             OnRefreshAtlas();
+        }
+
+        private void OnEditorLoaded(object sender, RoutedEventArgs e)
+        {
+            ImageSource.Notifiers -= OnDiffuseChanged;
+            ImageSource.Notifiers += OnDiffuseChanged;
+            if (RectSource != null)
+            {
+                RectSource.Notifiers -= OnRectsChanged;
+                RectSource.Notifiers += OnRectsChanged;
+            }
+
+            ContentBrowser.Instance.RegisterResourceNotifier -= OnRegisterResourceNotfier;
+            ContentBrowser.Instance.RegisterResourceNotifier += OnRegisterResourceNotfier;
+        }
+
+        private void OnEditorUnloaded(object sender, RoutedEventArgs e)
+        {
+            ImageSource.Notifiers -= OnDiffuseChanged;
+            if (RectSource != null)
+                RectSource.Notifiers -= OnRectsChanged;
+
+            ContentBrowser.Instance.RegisterResourceNotifier -= OnRegisterResourceNotfier;
         }
         ~ParticleEditor_Atlas()
         {
@@ -357,7 +383,7 @@ namespace HHTools.Editors
         }
 
         public static readonly DependencyProperty RectProperty = DependencyProperty.Register("Rect", typeof(Rect),
-            typeof(AtlasSubRect), new PropertyMetadata(null));
+            typeof(AtlasSubRect), new PropertyMetadata(default(Rect)));
 
         public bool Selected { get; set; }
         public uint ID { get; set; }
