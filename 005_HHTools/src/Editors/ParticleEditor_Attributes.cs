@@ -72,6 +72,13 @@ namespace HHTools.Editors
             }
         }
 
+        private static void DisposeBackdropList(List<BackdropInstanceDefinition> list)
+        {
+            if (list == null) return;
+            foreach (var d in list)
+                d.Dispose();
+        }
+
         public void RefreshBackdropInstances()
         {
             var baseObjectList = new List<HHBaseObject>();
@@ -90,18 +97,21 @@ namespace HHTools.Editors
                 // therefore means no target.
                 list.Add(new BackdropInstanceDefinition());
                 RecFindBackdropList<Model3DNode>(Backdrop3dToSpawn, list);
+                DisposeBackdropList(Model3DBackdropInstances);
                 Model3DBackdropInstances = list;
             }
             {
                 var list = new List<BackdropInstanceDefinition>();
                 list.Add(new BackdropInstanceDefinition());
                 RecFindBackdropList<AnimTrackNode>(Backdrop3dToSpawn, list);
+                DisposeBackdropList(AnimTrackBackdropInstances);
                 AnimTrackBackdropInstances = list;
             }
             {
                 var list = new List<BackdropInstanceDefinition>();
                 list.Add(new BackdropInstanceDefinition());
                 RecFindBackdropList<VectorFieldNode>(Backdrop3dToSpawn, list);
+                DisposeBackdropList(VectorFieldBackdropInstances);
                 VectorFieldBackdropInstances = list;
             }
             {
@@ -247,7 +257,7 @@ namespace HHTools.Editors
                                 // SelectionChanged through the OneWay SelectedIndex binding. This
                                 // check keeps that from rewriting a link that already points at
                                 // the node.
-                                if(lnk.BaseObject != node.BaseObject)
+                                if(lnk == null || lnk.BaseObject != node.BaseObject)
                                     bo[childKey].Value = new HHBaseObjectLink(node.BaseObject.FullName);
                             }
                         }
@@ -343,27 +353,29 @@ namespace HHTools.Editors
 
                 int declCount = declList.Count;
                 int declSamplerCount = declListSampler.Count;
+                int skipped = 0;
 
                 for (int i = 0; i < declList.Count; i++)
                 {
-                    if (declList[i].BaseObject == null) continue;
+                    if (declList[i].BaseObject == null) { skipped++; continue; }
+                    int k = i - skipped;
                     if(!_ContainBaseObjectInList(AttributeList, declList[i].BaseObject))
                     {
                         var def = new AttributeDeclaration(Editor, this, declList[i].BaseObject);
-                        // If the list is still shorter than i, the entry is appended; otherwise it
+                        // If the list is still shorter than k, the entry is appended; otherwise it
                         // is inserted so it lines up with declList[i].
-                        if (AttributeList.Count <= i)
+                        if (AttributeList.Count <= k)
                         {
                             AttributeList.Add(def);
                         }
                         else
-                            AttributeList.Insert(i, def);
+                            AttributeList.Insert(k, def);
                         requireRefresh = true;
                     }
-                    else if (AttributeList[i].BaseObject != declList[i].BaseObject)
+                    else if (AttributeList[k].BaseObject != declList[i].BaseObject)
                     {
                         // The declared object is already in the list but at another index. Its
-                        // entry is rebuilt at i and keeps its F1..F4 current values. The values
+                        // entry is rebuilt at k and keeps its F1..F4 current values. The values
                         // stay 0 if the old entry was not an AttributeDeclaration.
                         float f, f2, f3, f4;
                         f = f2 = f3 = f4 = 0f;
@@ -384,18 +396,19 @@ namespace HHTools.Editors
                                 break;
                             }
                         }
-                        AttributeList.Insert(i, def);
-                        if (AttributeList[i] is AttributeDeclaration)
+                        AttributeList.Insert(k, def);
+                        if (AttributeList[k] is AttributeDeclaration)
                         {
-                            (AttributeList[i] as AttributeDeclaration).CurrentValueF1 = f;
-                            (AttributeList[i] as AttributeDeclaration).CurrentValueF2 = f2;
-                            (AttributeList[i] as AttributeDeclaration).CurrentValueF3 = f3;
-                            (AttributeList[i] as AttributeDeclaration).CurrentValueF4 = f4;
+                            (AttributeList[k] as AttributeDeclaration).CurrentValueF1 = f;
+                            (AttributeList[k] as AttributeDeclaration).CurrentValueF2 = f2;
+                            (AttributeList[k] as AttributeDeclaration).CurrentValueF3 = f3;
+                            (AttributeList[k] as AttributeDeclaration).CurrentValueF4 = f4;
                         }
                         requireRefresh = true;
 
                     }
                 }
+                declCount -= skipped;
                 for (int i = 0; i < declListSampler.Count; i++)
                 {
                     // Samplers sit after the attributes in AttributeList, so sampler i lives at
