@@ -185,7 +185,7 @@ namespace HHTools.Editors
             if (m_CurrentDescriptor == null)
                 return;
 
-            ParticleEditor_NewField ed = new ParticleEditor_NewField(m_CurrentFieldList.m_CurrentSuggestionItems);
+            ParticleEditor_NewField ed = new ParticleEditor_NewField(m_CurrentParentFieldList.m_CurrentSuggestionItems);
             if (ed.ShowDialog() == true)
             {
                 // The list name passed here matches the one the parent helper was created with.
