@@ -642,19 +642,19 @@ namespace HHTools.Editors
                 if (DraggedNodes.Count > 0)
                 {
                     // The offset adjusts for a move inside the same parent. If the dragged node
-                    // sits at or before the target slot, taking it out first shifts the slot down
+                    // sits before the target slot, taking it out first shifts the slot down
                     // by one. Example: with children A, B, C, dragging A to index 2 drops it at 1.
                     // Duplicates leave the source in place, so no shift applies.
-                    int idx = 0;
-                    int idxOffset = TargetIndex;
-
                     foreach (var draggedNode in DraggedNodes)
                     {
+                        int idx = 0;
+                        int idxOffset = TargetIndex;
+
                         foreach (var item in TargetParentNode.Childs)
                         {
                             if (item == draggedNode && _IsDuplicating == false)
                             {
-                                if (idx <= TargetIndex)
+                                if (idx < TargetIndex)
                                 {
                                     idxOffset = (TargetIndex - 1);
                                 }
@@ -682,6 +682,8 @@ namespace HHTools.Editors
                             {
                                 SelectNode(TargetParentNode);
                             }
+
+                            TargetIndex = idxOffset + 1;
                         }
                     }
                 }
@@ -1051,6 +1053,7 @@ namespace HHTools.Editors
                     }
                     else
                     {
+                        TargetParentNode = null;
                         return false;
                     }
                 }
