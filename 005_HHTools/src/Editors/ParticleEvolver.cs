@@ -178,7 +178,7 @@ namespace HHTools.Editors
 			}
 
 			{
-				var shapeObj = linkToShape.BaseObject;
+				var shapeObj = linkToShape != null ? linkToShape.BaseObject : null;
 				if (shapeObj != null)
 				{
 					foreach (var shape in m_ComboBox.Items)
