@@ -68,10 +68,18 @@ namespace HHTools.Editors
 
         public void InsertFluxFunctionIFP()
         {
+            for (int i = Childs.Count - 1; i >= 0; i--)
+            {
+                if (Childs[i] is ParticleFluxFunction)
+                {
+                    Childs[i].Dispose();
+                    Childs.RemoveAt(i);
+                }
+            }
             var ff = FluxFunction;
             if (ff == null) return;
             // Inserted at index 0 so the flux function child comes first among the children.
-            // Nothing here removes an earlier one, so each refill inserts another.
+            // Any earlier flux function child is removed above, so only one is kept.
             Childs.Insert(0, new ParticleFluxFunction(m_Editor, this, FluxFunction));
         }
 
