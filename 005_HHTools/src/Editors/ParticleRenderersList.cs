@@ -459,7 +459,7 @@ namespace HHTools.Editors
 			HHBaseObject target = Descriptor.Renderer;
 			// Creating a renderer when one already exists produces or extends a list, and the new
 			// renderer is appended last. That makes the last element the one to receive the mesh.
-			if (target.HandlerName == "CParticleRenderer_List")
+			if (target != null && target.HandlerName == "CParticleRenderer_List")
 			{
 				HHBaseObjectArrayLink renderers = target["Renderers"].Value as HHBaseObjectArrayLink;
 				target = renderers.Last().BaseObject;
@@ -483,7 +483,7 @@ namespace HHTools.Editors
 
 			HHBaseObject target = Descriptor.Renderer;
 			// Same rule as for meshes: the newly created sound renderer is the last list entry.
-			if (target.HandlerName == "CParticleRenderer_List")
+			if (target != null && target.HandlerName == "CParticleRenderer_List")
 			{
 				HHBaseObjectArrayLink renderers = target["Renderers"].Value as HHBaseObjectArrayLink;
 				target = renderers.Last().BaseObject;
