@@ -62,10 +62,12 @@ namespace HHTools.Editors
         }
 
         /// <summary>
-        /// Opens the script resource itself by full name; this needs a non-null SpawnScript.
+        /// Opens the script resource itself by full name; with no SpawnScript it does nothing.
         /// </summary>
         private void OnEditScript(ParticleSpawnerScript renderer)
         {
+            if (m_Descriptor.SpawnScript == null)
+                return;
             ContentBrowser.Instance.OpenResourceObject(m_Descriptor.SpawnScript.FullName);
         }
 
