@@ -84,10 +84,11 @@ namespace HHTools.Editors
                 }
             }
 
-            // The setter above already hooked this notifier, so a layer that inherited one is
-            // subscribed to its child list twice.
+            // The setter above may already have hooked this notifier, so it is removed first and
+            // the layer stays subscribed to its child list once.
             if (ChildNotifier != null)
             {
+                BaseObject[ChildListFieldName].Notifiers -= ChildNotifier;
                 BaseObject[ChildListFieldName].Notifiers += ChildNotifier;
             }
 
@@ -157,6 +158,12 @@ namespace HHTools.Editors
         /// </summary>
         public override void FillProperties()
         {
+            foreach (AbstractNode abs_node in Childs)
+            {
+                SceneLayers3D sl3d = abs_node as SceneLayers3D;
+                if (sl3d != null)
+                    sl3d.UnhookNotifiers();
+            }
             Childs.Clear();
             HHBaseObjectArrayLink ary = BaseObject[ChildListFieldName].Value as HHBaseObjectArrayLink;
 
@@ -180,6 +187,23 @@ namespace HHTools.Editors
                 Console.WriteLine("Exception occured : " + e.Message);
             }
             m_ComEditor.IsDirty = true;
+        }
+
+        internal void UnhookNotifiers()
+        {
+            foreach (AbstractNode abs_node in Childs)
+            {
+                SceneLayers3D sl3d = abs_node as SceneLayers3D;
+                if (sl3d != null)
+                    sl3d.UnhookNotifiers();
+            }
+            BaseObject["IsVisible"].Notifiers -= OnVisibilityChanged;
+            BaseObject["LayerName"].Notifiers -= OnLayerNameChanged;
+            BaseObject[ChildListFieldName].Notifiers -= UpdateLayout;
+            if (ChildNotifier != null)
+                BaseObject[ChildListFieldName].Notifiers -= ChildNotifier;
+            if (!BaseObject.IsDestroyed)
+                BaseObject.MinificationNotifier -= _OnMinificationChanged;
         }
 
         /// <summary>
