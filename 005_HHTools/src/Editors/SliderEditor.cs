@@ -14,6 +14,8 @@ namespace HHTools.Editors
 
 		private List<SliderValueControl> m_Sliders;
 
+		private int m_ScalarSlider;
+
 		private StackPanel m_StackPanel;
 
 		private SliderValueControlAttributes Attribute;
@@ -211,6 +213,15 @@ namespace HHTools.Editors
 				{
 					((SliderValueControl)this.m_Sliders[0]).Value = this.ConvertValueIFN(o);
 				}
+				else if (this.Property.PropertyType != typeof(HHBaseObjectVector<float>))
+				{
+					// A scalar source fills every slider with the same value.
+					float value = this.ConvertValueIFN(o);
+					foreach (SliderValueControl current in this.m_Sliders)
+					{
+						current.Value = value;
+					}
+				}
 				else
 				{
                     dynamic osav = o;
@@ -336,13 +347,39 @@ namespace HHTools.Editors
 						}
 					}
 
+                    object oldValue = oldValues;
+                    object newValue = ValidatedValue;
+                    if (this.Property.PropertyType != typeof(HHBaseObjectVector<float>))
+                    {
+                        // A scalar property takes the slider that changed last; a validation has
+                        // no sender and commits that same slider.
+                        if (sender is SliderValueControl)
+                            this.m_ScalarSlider = this.m_Sliders.IndexOf((SliderValueControl)sender);
+                        int k = this.m_ScalarSlider;
+                        if (this.Property.PropertyType == typeof(int))
+                        {
+                            oldValue = _SafeConvert_ToInt32(oldValues[k], 0);
+                            newValue = _SafeConvert_ToInt32(ValidatedValue[k], 0);
+                        }
+                        else if (this.Property.PropertyType == typeof(uint))
+                        {
+                            oldValue = _SafeConvert_ToUInt32(oldValues[k], 0);
+                            newValue = _SafeConvert_ToUInt32(ValidatedValue[k], 0);
+                        }
+                        else
+                        {
+                            oldValue = oldValues[k];
+                            newValue = ValidatedValue[k];
+                        }
+                    }
+
                     // Multi-slider commits pass each slider's OldValue, not its ValueOnMouseDown.
                     if (this.m_ValidateValue)
                     {
-                        ((dynamic)this.Property.ReferenceField).UpdateValueAndAddIFNSDlider(oldValues);
+                        ((dynamic)this.Property.ReferenceField).UpdateValueAndAddIFNSDlider((dynamic)oldValue);
                     }
                     ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
-                    this.Property.Value = ValidatedValue;
+                    this.Property.Value = newValue;
                     ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.InvokeEndLastTransaction();
                 }
 				// The guard is not released here; _OnFinishUpdateSource does it later.
