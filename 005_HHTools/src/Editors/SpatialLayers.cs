@@ -210,7 +210,7 @@ namespace HHTools.Editors
 			foreach (HHBaseObjectLink o in links)
 			{
 				var BaseObject = o.BaseObject;
-				if (BaseObject.HandlerName.Contains("CParticleSpatialDescriptor"))
+				if (BaseObject != null && BaseObject.HandlerName.Contains("CParticleSpatialDescriptor"))
 					if (BaseObject["LayerName"].Value == name)
 						return true;
 			}
