@@ -300,7 +300,7 @@ namespace HHTools.Editors
                 Point me = new Point(m_Rect.X + delta.X, m_Rect.Y + delta.Y);
                 this.m_Data.BaseObject.Position = me;
             }
-            var children = GetChildrenBlocks(false);
+            var children = GetChildrenBlocks(false).Distinct();
             foreach (var item in children)
             {
                 Point child = new Point(item.m_Rect.X + delta.X, item.m_Rect.Y + delta.Y);
