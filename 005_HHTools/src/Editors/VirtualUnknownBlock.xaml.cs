@@ -66,7 +66,8 @@ namespace HHTools.Editors
 		public void DisposeVisual()
 		{
 			// Detaching stops a discarded block from calling back and resizing m_Rect.
-			m_Block.SizeChanged -= OnBlockSizeChange;
+			if (m_Block != null)
+				m_Block.SizeChanged -= OnBlockSizeChange;
 
 			m_Block = null;
 		}
