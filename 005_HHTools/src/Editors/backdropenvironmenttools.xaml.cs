@@ -129,14 +129,14 @@ namespace HHTools.Editors
             if (m_IsDragging && m_TargetParentNode != null)
             {
                 // Removing the dragged node before reinserting shifts later siblings down by one,
-                // so the index is lowered when the node sits at or before the target. Example:
+                // so the index is lowered when the node sits before the target. Example:
                 // children [A,B,C], A dragged below C gives index 3; A is at 0, so it is
                 // reinserted at 2.
                 int num = 0;
                 int target = m_TargetIndex;
                 foreach (var child in m_TargetParentNode.Childs)
                 {
-                    if (child == m_DraggedNode && num <= m_TargetIndex)
+                    if (child == m_DraggedNode && num < m_TargetIndex)
                     {
                         target = (m_TargetIndex - 1);
                     }
