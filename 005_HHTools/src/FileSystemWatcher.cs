@@ -106,15 +106,22 @@ namespace HHTools
             string v_VirtualOldPath = EditorBackend.PurifyPath(e.OldName);
             string v_VirtualPath = EditorBackend.PurifyPath(e.Name);
 
-            // Only the new name is checked against the ignore rules and known types; the old path
-            // is passed on unchecked.
-            if (IsPathIgnored(ShortPack, v_VirtualPath))
-                return;
-
+            // If the new name is ignored or of an unknown type, a known old path is reported as
+            // deleted; otherwise the old path is passed on unchecked.
             var v_Extension = Path.GetExtension(e.Name);
 
-            if (string.IsNullOrEmpty(v_Extension) || AbstractResourceType.GetResourceTypeIDFromExtension(v_Extension) != EResourceType.None)
-                DispatcherHelper.UIThread.BeginInvoke(new Action<string, string, string>(ContentBrowser.Instance.FSItem_Renamed), ShortPack, v_VirtualOldPath, v_VirtualPath);
+            if (IsPathIgnored(ShortPack, v_VirtualPath)
+             || !(string.IsNullOrEmpty(v_Extension) || AbstractResourceType.GetResourceTypeIDFromExtension(v_Extension) != EResourceType.None))
+            {
+                var v_OldExtension = Path.GetExtension(e.OldName);
+
+                if (!IsPathIgnored(ShortPack, v_VirtualOldPath)
+                 && (string.IsNullOrEmpty(v_OldExtension) || AbstractResourceType.GetResourceTypeIDFromExtension(v_OldExtension) != EResourceType.None))
+                    DispatcherHelper.UIThread.BeginInvoke(new Action<string, string>(ContentBrowser.Instance.FSItem_Deleted), ShortPack, v_VirtualOldPath);
+                return;
+            }
+
+            DispatcherHelper.UIThread.BeginInvoke(new Action<string, string, string>(ContentBrowser.Instance.FSItem_Renamed), ShortPack, v_VirtualOldPath, v_VirtualPath);
         }
     }
 }
