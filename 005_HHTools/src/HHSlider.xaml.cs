@@ -94,7 +94,7 @@ namespace HHTools
 
                 float diff = (float)(value - ContainerWidthDiv2);
                 float choice;
-                choice = (float)diff / ContainerWidthDiv2 * RangeValue;
+                choice = ContainerWidthDiv2 > 0 ? (float)diff / ContainerWidthDiv2 * RangeValue : 0;
 
                 choice += InitialValue;
                 // ValueChanged is called without a null check, so it must be assigned before any
