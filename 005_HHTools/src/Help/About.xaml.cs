@@ -80,6 +80,11 @@ namespace HHTools.Help
         private void OnClick(object sender, MouseButtonEventArgs e)
         {
             this.Close();
+            if (_uniqueInstance == this)
+            {
+                _uniqueInstance = null;
+                _initialized = false;
+            }
         }
 
     }
