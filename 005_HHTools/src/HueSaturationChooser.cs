@@ -176,7 +176,7 @@ namespace HHTools
 
             lbr.GradientStops.Add(new System.Windows.Media.GradientStop(Color.FromRgb(255, 0, 0), 1.0));
             lbr.GradientStops.Add(new System.Windows.Media.GradientStop(Color.FromRgb(255, 255, 0), 0.85));
-            lbr.GradientStops.Add(new System.Windows.Media.GradientStop(Color.FromRgb(0, 255, 0), 0.76));
+            lbr.GradientStops.Add(new System.Windows.Media.GradientStop(Color.FromRgb(0, 255, 0), 0.66));
             lbr.GradientStops.Add(new System.Windows.Media.GradientStop(Color.FromRgb(0, 255, 255), 0.50));
             lbr.GradientStops.Add(new System.Windows.Media.GradientStop(Color.FromRgb(0, 0, 255), 0.33));
             lbr.GradientStops.Add(new System.Windows.Media.GradientStop(Color.FromRgb(255, 0, 255), 0.16));
