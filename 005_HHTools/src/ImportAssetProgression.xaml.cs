@@ -126,10 +126,22 @@ namespace HHTools
 
         public void OnFinished()
         {
-            // Close before the window has loaded is not expected to take effect, so this blocks
+            // Close before the window has loaded is not expected to take effect, so it is deferred
             // until Loaded. It runs on the UI thread through BeginInvoke.
-            while (this.IsLoaded == false)
-                Thread.Sleep(1);
+            if (this.IsLoaded == false)
+            {
+                this.Loaded += new RoutedEventHandler((s, args) =>
+                {
+                    try
+                    {
+                        Close();
+                    }
+                    catch
+                    {
+                    }
+                });
+                return;
+            }
 
             try
             {
