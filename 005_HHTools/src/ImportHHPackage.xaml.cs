@@ -131,6 +131,8 @@ namespace HHTools
 			
 			/*1 : We get the packs path*/
 			string PackPath = Path.Combine(UserInfos.ProjectDataFolder, "Packs/");
+			if (!Directory.Exists(PackPath))
+				return;
 			
 			/*2 : we get all our directories and put it in a list*/
 			List<string> directories = Directory.EnumerateDirectories(PackPath).ToList();
