@@ -103,10 +103,19 @@ namespace HHTools
 
 				{
 					// Caution: Fragile parser! Modify with care!
-					var	indexOfPointAttributes = fileContent.IndexOf("pointcount") + 12;
-					var	indexOfComma = fileContent.IndexOf(",", indexOfPointAttributes);
-					var	str = fileContent.Substring(indexOfPointAttributes, indexOfComma - indexOfPointAttributes);
-					particleCount = int.Parse(str);
+					var	indexOfPointAttributes = fileContent.IndexOf("pointcount");
+					if (indexOfPointAttributes < 0)
+					{
+						error = "Error in file '" + filepath + "': Couldn't determine point count";
+						return 0;
+					}
+					indexOfPointAttributes += 12;
+					var	indexOfComma = indexOfPointAttributes <= fileContent.Length ? fileContent.IndexOf(",", indexOfPointAttributes) : -1;
+					if (indexOfComma < 0 || !int.TryParse(fileContent.Substring(indexOfPointAttributes, indexOfComma - indexOfPointAttributes), out particleCount))
+					{
+						error = "Error in file '" + filepath + "': Couldn't determine point count";
+						return 0;
+					}
 					if (particleCount < 0)
 					{
 						error = "Error in file '" + filepath + "': Frame contains < 0 points, unknown behavior";
