@@ -178,6 +178,8 @@ namespace HHTools
                 // package for its duration and are restored afterwards.
                 var backup = Editor.m_ProjectSettings;
 
+                try
+                {
                 Editor.m_ProjectSettings = new Resources.ProjectLocalSettings("")
                 {
                     ProjectPath = projectPath,
@@ -201,8 +203,11 @@ namespace HHTools
                 // LastRevision.txt is only for the compatibility check and is never offered for
                 // import.
                 FileOperations.DeleteFileOrFolder(revIdPath, true);
-
+                }
+                finally
+                {
                 Editor.m_ProjectSettings = backup;
+                }
             }
 
             // Became invalid after potential upgrade was run
