@@ -281,6 +281,15 @@ namespace HHTools
 		private void RefreshImgSource()
 		{
 			string value = Property.Value as string;
+
+			// Release the previous item before the placeholder replaces it
+			if ( Resource != null && Resource != DummyRes )
+			{
+				Resource.DeathNotifier -= OnDeathNotifier;
+				Resource.UpdateThumbnailNotifier -= OnUpdateThumbnailNotifier;
+				--Resource.ForceInCache;
+			}
+
 			Resource = DummyRes;
 
 			// Held on the placeholder; released below when a registered entry replaces it.
