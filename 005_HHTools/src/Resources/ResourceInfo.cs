@@ -129,10 +129,7 @@ namespace HHTools.Resources
 
         public override int OnCompareTo(ResourceInfo other)
         {
-            if (this.FileSize > (other as ResourceInfo_FileSize).FileSize)
-                return 1;
-            else
-                return -1;
+            return this.FileSize.CompareTo((other as ResourceInfo_FileSize).FileSize);
         }
 
     }
@@ -185,10 +182,7 @@ namespace HHTools.Resources
 
         public override int OnCompareTo(ResourceInfo other)
         {
-            if (this.FileDate > (other as ResourceInfo_FileDate).FileDate)
-                return 1;
-            else
-                return -1;
+            return this.FileDate.CompareTo((other as ResourceInfo_FileDate).FileDate);
         }
 
 
@@ -230,10 +224,7 @@ namespace HHTools.Resources
             // Items of another type hold no count in this column ("N/A"): compared as text.
             if (!(other is ResourceInfo_Int))
                 return base.OnCompareTo(other);
-            if (this.NumericValue > (other as ResourceInfo_Int).NumericValue)
-                return 1;
-            else
-                return -1;
+            return this.NumericValue.CompareTo((other as ResourceInfo_Int).NumericValue);
         }
 
     }
