@@ -73,6 +73,7 @@ namespace HHTools
             // binding path that starts with it re-reads the new object only because of this
             // explicit notification.
             OnPropertyChanged("CurrentProjectSettings");
+            EnablePanelsForEdit();
 
             if (settings != null)
             {
@@ -148,13 +149,13 @@ namespace HHTools
                 // can turn it back to false.
                 Validate = true;
 
-                // Exceptions from SaveAll are swallowed; the only trace of a failure is Validate
-                // being false, and no message is shown.
+                // Exceptions from SaveAll set Validate to false and are reported in a message.
                 CurrentProjectSettings.SaveAll();
             }
-            catch
+            catch (Exception ex)
             {
                 Validate = false;
+                MessageBox.Show("Saving the settings failed:\n" + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -252,6 +253,30 @@ namespace HHTools
         public AbstractResourceType CurrentResourceType { get; set; }
         public string NewExtension { get; set; }
         public string CurrentExtension { get; set; }
+
+        private void EnablePanelsForEdit()
+        {
+            _ListBoxProject_TextGeneral.ClearValue(ForegroundProperty);
+            _ListBoxProject_TextScene.ClearValue(ForegroundProperty);
+            _ListBoxProject_TextPaths.ClearValue(ForegroundProperty);
+            _ListBoxProject_TextUpgrader.ClearValue(ForegroundProperty);
+            _ListBoxAssets_TextPaths.ClearValue(ForegroundProperty);
+            _ListBoxAssets_TextExtensions.ClearValue(ForegroundProperty);
+
+            _PanelGeneralContents.IsEnabled = true;
+            _PanelSceneContents.IsEnabled = true;
+            _PanelProjectPathsContents.IsEnabled = true;
+            _PanelUpgraderContents.IsEnabled = true;
+            _PanelResourcePathsContents.IsEnabled = true;
+            _PanelResourceExtensionsContents.IsEnabled = true;
+
+            _PanelGeneralWarn.Visibility = Visibility.Collapsed;
+            _PanelSceneWarn.Visibility = Visibility.Collapsed;
+            _PanelProjectPathsWarn.Visibility = Visibility.Collapsed;
+            _PanelUpgraderWarn.Visibility = Visibility.Collapsed;
+            _PanelResourcePathsWarn.Visibility = Visibility.Collapsed;
+            _PanelResourceExtensionsWarn.Visibility = Visibility.Collapsed;
+        }
 
         /// <summary>
         /// Read-only view: General, Scene, project Paths, Upgrader, asset Paths and Extensions are
