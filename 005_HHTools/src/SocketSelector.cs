@@ -40,7 +40,7 @@ namespace HHTools
                 // If the parent object is not a certain type then we shouldn't do any operation.
                 HHBaseObject parentObj = property.Attributes as HHBaseObject;
                 // if count is above zero, the object is a 3D layer and what we want.
-                if (parentObj.BaseClassHandlers.Where(c => c.PublishedName == "CNEdEditorBackdrop_Layer3D").ToList().Count > 0)
+                if (parentObj != null && parentObj.BaseClassHandlers.Where(c => c.PublishedName == "CNEdEditorBackdrop_Layer3D").ToList().Count > 0)
                 {
                     // Create the combo box.
                     m_ComboBox = new ComboBox();
