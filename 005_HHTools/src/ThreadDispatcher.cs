@@ -93,10 +93,17 @@ namespace HHTools
 
                 foreach (var task in taskListC)
                 {
-                    if (task.IsDynamic)
-                        task.Result = task.Func.DynamicInvoke(task.Args.ToArray());
-                    else
-                        task.Result = DirectInvoker.InvokeDirect(task.Func.Method, task.Func.Target, task.Args.ToArray());
+                    try
+                    {
+                        if (task.IsDynamic)
+                            task.Result = task.Func.DynamicInvoke(task.Args.ToArray());
+                        else
+                            task.Result = DirectInvoker.InvokeDirect(task.Func.Method, task.Func.Target, task.Args.ToArray());
+                    }
+                    catch (Exception ex)
+                    {
+                        FileLogger.Instance.AddMessageLog(ELogSeverity.Error, "ThreadDispatcher", ex.ToString());
+                    }
                 }
                 // Calls queued during this pass move to BTaskList and run on the next pass, not in
                 // this one.
@@ -114,10 +121,18 @@ namespace HHTools
                 TaskList.Clear();
                 foreach (var task in taskList)
                 {
-                    if (task.IsDynamic)
-                        task.Result = task.Func.DynamicInvoke(task.Args.ToArray());
-                    else
-                        task.Result = DirectInvoker.InvokeDirect(task.Func.Method, task.Func.Target, task.Args.ToArray());
+                    try
+                    {
+                        if (task.IsDynamic)
+                            task.Result = task.Func.DynamicInvoke(task.Args.ToArray());
+                        else
+                            task.Result = DirectInvoker.InvokeDirect(task.Func.Method, task.Func.Target, task.Args.ToArray());
+                    }
+                    catch (Exception ex)
+                    {
+                        FileLogger.Instance.AddMessageLog(ELogSeverity.Error, "ThreadDispatcher", ex.ToString());
+                        task.Result = null;
+                    }
                     // Only waiting tasks are published; BeginInvoke results are dropped.
                     if (task.IsWaiting)
                         lock (ResultList) ResultList.Add(task);
@@ -139,8 +154,8 @@ namespace HHTools
         }
         public object QueryResult(HHTask t)
         {
-            // Busy-waits with no timeout; if the delegate throws on the worker, the task is never
-            // added here and this loop never ends.
+            // Busy-waits with no timeout; if the delegate throws on the worker, the task is still
+            // added here with a null result.
             while (true)
             {
                 lock (ResultList)
