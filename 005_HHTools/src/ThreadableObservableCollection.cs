@@ -56,10 +56,9 @@ namespace HHTools
             }
             else
             {
-                // BeginInvoke returns at once. From a worker thread the insert has not happened
-                // when this returns, so a Count read right after can be stale. The index is
-                // applied to the list as it stands when the queued call runs.
-                currentDispatcher.BeginInvoke(new Action<int, T>(this.InsertItem), index, item);
+                // Invoke waits until the insert has run on the dispatcher thread, so the next
+                // index computed from the list sees this insert.
+                currentDispatcher.Invoke(new Action<int, T>(this.InsertItem), index, item);
             }
         }
 
@@ -83,9 +82,9 @@ namespace HHTools
             }
             else
             {
-                // A queued removal keeps the index given now and applies it to the list as it is
-                // when the call runs. Queued calls run in the order they were made.
-                currentDispatcher.BeginInvoke(new Action<int>(this.RemoveItem), index);
+                // Invoke waits until the removal has run on the dispatcher thread, so the next
+                // index computed from the list sees this removal.
+                currentDispatcher.Invoke(new Action<int>(this.RemoveItem), index);
             }
         }
 
@@ -98,6 +97,18 @@ namespace HHTools
             else
             {
                 currentDispatcher.BeginInvoke(new Action<int, T>(this.SetItem), index, item);
+            }
+        }
+
+        protected override void MoveItem(int oldIndex, int newIndex)
+        {
+            if (currentDispatcher.CheckAccess())
+            {
+                base.MoveItem(oldIndex, newIndex);
+            }
+            else
+            {
+                currentDispatcher.BeginInvoke(new Action<int, int>(this.MoveItem), oldIndex, newIndex);
             }
         }
 
