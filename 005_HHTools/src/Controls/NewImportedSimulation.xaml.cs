@@ -205,9 +205,9 @@ namespace HHTools.Controls
             set
             {
                 this._InfoText = value;
-                // Ok enabling follows whichever of InfoText or TargetFilename was edited last.
-                // Enter still requires both.
-                this._Ok.IsEnabled = !string.IsNullOrEmpty(_InfoText);
+                // Ok is enabled only while the file name is filled in. Enter also requires the
+                // info text.
+                this._Ok.IsEnabled = !string.IsNullOrEmpty(_TargetFilenameStr);
                 this.OnPropertyChanged("InfoText");
             }
         }
