@@ -1,6 +1,7 @@
 using HHActions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Xml;
 
@@ -76,8 +77,8 @@ namespace HHTools.BaseObjects.Actions {
         public override void ProtectedSerialize() {
             AddXmlAttribute("Type", ActionName);
             AddXmlAttribute("Name", Name);
-            AddXmlAttribute("OldPos", OldPos.ToString());
-            AddXmlAttribute("NewPos", NewPos.ToString());
+            AddXmlAttribute("OldPos", OldPos.ToString(CultureInfo.InvariantCulture));
+            AddXmlAttribute("NewPos", NewPos.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>
