@@ -69,7 +69,7 @@ namespace HHTools
                 string newPkfxVersion = VersionString();
                 // Guarded by the version header, because scaling by sqrt(0.5) more than once would
                 // keep shrinking Strength.
-                if (oldHeaderValue.CompareTo(oldHeaderKeyword) != 0 || oldHeader.CompareTo(newPkfxVersion) < 0)
+                if (oldHeaderValue.CompareTo(oldHeaderKeyword) != 0 || (Version.TryParse(oldHeader, out Version vFile) ? vFile < Revision : oldHeader.CompareTo(newPkfxVersion) < 0))
                 {
                     newfiletxt = _Upgrade(newfiletxt);
 
