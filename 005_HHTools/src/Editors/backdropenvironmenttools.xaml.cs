@@ -453,11 +453,13 @@ namespace HHTools.Editors
                 {
                     // Up/Down move between leaves through BNode_Utils. Handled stops the
                     // TreeView's own navigation.
-                    if (e.Key == System.Windows.Input.Key.Up) m_CurrentNode = BNode_Utils.GetLeaveAbove(m_CurrentNode);
-                    else if (e.Key == System.Windows.Input.Key.Down) m_CurrentNode = BNode_Utils.GetLeaveBelow(m_CurrentNode);
+                    BackdropNode next = null;
+                    if (e.Key == System.Windows.Input.Key.Up) next = BNode_Utils.GetLeaveAbove(m_CurrentNode);
+                    else if (e.Key == System.Windows.Input.Key.Down) next = BNode_Utils.GetLeaveBelow(m_CurrentNode);
 
-                    m_CurrentNode.IsSelected = true;
-                    m_CurrentNode.OnSelect();
+                    // Selecting the node raises the tree's selection change, whose handler
+                    // unselects the old node, updates the current node and selects the new one.
+                    next.IsSelected = true;
                     e.Handled = true;
                 }
             }
