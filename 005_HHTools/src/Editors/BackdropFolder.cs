@@ -58,6 +58,8 @@ namespace HHTools.Editors
         {
             // Child nodes are always rebuilt from the stored list, so the list field is the only
             // source of truth for order.
+            foreach (var child in Childs.OfType<SceneLayers3D>())
+                child.UnhookNotifiers();
             Childs.Clear();
 
             var refChildList = BaseObject[ChildListFieldName].Value as HHBaseObjectArrayLink;
@@ -82,10 +84,12 @@ namespace HHTools.Editors
                 Console.WriteLine("Exception occured : " + e.Message);
             }
 
-            // Each call adds the handler again, so repeated fills stack duplicate expansion
-            // notifications.
+            // The handler is removed first, so repeated fills keep a single subscription.
             if (ParentNode != null && ParentNode.BaseObject != null)
+            {
+                ParentNode.BaseObject[IsExpandedFieldName].Notifiers -= OnExpandedModified;
                 ParentNode.BaseObject[IsExpandedFieldName].Notifiers += OnExpandedModified;
+            }
 
             m_ComEditor.IsDirty = true;
         }
@@ -176,7 +180,7 @@ namespace HHTools.Editors
                 var backdropObj = childObjRef.BaseObject;
                 // Only children whose handler name contains the backdrop handler prefix count when
                 // checking whether a layer name is taken.
-                if ((backdropObj.HandlerName.Contains("CNEdEditorBackdrop")) && (backdropObj["LayerName"].Value == name))
+                if (backdropObj != null && (backdropObj.HandlerName.Contains("CNEdEditorBackdrop")) && (backdropObj["LayerName"].Value == name))
                     return true;
             }
             return false;
