@@ -62,8 +62,8 @@ namespace HHTools
                     // Throws if the stripped header is shorter than "Version". The exception is
                     // caught below, and the file counts as failed.
                     oldHeaderValue = oldHeader.Substring( 0 , oldHeaderKeyword.Length );
-                    int lemom1 = oldHeader.IndexOf( "=");
-                    oldHeader = oldHeader.Substring( lemom1 + 1 , oldHeader.Length - lemom1 - 1 );
+                    int equalsIdx = oldHeader.IndexOf( "=");
+                    oldHeader = oldHeader.Substring( equalsIdx + 1 , oldHeader.Length - equalsIdx - 1 );
                 }
                 string newPkfxVersion = VersionString();
                 // Upgrades when there is no Version header, or when the old version string sorts

@@ -63,8 +63,8 @@ namespace HHTools
                     oldHeader = newfiletxt.Substring(0, idx1);
                     oldHeader = Regex.Replace(oldHeader, @"\s+", "");
                     oldHeaderValue = oldHeader.Substring(0, oldHeaderKeyword.Length);
-                    int lemom1 = oldHeader.IndexOf("=");
-                    oldHeader = oldHeader.Substring(lemom1 + 1, oldHeader.Length - lemom1 - 1);
+                    int equalsIdx = oldHeader.IndexOf("=");
+                    oldHeader = oldHeader.Substring(equalsIdx + 1, oldHeader.Length - equalsIdx - 1);
                 }
                 string newPkfxVersion = VersionString();
                 // Files whose header is already at or above the current version are skipped. This

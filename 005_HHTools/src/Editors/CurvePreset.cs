@@ -30,10 +30,10 @@ namespace HHTools.Editors
             {
                 // Any write or serialization failure is shown to the user rather than thrown. If
                 // an exception occurs, the writer is not closed.
-                System.IO.StreamWriter sqlw = new System.IO.StreamWriter(path);
+                System.IO.StreamWriter writer = new System.IO.StreamWriter(path);
                 System.Xml.Serialization.XmlSerializer xms = new System.Xml.Serialization.XmlSerializer(this.GetType());
-                xms.Serialize(sqlw, this);
-                sqlw.Close();
+                xms.Serialize(writer, this);
+                writer.Close();
             }
             catch
             {

@@ -116,24 +116,24 @@ namespace HHTools.Editors
             }
             else
             { 
-                List<HHBaseObject> NXFF_DrawingCurve_Datas = AsyncBaseObjectMergeFileResult.WaitingMergeFiles(CurveEditor.NativeEditor.File, CurrentCurvePreset.SavedBlockData);
-                if (NXFF_DrawingCurve_Datas.Count > 0)
+                List<HHBaseObject> presetCurves = AsyncBaseObjectMergeFileResult.WaitingMergeFiles(CurveEditor.NativeEditor.File, CurrentCurvePreset.SavedBlockData);
+                if (presetCurves.Count > 0)
                 {
-                    HHBaseObject NXFF_DrawingCurve_Data = NXFF_DrawingCurve_Datas[0];
-                    List<HHBaseObject> resources = new List<HHBaseObject>() { CurveEditor.EditableResource, NXFF_DrawingCurve_Datas[0] };
+                    HHBaseObject presetCurve = presetCurves[0];
+                    List<HHBaseObject> resources = new List<HHBaseObject>() { CurveEditor.EditableResource, presetCurves[0] };
                     List<KeyValuePair<string, List<HHBaseObjectField>>> list = HHBaseObject.GetCommonFields(resources).ToList();
                     foreach (KeyValuePair<string, List<HHBaseObjectField>> field in list)
                     {
                         // A different ValueType changes the curve dimension instead of copying the
                         // value: 0 gives 1, 1 gives 2, 2 gives 3, and anything else gives 4.
-                        if (field.Key == "ValueType" && ((dynamic)NXFF_DrawingCurve_Data[field.Key].Value) != ((dynamic)CurveEditor.EditableResource[field.Key].Value))
+                        if (field.Key == "ValueType" && ((dynamic)presetCurve[field.Key].Value) != ((dynamic)CurveEditor.EditableResource[field.Key].Value))
                         {
                             int dimention = 4;
-                            if (((dynamic)NXFF_DrawingCurve_Data[field.Key].Value) == 0)
+                            if (((dynamic)presetCurve[field.Key].Value) == 0)
                                 dimention = 1;
-                            else if (((dynamic)NXFF_DrawingCurve_Data[field.Key].Value) == 1)
+                            else if (((dynamic)presetCurve[field.Key].Value) == 1)
                                 dimention = 2;
-                            else  if (((dynamic)NXFF_DrawingCurve_Data[field.Key].Value) == 2)
+                            else  if (((dynamic)presetCurve[field.Key].Value) == 2)
                                 dimention = 3;
                             CurveEditor.OnSetDimension(dimention);
                         }
@@ -141,15 +141,15 @@ namespace HHTools.Editors
                         {
                             // Values are copied only when both sides hold the same runtime type,
                             // so fields whose types do not match are left unchanged.
-                            if (((dynamic)NXFF_DrawingCurve_Data[field.Key].Value).GetType() == ((dynamic)CurveEditor.EditableResource[field.Key].Value).GetType())
+                            if (((dynamic)presetCurve[field.Key].Value).GetType() == ((dynamic)CurveEditor.EditableResource[field.Key].Value).GetType())
                             {
-                                CurveEditor.EditableResource[field.Key].Value = NXFF_DrawingCurve_Data[field.Key].Value;
+                                CurveEditor.EditableResource[field.Key].Value = presetCurve[field.Key].Value;
                             }
                         }
                     }
                     // The objects created by the merge serve only as a source and are deleted once
                     // their values have been copied.
-                    foreach (HHBaseObject obj in NXFF_DrawingCurve_Datas)
+                    foreach (HHBaseObject obj in presetCurves)
                         obj.Delete();
                     CurveEditor.NativeEditor.AsyncInvokeDelegate("RefreshFromSource");
                 }
@@ -182,11 +182,11 @@ namespace HHTools.Editors
 
         private void OnCaptureCurve(object sender, RoutedEventArgs e)
         {
-            List<HHBaseObject> NXFF_DrawingCurve_Datas = new List<HHBaseObject>();
-            NXFF_DrawingCurve_Datas.Add(CurveEditor.EditableResource);
+            List<HHBaseObject> curves = new List<HHBaseObject>();
+            curves.Add(CurveEditor.EditableResource);
             // Stores the current curve as serialized data. Clearing IsGeneratedFromScript makes OK
             // apply this data instead of the script.
-            CurrentCurvePreset.SavedBlockData = HHBaseObjectManager.Instance.ConvertToString(NXFF_DrawingCurve_Datas);
+            CurrentCurvePreset.SavedBlockData = HHBaseObjectManager.Instance.ConvertToString(curves);
             CurrentCurvePreset.IsGeneratedFromScript = false;
             CurrentCurvePreset.Save();
         }

@@ -115,17 +115,17 @@ namespace HHTools.Editors
         /// </summary>
         public DisasInstructionData(string srcLine)
         {
-            int locc0 = srcLine.IndexOf('@');
-            int locc1 = srcLine.IndexOf('-', locc0 + 1);
-            int locc2 = srcLine.IndexOf(':', locc1 + 1);
-            int locc3 = srcLine.IndexOf('[', locc2 + 1);
-            int locc4 = srcLine.IndexOf(']', locc3 + 1);
+            int atIdx = srcLine.IndexOf('@');
+            int dashIdx = srcLine.IndexOf('-', atIdx + 1);
+            int colonIdx = srcLine.IndexOf(':', dashIdx + 1);
+            int openIdx = srcLine.IndexOf('[', colonIdx + 1);
+            int closeIdx = srcLine.IndexOf(']', openIdx + 1);
 
-            Line = int.Parse(srcLine.Substring(locc0 + 1, locc1 - locc0 - 1));
-            AddressHex = srcLine.Substring(locc1 + 1, locc2 - locc1 - 1);
-            Instr = srcLine.Substring(locc4 + 1);
+            Line = int.Parse(srcLine.Substring(atIdx + 1, dashIdx - atIdx - 1));
+            AddressHex = srcLine.Substring(dashIdx + 1, colonIdx - dashIdx - 1);
+            Instr = srcLine.Substring(closeIdx + 1);
 
-            string cyc = srcLine.Substring(0, locc0);
+            string cyc = srcLine.Substring(0, atIdx);
             CyclesInt = int.Parse(cyc);
             // Cycles come in tenths, so 237 shows as "23.7" and 5 as "0.5".
             Cycles = (CyclesInt/10).ToString() + "." + (CyclesInt % 10).ToString();
@@ -133,7 +133,7 @@ namespace HHTools.Editors
             // Only the first letter of the upper-cased reason counts, so "stream" and "S" both
             // mean Stream. An empty or unknown reason leaves Type null and the line not
             // significant.
-            string reason = srcLine.Substring(locc3 + 1, locc4 - (locc3 + 1)).ToUpper();
+            string reason = srcLine.Substring(openIdx + 1, closeIdx - (openIdx + 1)).ToUpper();
             IsSignificant = false;
             if (reason.Length < 1) return;
             if (reason[0] == 'S')

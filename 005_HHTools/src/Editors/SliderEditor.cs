@@ -224,15 +224,15 @@ namespace HHTools.Editors
 				}
 				else
 				{
-                    dynamic osav = o;
-                    int iaram = 0;
+                    dynamic values = o;
+                    int sliderIdx = 0;
                     // Items are assigned to the sliders in order. The source must yield no more
                     // items than Dimension, and sliders past the last item keep their current
                     // values.
-                    foreach (dynamic o2 in osav)
+                    foreach (dynamic o2 in values)
                     {
                         {
-                            SliderValueControl sliderValueControl = (SliderValueControl)this.m_Sliders[iaram++];
+                            SliderValueControl sliderValueControl = (SliderValueControl)this.m_Sliders[sliderIdx++];
                             sliderValueControl.Value = ConvertValueIFN(o2);
                         }
 					}
