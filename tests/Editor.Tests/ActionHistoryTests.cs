@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Editor.Tests
 {
-    public class BaseObjectsConversionTests
+    public class ActionHistoryTests
     {
         class Step : AbstractAction
         {
