@@ -157,7 +157,7 @@ namespace HHTools
         {
             get
             {
-                return (object)GetValue(HeaderContentProperty);
+                return GetValue(HeaderContentProperty);
             }
             set
             {
@@ -187,7 +187,7 @@ namespace HHTools
         {
             get
             {
-                return (object)GetValue(PanelContentProperty);
+                return GetValue(PanelContentProperty);
             }
             set
             {
@@ -218,7 +218,7 @@ namespace HHTools
         {
             get
             {
-                return (object)GetValue(ExtendedContentProperty);
+                return GetValue(ExtendedContentProperty);
             }
             set
             {

@@ -67,7 +67,7 @@ namespace HHTools
             {
                 float diff = (float)(CurrentValue - InitialValue);
                 float value;
-                value = (float)diff / RangeValue * ContainerWidthDiv2;
+                value = diff / RangeValue * ContainerWidthDiv2;
 
                 if (value > 0)
                 {
@@ -83,7 +83,7 @@ namespace HHTools
                     value = 0;
                 }
 
-                return (float)(value);
+                return value;
             }
             // Maps a pixel to a value: (offset - half) / half * RangeValue + InitialValue. With
             // half 100, range 1 and initial 0, offset 150 gives 0.5 and offset 0 gives -1. The
@@ -94,12 +94,12 @@ namespace HHTools
 
                 float diff = (float)(value - ContainerWidthDiv2);
                 float choice;
-                choice = ContainerWidthDiv2 > 0 ? (float)diff / ContainerWidthDiv2 * RangeValue : 0;
+                choice = ContainerWidthDiv2 > 0 ? diff / ContainerWidthDiv2 * RangeValue : 0;
 
                 choice += InitialValue;
                 // ValueChanged is called without a null check, so it must be assigned before any
                 // mouse input or SetValues. The old value is CurrentValue before the update.
-                ValueChanged(this, new RoutedPropertyChangedEventArgs<float>(CurrentValue, (float)choice));
+                ValueChanged(this, new RoutedPropertyChangedEventArgs<float>(CurrentValue, choice));
 
                 CurrentValue = choice;
 

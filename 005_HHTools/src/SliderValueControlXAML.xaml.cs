@@ -124,7 +124,7 @@ namespace HHTools
         public float Value
         {
             get { return (float)GetValue(ValueProperty); }
-            set { SetValue(ValueProperty, (float)value); }
+            set { SetValue(ValueProperty, value); }
         }
 
         void OnEventSliderChanged(object o, System.EventArgs e)

@@ -257,7 +257,7 @@ namespace HHTools
 
             if (it.IsDirectory)
             {
-                TargetParentNode = it as ContentBrowserItem;
+                TargetParentNode = it;
                 AttachAdorners(item, null, true);
                 return true;
             }
@@ -271,7 +271,7 @@ namespace HHTools
                     // the parent.
                     int parentIndex = ContentBrowser.Instance.ViewModel.FilteredContentFoldersFlat.IndexOf(it.Parent);
                     ListBoxExItem parentItem = (ListBoxExItem)_Treeview.ItemContainerGenerator.ContainerFromIndex(parentIndex);
-                    TargetParentNode = it as ContentBrowserItem;
+                    TargetParentNode = it;
                     AttachAdorners(parentItem, item, true);
                     return true;
                 }

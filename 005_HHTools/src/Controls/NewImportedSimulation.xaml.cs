@@ -513,7 +513,7 @@ namespace HHTools.Controls
             // The cursor is rounded to the nearest frame; 3.6 shows frame 4.
             float pc = Frames[index].ParticleCount;
             var MaxPointCount = (float)Editor.m_ProjectSettings.GlobalSettings.MaxSimCachePointCount;
-            var col = BrushFromPercentage((float)pc / MaxPointCount);
+            var col = BrushFromPercentage(pc / MaxPointCount);
 
             _FramePointCountText.Inlines.Clear();
             _FramePointCountText.Inlines.Add(new Run("Point count: ") { Foreground = Brushes.White });
@@ -552,7 +552,7 @@ namespace HHTools.Controls
             // The point budget is exceeded at equality; the peak must stay strictly below the
             // maximum.
             FileHasDecentPointCount = maxPC < MaxPointCount;
-            var col = BrushFromPercentage((float)maxPC / MaxPointCount);
+            var col = BrushFromPercentage(maxPC / MaxPointCount);
 
             _TotalPointCountText.Inlines.Clear();
             _TotalPointCountText.Inlines.Add(new Run("Max point count: ") { Foreground = Brushes.White });

@@ -318,9 +318,9 @@ namespace HHTools.Editors
         /// </summary>
         float GetRoundedValue(float value)
         {
-            float fValue = (float)value;
+            float fValue = value;
             float fSign = Math.Sign(fValue);
-            float fAbsValue = (float)Math.Abs(fValue);
+            float fAbsValue = Math.Abs(fValue);
             float fRounded = (float)Math.Ceiling(fAbsValue) * fSign;
             return fRounded;
         }

@@ -101,7 +101,7 @@ namespace HHTools.Editors
         {
             var file = this.BaseObject.File;
             file.ActionManager.CreateAndRegisterGlobalTransaction("Attribute MoveDown", "MoveDown Attribute Sampler");
-            var decField = EditorAttributes.DeclarationList["SamplerList"] as HHBaseObjectField;
+            var decField = EditorAttributes.DeclarationList["SamplerList"];
             var decllink = decField.Value as HHBaseObjectArrayLink;
 
             int i = 0;
@@ -139,7 +139,7 @@ namespace HHTools.Editors
         {
             var file = this.BaseObject.File;
             file.ActionManager.CreateAndRegisterGlobalTransaction("Attribute MoveDown", "MoveDown Attribute Sampler");
-            var decField = EditorAttributes.DeclarationList["SamplerList"] as HHBaseObjectField;
+            var decField = EditorAttributes.DeclarationList["SamplerList"];
             var decllink = decField.Value as HHBaseObjectArrayLink;
 
             // i is raised before the match test, so it ends one past the sampler's old index.

@@ -320,37 +320,37 @@ namespace HHTools.Editors
             dynamic snapView = NativeEditor["SnapViewToAxis"];
             // The sign gives the direction and the size picks the axis: 1 is right and -1 is left,
             // 2 is top and -2 is bottom, 3 is front and -3 is back.
-            snapView.Value = (int)1;
+            snapView.Value = 1;
         }
 
         public void OnSnapCamera_Left(object s, ExecutedRoutedEventArgs e)
         {
             dynamic snapView = NativeEditor["SnapViewToAxis"];
-            snapView.Value = (int)-1;
+            snapView.Value = -1;
         }
 
         public void OnSnapCamera_Top(object s, ExecutedRoutedEventArgs e)
         {
             dynamic snapView = NativeEditor["SnapViewToAxis"];
-            snapView.Value = (int)2;
+            snapView.Value = 2;
         }
 
         public void OnSnapCamera_Bottom(object s, ExecutedRoutedEventArgs e)
         {
             dynamic snapView = NativeEditor["SnapViewToAxis"];
-            snapView.Value = (int)-2;
+            snapView.Value = -2;
         }
 
         public void OnSnapCamera_Front(object s, ExecutedRoutedEventArgs e)
         {
             dynamic snapView = NativeEditor["SnapViewToAxis"];
-            snapView.Value = (int)3;
+            snapView.Value = 3;
         }
 
         public void OnSnapCamera_Back(object s, ExecutedRoutedEventArgs e)
         {
             dynamic snapView = NativeEditor["SnapViewToAxis"];
-            snapView.Value = (int)-3;
+            snapView.Value = -3;
         }
 
         public void OnPauseProfiler(object s, ExecutedRoutedEventArgs e)

@@ -126,14 +126,14 @@ namespace HHTools.Editors
                     {
                         // A different ValueType changes the curve dimension instead of copying the
                         // value: 0 gives 1, 1 gives 2, 2 gives 3, and anything else gives 4.
-                        if (field.Key == "ValueType" && ((dynamic)presetCurve[field.Key].Value) != ((dynamic)CurveEditor.EditableResource[field.Key].Value))
+                        if (field.Key == "ValueType" && presetCurve[field.Key].Value != CurveEditor.EditableResource[field.Key].Value)
                         {
                             int dimention = 4;
-                            if (((dynamic)presetCurve[field.Key].Value) == 0)
+                            if (presetCurve[field.Key].Value == 0)
                                 dimention = 1;
-                            else if (((dynamic)presetCurve[field.Key].Value) == 1)
+                            else if (presetCurve[field.Key].Value == 1)
                                 dimention = 2;
-                            else  if (((dynamic)presetCurve[field.Key].Value) == 2)
+                            else  if (presetCurve[field.Key].Value == 2)
                                 dimention = 3;
                             CurveEditor.OnSetDimension(dimention);
                         }
@@ -141,7 +141,7 @@ namespace HHTools.Editors
                         {
                             // Values are copied only when both sides hold the same runtime type,
                             // so fields whose types do not match are left unchanged.
-                            if (((dynamic)presetCurve[field.Key].Value).GetType() == ((dynamic)CurveEditor.EditableResource[field.Key].Value).GetType())
+                            if (presetCurve[field.Key].Value.GetType() == CurveEditor.EditableResource[field.Key].Value.GetType())
                             {
                                 CurveEditor.EditableResource[field.Key].Value = presetCurve[field.Key].Value;
                             }

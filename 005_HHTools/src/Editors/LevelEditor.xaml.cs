@@ -54,7 +54,7 @@ namespace HHTools.Editors
 			{
 				// Objects are looked up in the native editor's file, so the descriptor and
 				// container must live in that same file.
-				HHBaseObjectFile file = this.NativeEditor.File as HHBaseObjectFile;
+				HHBaseObjectFile file = this.NativeEditor.File;
 				var found = file.Objects.Find(o => o.IsTypeOf("CCMGameDescriptor"));
 				
 				if(found != null)

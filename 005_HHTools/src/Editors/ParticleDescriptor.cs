@@ -122,7 +122,7 @@ namespace HHTools.Editors
             {
                 if (Descriptor == null)
                     return false;
-                return Descriptor["Visible"].Value as dynamic;
+                return Descriptor["Visible"].Value;
             }
             set
             {
@@ -151,7 +151,7 @@ namespace HHTools.Editors
                     return null;
 
                 var field = Parent.BaseObject["Descriptor"];
-                var link = field.Value as dynamic;
+                var link = field.Value;
                 return link.BaseObject;
             }
         }
@@ -163,7 +163,7 @@ namespace HHTools.Editors
                     return null;
               
                 var               field = Descriptor["SpawnEvaluator"];
-                var               link = field.Value as dynamic;
+                var               link = field.Value;
                 // An empty link, or a target that is not an expression node, yields null instead
                 // of an unrelated object.
                 if (string.IsNullOrEmpty(link.TargetPath)
@@ -183,7 +183,7 @@ namespace HHTools.Editors
                     return null;
 
                 var         field = Descriptor["Renderer"];
-                var         link = field.Value as dynamic;
+                var         link = field.Value;
                 // An empty target path means no renderer is assigned.
                 if (!string.IsNullOrEmpty(link.TargetPath))
                     return link.BaseObject;
@@ -264,7 +264,7 @@ namespace HHTools.Editors
             else if (particleEffect != null)
             {
                 var attribs = particleEffect["CustomAttributes"];
-                var link = attribs.Value as dynamic;
+                var link = attribs.Value;
                 if (link != null && link.BaseObject != null)
                 {
                     HHBaseObjectField render = link.BaseObject["SamplerList"];
@@ -303,7 +303,7 @@ namespace HHTools.Editors
         {
             if (States != null)
             {
-                var arr = States.Value as dynamic;
+                var arr = States.Value;
 
                 foreach (var link in arr)
                 {

@@ -977,7 +977,7 @@ namespace HHTools.Editors
                 meshNode.Last().BaseObject["Normal"].Value = normal;
                 meshNode.Last().BaseObject["Specular"].Value = specular;
                 meshNode.Last().BaseObject["Mesh"].Value = resourcePath;
-                meshNode.Last().BaseObject["SubMeshId"].Value = (int)-1;
+                meshNode.Last().BaseObject["SubMeshId"].Value = -1;
                 meshNode.Last().BaseObject["MaterialParametersFields"].Value = customMaterialFieldSelectors;
             }
         }

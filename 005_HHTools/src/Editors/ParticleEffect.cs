@@ -290,7 +290,7 @@ namespace HHTools.Editors
 			{
 				HHResources.AsyncBaseObjectResult asyncAttributeList = new HHResources.AsyncBaseObjectResult();
 				HHResources.HHBaseObjectManager.Instance.BaseObjectAndCreateIFN.Invoke(BaseObject.File.Path + @"/_GlobalAttributes", asyncAttributeList);
-				retList = (HHResources.HHBaseObject)asyncAttributeList.GetObject();
+				retList = asyncAttributeList.GetObject();
 				if (retList == null)
 				{
 					retList = HHResources.AsyncBaseObjectResult.WaitingNewBaseObject(BaseObject.File, @"CParticleAttributeList", @"_GlobalAttributes", new Point());

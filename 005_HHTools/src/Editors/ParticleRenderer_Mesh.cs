@@ -98,7 +98,7 @@ namespace HHTools.Editors
 		{
 			List<AbstractNode> list = new List<AbstractNode>();
 			HHBaseObjectField hHBaseObjectField = BaseObject["Meshes"];
-			foreach (dynamic item in hHBaseObjectField.Value as dynamic)
+			foreach (dynamic item in hHBaseObjectField.Value)
 			{
 				// Links whose object is missing or destroyed get no child node, and child indices
 				// stay contiguous.

@@ -211,7 +211,7 @@ namespace HHTools.Editors
 				Interlocked.Increment(ref this._UpdateSource);
 				if (this.Attribute.Dimension == 1)
 				{
-					((SliderValueControl)this.m_Sliders[0]).Value = this.ConvertValueIFN(o);
+					this.m_Sliders[0].Value = this.ConvertValueIFN(o);
 				}
 				else if (this.Property.PropertyType != typeof(HHBaseObjectVector<float>))
 				{
@@ -232,7 +232,7 @@ namespace HHTools.Editors
                     foreach (dynamic o2 in values)
                     {
                         {
-                            SliderValueControl sliderValueControl = (SliderValueControl)this.m_Sliders[sliderIdx++];
+                            SliderValueControl sliderValueControl = this.m_Sliders[sliderIdx++];
                             sliderValueControl.Value = ConvertValueIFN(o2);
                         }
 					}
@@ -281,42 +281,42 @@ namespace HHTools.Editors
 				Interlocked.Increment(ref this._UpdateSource);
 				if (this.Attribute.Dimension == 1)
 				{
-					float valueOnMouseDown = ((SliderValueControl)this.m_Sliders[0]).ValueOnMouseDown;
-					float value = ((SliderValueControl)this.m_Sliders[0]).Value;
+					float valueOnMouseDown = this.m_Sliders[0].ValueOnMouseDown;
+					float value = this.m_Sliders[0].Value;
 					if (this.Property.PropertyType == typeof(int))
 					{
                         if (this.m_ValidateValue)
                         {
-                            ((dynamic)this.Property.ReferenceField).UpdateValueAndAddIFNSDlider(_SafeConvert_ToInt32(valueOnMouseDown, 0));
+                            this.Property.ReferenceField.UpdateValueAndAddIFNSDlider(_SafeConvert_ToInt32(valueOnMouseDown, 0));
                         }
-                        ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
+                        this.Property.ReferenceField.ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
                         // Convert.ToInt32 rounds to the nearest whole number, with ties going to
                         // the even one, so 2.5 gives 2 and 3.5 gives 4. If the slider value cannot
                         // be converted, the mouse-down value is used, and failing that, 0.
                         this.Property.Value = _SafeConvert_ToInt32(value, _SafeConvert_ToInt32(valueOnMouseDown, 0));
-                        ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.InvokeEndLastTransaction();
+                        this.Property.ReferenceField.ParentObject.File.ActionManager.InvokeEndLastTransaction();
                     }
 					else if (this.Property.PropertyType == typeof(uint))
 					{
                         if (this.m_ValidateValue)
                         {
-                            ((dynamic)this.Property.ReferenceField).UpdateValueAndAddIFNSDlider(_SafeConvert_ToUInt32(valueOnMouseDown, 0));
+                            this.Property.ReferenceField.UpdateValueAndAddIFNSDlider(_SafeConvert_ToUInt32(valueOnMouseDown, 0));
                         }
-                        ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
+                        this.Property.ReferenceField.ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
                         // Values from -0.5 upward round to 0 or more. A value such as -1 throws
                         // inside the converter, so the mouse-down value is stored instead.
                         this.Property.Value = (_SafeConvert_ToUInt32(value, _SafeConvert_ToUInt32(valueOnMouseDown, 0)));
-                        ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.InvokeEndLastTransaction();
+                        this.Property.ReferenceField.ParentObject.File.ActionManager.InvokeEndLastTransaction();
                     }
 					else
 					{
                         if (this.m_ValidateValue)
                         {
-                            ((dynamic)this.Property.ReferenceField).UpdateValueAndAddIFNSDlider(valueOnMouseDown);
+                            this.Property.ReferenceField.UpdateValueAndAddIFNSDlider(valueOnMouseDown);
                         }
-                        ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
+                        this.Property.ReferenceField.ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
                         this.Property.Value = (value);
-                        ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.InvokeEndLastTransaction();
+                        this.Property.ReferenceField.ParentObject.File.ActionManager.InvokeEndLastTransaction();
                     }
 				}
 				else
@@ -376,11 +376,11 @@ namespace HHTools.Editors
                     // Multi-slider commits pass each slider's OldValue, not its ValueOnMouseDown.
                     if (this.m_ValidateValue)
                     {
-                        ((dynamic)this.Property.ReferenceField).UpdateValueAndAddIFNSDlider((dynamic)oldValue);
+                        this.Property.ReferenceField.UpdateValueAndAddIFNSDlider((dynamic)oldValue);
                     }
-                    ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
+                    this.Property.ReferenceField.ParentObject.File.ActionManager.CreateAndRegisterGlobalTransaction("ValidateField", "ValidateField " + Property.DisplayName, null);
                     this.Property.Value = newValue;
-                    ((dynamic)this.Property.ReferenceField).ParentObject.File.ActionManager.InvokeEndLastTransaction();
+                    this.Property.ReferenceField.ParentObject.File.ActionManager.InvokeEndLastTransaction();
                 }
 				// The guard is not released here; _OnFinishUpdateSource does it later.
 				DispatcherHelper.PKThread.BeginInvoke(new Action(this._OnFinishUpdateSource), new object[0]);

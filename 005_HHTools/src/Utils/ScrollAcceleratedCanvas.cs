@@ -38,7 +38,7 @@ namespace HHTools.Utils
         }
         public static readonly DependencyProperty ScrollableAreaClipXProperty =
             DependencyProperty.Register("ScrollableAreaClipX", typeof(double), typeof(ScrollAcceleratedCanvas),
-            new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
 
         // Defines the Y value of the scrollable area clip rectangle.
         public double ScrollableAreaClipY
@@ -48,7 +48,7 @@ namespace HHTools.Utils
         }
         public static readonly DependencyProperty ScrollableAreaClipYProperty =
             DependencyProperty.Register("ScrollableAreaClipY", typeof(double), typeof(ScrollAcceleratedCanvas),
-            new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
 
         // Defines the Width of the scrollable area clip rectangle.
         public double ScrollableAreaClipWidth
@@ -58,7 +58,7 @@ namespace HHTools.Utils
         }
         public static readonly DependencyProperty ScrollableAreaClipWidthProperty =
             DependencyProperty.Register("ScrollableAreaClipWidth", typeof(double), typeof(ScrollAcceleratedCanvas),
-            new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
 
         // Defines the Height of the scrollable area clip rectangle.
         public double ScrollableAreaClipHeight
@@ -68,7 +68,7 @@ namespace HHTools.Utils
         }
         public static readonly DependencyProperty ScrollableAreaClipHeightProperty =
             DependencyProperty.Register("ScrollableAreaClipHeight", typeof(double), typeof(ScrollAcceleratedCanvas),
-            new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
+            new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsRender, ScrollableAreaClipChanged));
 
 
         /// <summary>
