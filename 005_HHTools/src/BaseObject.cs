@@ -58,8 +58,7 @@ namespace HHTools
 		public string BasebjectPath()
 		{
 			if (string.IsNullOrEmpty(BaseObjectFile_Path) || string.IsNullOrEmpty(BaseObject_Name)) return null;
-			string FullPath = UTPath.Join(BaseObjectFile_Path, BaseObject_Name);
-			return FullPath;
+			return UTPath.Join(BaseObjectFile_Path, BaseObject_Name);
 		}
 
 		HHBaseObject _BaseObject;

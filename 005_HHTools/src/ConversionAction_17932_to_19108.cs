@@ -605,8 +605,7 @@ namespace HHTools
 
             // The existence check above already returns true when the file is missing.
             // RenameFileInFolder checks again.
-            bool ret = RenameFileInFolder(basePath, "ProjectSettings.xml", "PopcornSettings.xml", logger);
-            return ret;
+            return RenameFileInFolder(basePath, "ProjectSettings.xml", "PopcornSettings.xml", logger);
         }
 
 

@@ -112,9 +112,7 @@ namespace HHTools
             float newValue = 1.0f / a;
 
             String valStr = String.Format(CultureInfo.InvariantCulture, "{0:e7}", newValue);
-            string res = match.Groups["begin"].ToString() + valStr + match.Groups["end"].ToString();
-
-            return res;
+            return match.Groups["begin"].ToString() + valStr + match.Groups["end"].ToString();
         }
 
         private string _Upgrade(string fileTxt)

@@ -99,9 +99,7 @@ namespace HHTools
             float newValue = a * (float)Math.Sqrt(0.5);
 
             String valStr = String.Format(CultureInfo.InvariantCulture, "{0:e7}", newValue);
-            string res = match.Groups["begin"].ToString() + valStr + match.Groups["end"].ToString();
-
-            return res;
+            return match.Groups["begin"].ToString() + valStr + match.Groups["end"].ToString();
         }
 
         /// <summary>

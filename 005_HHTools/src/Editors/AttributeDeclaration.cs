@@ -321,8 +321,7 @@ namespace HHTools.Editors
             float fValue = value;
             float fSign = Math.Sign(fValue);
             float fAbsValue = Math.Abs(fValue);
-            float fRounded = (float)Math.Ceiling(fAbsValue) * fSign;
-            return fRounded;
+            return (float)Math.Ceiling(fAbsValue) * fSign;
         }
 
 

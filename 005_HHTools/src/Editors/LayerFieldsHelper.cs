@@ -178,8 +178,7 @@ namespace HHTools.Editors
             // - second, non SimCacheField
             // - third, non non-editable
             // - last, private
-            List<ParticleField> lSortedFieldList = new List<ParticleField>(newFieldList.OrderBy(x => x.FieldName).OrderBy(x => x.IsSimCacheField).OrderBy(x => !x.IsEditable).OrderBy(x => x.IsPrivate == true));
-            return lSortedFieldList;
+            return new List<ParticleField>(newFieldList.OrderBy(x => x.FieldName).OrderBy(x => x.IsSimCacheField).OrderBy(x => !x.IsEditable).OrderBy(x => x.IsPrivate == true));
         }
 
         /// <summary>

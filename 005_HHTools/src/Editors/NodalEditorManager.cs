@@ -98,8 +98,7 @@ namespace HHTools.Editors
 
         public NodalEditorDock FocusBlockAndAddWorkspaceIFN(HHBaseObject obj)
         {
-            NodalEditorDock editorDock = AddWorkspaceIFN(obj.File.Path);
-            return editorDock;
+            return AddWorkspaceIFN(obj.File.Path);
         }
 
         /// <summary>

@@ -66,8 +66,7 @@ namespace HHTools.Editors
             {
                 // Only the properties in the "Audio Environment" category are shown; a new grid is
                 // built on each refresh.
-                PropertyGrid PG = new PropertyGrid() { SelectedObject = HBOProperties.BuildPropertyItems(BaseObject).Where(r => r.Category == "Audio Environment").ToList() };
-                return PG;
+                return new PropertyGrid() { SelectedObject = HBOProperties.BuildPropertyItems(BaseObject).Where(r => r.Category == "Audio Environment").ToList() };
             }
 
             // With no base object, no panel is shown.

@@ -137,9 +137,7 @@ namespace HHTools.Editors
 
             // Example: ZoomFactor 5 gives scale exp(-1) ≈ 0.37 and ZoomFactor -5 gives exp(1) ≈
             // 2.72. The input is clamped to ±1000 before the exponent.
-            float scaleF = (float)Math.Exp(0.2f * zoom);
-
-            return scaleF;
+            return (float)Math.Exp(0.2f * zoom);
         }
 
         void OnRefreshField()

@@ -58,8 +58,7 @@ namespace HHTools.Editors
 
         public override System.Windows.Controls.Panel RefreshProperties()
         {
-            ParticleEditor_Event pp = new ParticleEditor_Event(this, m_Editor, BaseObject);
-            return pp;
+            return new ParticleEditor_Event(this, m_Editor, BaseObject);
         }
 
         /// <summary>

@@ -177,18 +177,15 @@ namespace HHTools.Editors
 		{
 			if (this.Property.PropertyType == typeof(int))
 			{
-                float value = _SafeConvert_ToSingle(o, 0);
-                return value;
+                return _SafeConvert_ToSingle(o, 0);
 			}
 			if (this.Property.PropertyType == typeof(uint))
 			{
-                float value = _SafeConvert_ToSingle(o, 0);
-			    return value;
+                return _SafeConvert_ToSingle(o, 0);
 			}
             {
                 // Any other type is unboxed, so o must be a boxed float.
-                float value = (float)o;
-                return value;
+                return (float)o;
             }
 		}
 
