@@ -68,6 +68,11 @@ namespace HHTools
         {
             return VersionMajor.ToString() + "." + VersionMinor.ToString() + "." + VersionPatch.ToString() + "." + VersionRevision.ToString();
         }
+        // A file header older than this action; versions are compared numerically when the header parses, otherwise as strings.
+        public bool          IsOlderVersion(string header)
+        {
+            return Version.TryParse(header, out Version vFile) ? vFile < Revision : header.CompareTo(VersionString()) < 0;
+        }
         public int           VersionInt()
         {
             int major = VersionMajor;

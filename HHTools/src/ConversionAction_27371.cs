@@ -66,10 +66,9 @@ namespace HHTools
                     int equalsIdx = oldHeader.IndexOf("=");
                     oldHeader = oldHeader.Substring(equalsIdx + 1, oldHeader.Length - equalsIdx - 1);
                 }
-                string newPkfxVersion = VersionString();
                 // Files whose header is already at or above the current version are skipped. This
                 // prevents the value from being inverted twice.
-                if (oldHeaderValue.CompareTo(oldHeaderKeyword) != 0 || (Version.TryParse(oldHeader, out Version vFile) ? vFile < Revision : oldHeader.CompareTo(newPkfxVersion) < 0))
+                if (oldHeaderValue.CompareTo(oldHeaderKeyword) != 0 || IsOlderVersion(oldHeader))
                 {
 
    

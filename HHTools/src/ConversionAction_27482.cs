@@ -66,10 +66,9 @@ namespace HHTools
                     int equalsIdx = oldHeader.IndexOf("=");
                     oldHeader = oldHeader.Substring(equalsIdx + 1, oldHeader.Length - equalsIdx - 1);
                 }
-                string newPkfxVersion = VersionString();
                 // Guarded by the version header, because scaling by sqrt(0.5) more than once would
                 // keep shrinking Strength.
-                if (oldHeaderValue.CompareTo(oldHeaderKeyword) != 0 || (Version.TryParse(oldHeader, out Version vFile) ? vFile < Revision : oldHeader.CompareTo(newPkfxVersion) < 0))
+                if (oldHeaderValue.CompareTo(oldHeaderKeyword) != 0 || IsOlderVersion(oldHeader))
                 {
                     newfiletxt = _Upgrade(newfiletxt);
 

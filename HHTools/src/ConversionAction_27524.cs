@@ -81,9 +81,7 @@ namespace HHTools
                     sLine = sLine.Substring(iEqual + 1, sLine.Length - iEqual - 1);
                 }
 
-                // Versions are compared numerically when both parse, otherwise as strings.
-                Version vFile, vTool;
-                bool bOlder = (Version.TryParse(sLine, out vFile) && Version.TryParse(VersionString(), out vTool)) ? vFile < vTool : sLine.CompareTo(VersionString()) < 0;
+                bool bOlder = IsOlderVersion(sLine);
                 if (sVersion.CompareTo(sKeywordVersion) != 0 || bOlder) // the file is not up to date
                 {
                     fileTxt = _Upgrade(filePath, fileTxt, logger);

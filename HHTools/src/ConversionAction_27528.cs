@@ -139,7 +139,7 @@ namespace HHTools
                     sLine = sLine.Substring(iEqual + 1, sLine.Length - iEqual - 1);
                 }
 
-                if (sVersion.CompareTo(sKeywordVersion) != 0 || (Version.TryParse(sLine, out Version vFile) ? vFile < Revision : sLine.CompareTo(VersionString()) < 0)) // the file is not up to date
+                if (sVersion.CompareTo(sKeywordVersion) != 0 || IsOlderVersion(sLine)) // the file is not up to date
                 {
                     fileTxt = _Upgrade(fileTxt, filePath);
 
