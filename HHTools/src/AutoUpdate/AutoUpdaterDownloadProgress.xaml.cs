@@ -79,7 +79,10 @@ namespace HHTools.AutoUpdate
 			_sparkle.ReportDiagnosticMessage("Finished downloading file to: " + _tempName);
 			if (_item.DSASignature == null || _item.DSASignature.Length == 0)
 			{
-				_sparkle.ReportDiagnosticMessage("No DSA check needed");
+				// An unsigned download is never offered or run.
+				_sparkle.ReportDiagnosticMessage("No DSA signature, download refused");
+				_PgText.Text = "The downloaded file could not be verified.";
+				return;
 			}
 			else
 			{
