@@ -1063,6 +1063,8 @@ namespace HHTools
 								// Inverse metafile deletion process
 								ProcessAttachedMetaFiles(FileMoveDelegate, dstPath, absoluteSrcPath);
 							}
+							MessageBox.Show("Failed " + (processType == ResourceProcessType.Clone ? "cloning" : "renaming") + " resource \"" + newName + it.Extension + "\"\nPlease enter a new name, or delete the other resource first...", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+							return false;
 						}
 						return true;
 					}
@@ -1671,7 +1673,8 @@ namespace HHTools
 			}
 			catch
 			{
-
+				// The caller decides: a file left behind must keep its folder from being deleted.
+				throw;
 			}
 		}
 
@@ -1780,9 +1783,17 @@ namespace HHTools
 			{
 				string dstPath = folderPath + '/' + FileName + Extension;
 
-				MoveFile(AbsolutePath, dstPath, overwriteIfExisting);
+				bool moved = true;
+				try
+				{
+					MoveFile(AbsolutePath, dstPath, overwriteIfExisting);
+				}
+				catch
+				{
+					moved = false;
+				}
 
-				if (ProcessAttachedMetaFiles(MoveFile, AbsolutePath, dstPath) == false)
+				if (!moved || ProcessAttachedMetaFiles(MoveFile, AbsolutePath, dstPath) == false)
 				{
 					MessageBox.Show("Can't move asset file : " + FileName, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 					return false;
