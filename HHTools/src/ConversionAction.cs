@@ -339,15 +339,15 @@ namespace HHTools
 
         protected bool UpdateFile_HBOVersioned(string filePath, IOutputLogger logger)
         {
-            // Uses this action's own VersionInt as the threshold.
-            return UpdateFile_HBOVersioned(filePath, logger, VersionInt());
+            // Uses this action's own revision as the threshold.
+            return UpdateFile_HBOVersioned(filePath, logger, Revision);
         }
 
         /// <summary>
         /// Returns false if anything throws. The error is logged, and by then the pre-upgrade hook
         /// has already run.
         /// </summary>
-        protected bool UpdateFile_HBOVersioned(string filePath, IOutputLogger logger, int versionInt)
+        protected bool UpdateFile_HBOVersioned(string filePath, IOutputLogger logger, Version revision)
         {
             try
             {
@@ -373,15 +373,14 @@ namespace HHTools
                         kw = version.Substring(0, versionkw.Length);
                         int equalPos = version.IndexOf("=");
                         version = version.Substring(equalPos + 1, version.Length - equalPos - 1);
-                        version = version.Replace(".", "");
                         versionTooOld = false;
                     }
                 }
                 string versionString = VersionString();
 
-                // Without a header, the short-circuit skips int.Parse and the file is always
-                // offered for upgrade.
-                if (versionTooOld || (int.Parse(version) < versionInt))
+                // Without a header, the short-circuit skips Version.Parse and the file is always
+                // offered for upgrade. Versions compare part by part, so 1.12 is newer than 1.9.
+                if (versionTooOld || (Version.Parse(version) < revision))
                 {
                     fileTxt = UpgradeFileTxt_HBO(filePath, fileTxt, logger);
                     

@@ -35,7 +35,7 @@ namespace HHTools
                 {
                     string sFileConv = sFile.Replace("\\", "/");
                     // Passed as the file revision for HBO versioning.
-                    int fileRevision = 110731984; // Affects *.pkfx files only
+                    Version fileRevision = new Version(1, 10, 7, 31984); // Affects *.pkfx files only
                     bRet &= UpdateFile_HBOVersioned(sFileConv, logger, fileRevision);
                 }
                 return bRet;

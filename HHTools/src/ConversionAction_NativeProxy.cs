@@ -36,7 +36,7 @@ namespace HHTools {
                         // upgrader.
                         string formattedPath = filePath.Replace("\\", "/");
                         // The &= keeps a single failure in the result without stopping the loop.
-                        res &= UpdateFile_HBORaw(formattedPath, logger, VersionInt());
+                        res &= UpdateFile_HBORaw(formattedPath, logger, Revision);
                     }
                     return res;
                 }
@@ -73,7 +73,7 @@ namespace HHTools {
         /// Upgrades one file. A file with no leading "Version" header is treated as V1 and always
         /// upgraded. The file is rewritten only when the body really changed.
         /// </summary>
-        protected bool UpdateFile_HBORaw(string filePath, IOutputLogger logger, int versionInt) {
+        protected bool UpdateFile_HBORaw(string filePath, IOutputLogger logger, Version revision) {
             try {
                 RunCommandLineBeforeUpgrading(filePath);
                 String fileTxt = System.IO.File.ReadAllText(filePath);
@@ -85,8 +85,7 @@ namespace HHTools {
                 if (fileTxt.StartsWith("Version"))
                 {
                     // The version text is everything before the first ';'. For example, "Version =
-                    // 1.2.3;" gives "1.2.3", then "123" once the dots are removed, which is
-                    // compared with versionInt.
+                    // 1.2.3;" gives "1.2.3", which is compared part by part with revision.
                     myOffset = newFileTxt.IndexOf(";");   // Version est forcement le premier élément du XML, et donc EXISTE
                     if (myOffset > 0)
                     {
@@ -94,13 +93,12 @@ namespace HHTools {
                         fileVersion = Regex.Replace(fileVersion, @"\s+", "");    // retrait espaces et \r\n div
                         int sep = fileVersion.IndexOf("=");
                         fileVersion = fileVersion.Substring(sep + 1, fileVersion.Length - sep - 1);  // recup valeur a droite du =
-                        fileVersion = fileVersion.Replace(".", "");  // retrait des ponctuations
                         isV1 = false;
                     }
                 }
-                // A version that is not a plain number makes int.Parse throw. The catch below then
-                // reports the file as failed.
-                if (isV1 || int.Parse(fileVersion) < versionInt) {
+                // A version that is not dotted numbers makes Version.Parse throw. The catch below
+                // then reports the file as failed.
+                if (isV1 || Version.Parse(fileVersion) < revision) {
                     newFileTxt = UpgradeFileTxt_HBO(filePath, newFileTxt, logger);
 
                     // save only if modified
