@@ -105,13 +105,14 @@ namespace HHTools.Editors
                 this.SpawnScript = scriptBean.BaseObject;
                 // A script link of the wrong type is unlinked and its object graph deleted on the
                 // dispatcher thread, sparing "_GlobalAttributes" and "EDITOR". The replacement
-                // script is not linked back here.
+                // script is linked in its place.
                 if (!this.SpawnScript.IsTypeOf("CCompilerSyntaxNodeExpression"))
                 {
-                    this.EditableResource["Container"].Value = new HHBaseObjectLink();
+                    containerBean2.BaseObject["Scripts"].Value = new HHBaseObjectLink();
                     var script = this.SpawnScript;
                     DispatcherHelper.HHDispatcher.Invoke(new Action<HHBaseObject, List<string>, List<string>>(script.File.DeleteAllConnectedObjects), script, new List<string>() { "_GlobalAttributes", "EDITOR" }, new List<string>());
                     this.SpawnScript = this.NativeEditor.File.NewObject(this.NativeEditor.File, "CCompilerSyntaxNodeExpression", new Point(0, 0));
+                    containerBean2.BaseObject["Scripts"].Value = new HHBaseObjectLink(this.SpawnScript.FullName);
                 }
 			}
 			this.m_SceneInspector = new SceneInspector(this.NativeEditor, this.EditableResource);
