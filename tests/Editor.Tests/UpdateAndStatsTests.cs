@@ -66,7 +66,7 @@ namespace Editor.Tests
         }
 
         [Fact]
-        public void Session_record_is_posted_to_the_local_stats_server()
+        public void Session_record_and_pack_infos_are_posted_to_the_local_stats_server()
         {
             Task<string> server = ServeOnce("http://localhost/stats/", "OK");
             EditorHttpSessionRequest request = new EditorHttpSessionRequest(new RegistrationInfos { ID = "42" }, false);
@@ -75,6 +75,16 @@ namespace Editor.Tests
             Assert.Equal("OK", request.SendAndReceive());
             Assert.StartsWith("/stats/session.php?id=42&dev=0&pack_name_hash=", server.Result);
             Assert.EndsWith("&time=1:2:3&crash=1&opened_fx=3", server.Result);
+
+            server = ServeOnce("http://localhost/stats/", "OK");
+            EditorHttpPackInfosRequest packRequest = new EditorHttpPackInfosRequest(new RegistrationInfos { ID = "42" }, false);
+            EditorWebStats.PackInfos infos = new EditorWebStats.PackInfos { Key = 7 };
+            infos.ResourceCount[(int)HHTools.Resources.EResourceType.Sound] = 2;
+            packRequest.FillPostData(infos);
+
+            Assert.Equal("OK", packRequest.SendAndReceive());
+            Assert.StartsWith("/stats/packinfos.php?id=42&dev=0&name_hash=7&effect_count=0", server.Result);
+            Assert.Contains("&sound_count=2&", server.Result);
         }
     }
 }

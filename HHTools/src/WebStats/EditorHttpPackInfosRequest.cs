@@ -6,10 +6,10 @@ namespace HHTools.WebStats
     public class EditorHttpPackInfosRequest : EditorHttpRequest
     {
         /// <summary>
-        /// Keys are in ResourceCount order. Array entry i is posted under key i.
+        /// Keys are in ResourceCount order, that of EResourceType. Array entry i is posted under key i.
         /// </summary>
-        private List<string> m_PackInfosKeys = new List<string>() { "effect_count", "mesh_count", "material_count", "texture_count", "atlas_count", "sound_count",
-                                                                           "animation_count", "video_count", "alembic_count", "other_count"};
+        private List<string> m_PackInfosKeys = new List<string>() { "effect_count", "mesh_count", "material_count", "texture_count", "atlas_count", "font_count",
+                                                                           "vectorfield_count", "sound_count", "simcache_count", "animation_count", "video_count", "alembic_count", "other_count"};
 
         public EditorHttpPackInfosRequest(Helper.RegistrationInfos userInfos, bool isDeveloperVersion)
             : base(userInfos, isDeveloperVersion, "packinfos.php")
