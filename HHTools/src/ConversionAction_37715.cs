@@ -159,12 +159,15 @@ namespace HHTools
                         int fnLen = foundFast ? fnStartSinCos.Length : fnStartSinCos2.Length;
 
                         // found a fn that is longer, take the next one
-                        if (id > 0 && id < script.Length)
+                        if (id < script.Length)
                         {
-                            // A "sincos" that follows an identifier character, such as "mysincos",
-                            // is copied through unchanged. This also skips the "sincos" inside a
-                            // "fast_sincos" that has already been handled.
-                            if (char.IsLetterOrDigit(script[id - 1]) || script[id - 1] == '_')
+                            // A "sincos" that follows or is followed by an identifier character,
+                            // such as "mysincos" or "sincosAngle", is copied through unchanged.
+                            // This also skips the "sincos" inside a "fast_sincos" that has already
+                            // been handled.
+                            int fnEnd = id + fnLen;
+                            if ((id > 0 && (char.IsLetterOrDigit(script[id - 1]) || script[id - 1] == '_')) ||
+                                (fnEnd < script.Length && (char.IsLetterOrDigit(script[fnEnd]) || script[fnEnd] == '_')))
                             {
                                 id += fnLen;
                                 newScript += script.Substring(loopStrId, id - loopStrId);
