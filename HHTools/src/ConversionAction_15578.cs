@@ -165,8 +165,8 @@ namespace HHTools
                     {
                         String extension = Path.GetExtension(file);
 
-                        // The list includes .pkma, where the base class filter has .hma.
-                        if (extension == ".hfx" || extension == ".hbo" || extension == ".hml" || extension == ".pkma" || extension == ".han" ||
+                        // The same extensions as the base class filter; materials are still .hma here.
+                        if (extension == ".hfx" || extension == ".hbo" || extension == ".hml" || extension == ".hma" || extension == ".han" ||
                             extension == ".hsa" || extension == ".hlv" || extension == ".het" || extension == ".hcf")
                         {
                             try

@@ -151,7 +151,7 @@ namespace HHTools
                         String newFile = dstFolder + '/' + dstFile;
                         // Text resources are rewritten into the destination with the path
                         // replacements applied; all other files are copied unchanged.
-                        if (extension == ".hfx" || extension == ".hbo" || extension == ".hml" || extension == ".pkma" || extension == ".han" ||
+                        if (extension == ".hfx" || extension == ".hbo" || extension == ".hml" || extension == ".hma" || extension == ".han" ||
                             extension == ".hsa" || extension == ".hlv" || extension == ".het" || extension == ".hcf")
                         {
                             try
