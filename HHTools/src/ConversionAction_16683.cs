@@ -19,12 +19,11 @@ namespace HHTools
 
         public override ReplacementTags[] GetReplacements()
         {
-            // Both friction fields map to Drag, so a file that had both ends up with two Drag
-            // entries.
+            // Only FluidFriction becomes Drag; SolidFriction is obsolete and is not carried into
+            // Drag.
             return new ReplacementTags[]
             {
                 new ReplacementTags("AnimClip = ", "AnimResource = "),
-                new ReplacementTags("SolidFriction = ", "Drag = "),
                 new ReplacementTags("FluidFriction = ", "Drag = ")
             };
         }
