@@ -177,11 +177,15 @@ namespace HHTools.Editors
 
         private void OnSavePreset(object sender, RoutedEventArgs e)
         {
+            if (CurrentCurvePreset == null)
+                return;
             CurrentCurvePreset.Save();
         }
 
         private void OnCaptureCurve(object sender, RoutedEventArgs e)
         {
+            if (CurrentCurvePreset == null)
+                return;
             List<HHBaseObject> curves = new List<HHBaseObject>();
             curves.Add(CurveEditor.EditableResource);
             // Stores the current curve as serialized data. Clearing IsGeneratedFromScript makes OK
