@@ -99,7 +99,7 @@ namespace AtlasBuilder
         }
 
         /// <summary>
-        /// The requested region must lie inside the source, or indexing throws.
+        /// Pixels of the requested region that lie outside the source stay transparent black.
         /// </summary>
         private static byte[] GetSubImage(byte[] src, int srcWidth, int srcHeight, int xOffset, int yOffset, int dstWidth, int dstHeight)
         {
@@ -110,6 +110,8 @@ namespace AtlasBuilder
             {
                 for (int x = 0, srcX = xOffset; x < dstWidth; x++, srcX++)
                 {
+                    if (srcX < 0 || srcY < 0 || srcX >= srcWidth || srcY >= srcHeight)
+                        continue;
                     dst[x * 4 + y * dW] = src[srcX * 4 + srcY * sW];
                     dst[x * 4 + y * dW + 1] = src[srcX * 4 + srcY * sW + 1];
                     dst[x * 4 + y * dW + 2] = src[srcX * 4 + srcY * sW + 2];
