@@ -193,7 +193,7 @@ internal partial class Module1
 		return a;
 	}
 
-	internal unsafe static PopcornFX.AddressPointer** PickHigherAddress(PopcornFX.AddressPointer** a, PopcornFX.AddressPointer** b)
+	internal unsafe static PopcornFX.AddressPointer** PickLowerAddress(PopcornFX.AddressPointer** a, PopcornFX.AddressPointer** b)
 	{
 		PopcornFX.AddressPointer** result;
 		if ((ulong)(*(long*)b) >= (ulong)(*(long*)a))
