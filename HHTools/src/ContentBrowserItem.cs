@@ -1653,29 +1653,21 @@ namespace HHTools
 		}
 		public static void MoveFile(string src, string dst, bool overwriteIfExisting)
 		{
-			try
+			string parentDir = Path.GetDirectoryName(dst);
+			if (!Directory.Exists(parentDir))
 			{
-				string parentDir = Path.GetDirectoryName(dst);
-				if (!Directory.Exists(parentDir))
-				{
-					Directory.CreateDirectory(parentDir);
-				}
-
-				if (overwriteIfExisting)
-				{
-					if (System.IO.File.Exists(dst))
-					{
-						FileOperations.DeleteFileOrFolder(dst, false);
-					}
-				}
-
-				System.IO.File.Move(src, dst);
+				Directory.CreateDirectory(parentDir);
 			}
-			catch
+
+			if (overwriteIfExisting)
 			{
-				// The caller decides: a file left behind must keep its folder from being deleted.
-				throw;
+				if (System.IO.File.Exists(dst))
+				{
+					FileOperations.DeleteFileOrFolder(dst, false);
+				}
 			}
+
+			System.IO.File.Move(src, dst);
 		}
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace HHTools
 
         /// <summary>
         /// Expects all four parts to be set. A part left unset in System.Version reads as -1 and
-        /// appears as "-1" in the strings and in VersionInt.
+        /// appears as "-1" in the strings.
         /// </summary>
         public Version                             	Revision;
 
@@ -72,11 +72,6 @@ namespace HHTools
         public bool          IsOlderVersion(string header)
         {
             return Version.TryParse(header, out Version vFile) ? vFile < Revision : header.CompareTo(VersionString()) < 0;
-        }
-        public int           VersionInt()
-        {
-            int major = VersionMajor;
-            return int.Parse(major.ToString() + VersionMinor.ToString() + VersionPatch.ToString() + VersionRevision.ToString());
         }
 
         public Visibility UpdateProjectButtonVisibility
